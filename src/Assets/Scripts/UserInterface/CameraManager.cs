@@ -1,0 +1,39 @@
+using System.Collections.Generic;
+using UnityEngine;
+using NativeCameraNamespace;
+using System.IO;
+using UnityEngine.Networking;
+
+public class CameraManager : MonoBehaviour
+{
+    string ImagePath = "";
+    LoadImageModule loadImageModule = new LoadImageModule();
+    public void TakePicture(int maxSize,GameObject obj)
+    {
+        NativeCamera.TakePicture((path) =>
+        {
+            byte[] newBytes = System.IO.File.ReadAllBytes(path);
+            Debug.Log("Image path: " + path);
+            byte[] bytes = newBytes;
+            File.WriteAllBytes(Application.persistentDataPath + "/Image1.jpg", bytes);
+            ImagePath = Application.persistentDataPath + "/Image1.jpg";
+            var image = new KeyValuePair<string, byte[]>(ImagePath, bytes);
+            loadImageModule.ReadImageFromCamera(image, obj);
+        }, maxSize);
+    }
+    public void PickImageFromGallery(int maxSize, GameObject obj)
+    {
+        NativeGallery.Permission permission = NativeGallery.GetImageFromGallery((path) =>
+        {
+            Debug.Log("Image path: " + path);
+            if (path != null)
+            {
+                byte[] newBytes = System.IO.File.ReadAllBytes(path);
+                var image = new KeyValuePair<string, byte[]>(ImagePath, newBytes);
+                loadImageModule.ReadImageFromGallery(image, obj);
+            }
+        }, "Select a PNG image", "image/png");
+
+        Debug.Log("Permission result: " + permission);
+    }
+}

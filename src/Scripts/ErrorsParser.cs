@@ -1,0 +1,45 @@
+using System.Collections.Generic;
+using UnityEngine;
+using System.Xml;
+
+public class ErrorsParser : MonoBehaviour
+{
+    Dictionary<string, string> obj;
+
+    private bool HasErrored { get; set; }
+
+
+    List<Dictionary<string, string>> levels = new List<Dictionary<string, string>>();
+
+    int index = 1;
+
+    public List<Dictionary<string, string>> GetLevel(string data, int indexMax)
+    {
+        XmlDocument doc = new XmlDocument();
+        doc.LoadXml(data);
+        XmlNodeList nodes = doc.GetElementsByTagName("Data");
+        obj = new Dictionary<string, string>();
+
+        foreach (var node in nodes)
+        {
+            var node1 = ((System.Xml.XmlNode)node);
+            foreach (XmlNode level in node1.ChildNodes)
+            {
+                if (index > indexMax)
+                {
+                    levels.Add(obj);
+                    obj = new Dictionary<string, string>();
+                    index = 1;
+                }
+
+                string column = "Col" + index.ToString();
+                obj.Add(column, level.InnerText);
+                ++index;
+            }
+        }
+
+        levels.Add(obj);
+
+        return levels;
+    }
+}
