@@ -1,6 +1,5 @@
 using System.Security.Cryptography;
 using UnityEngine;
-using Proyecto26;
 using SQLite.Attribute;
 using UnityEngine.Scripting;
 using UnityEngine.Networking;

@@ -4,8 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 
-using Proyecto26;
-using Login;
+using static Login;
 
 using System.Linq;
 using UnityEngine.Networking;

@@ -4,7 +4,6 @@ using System;
 using System.Linq;
 
 
-using Proyecto26;
 
 
 using UnityEngine.UI;
@@ -13,7 +12,7 @@ using UnityEngine.UI;
 
 
 
-using Login;
+using static Login;
 
 #pragma warning disable 0219
 #pragma warning disable 0162

@@ -2,10 +2,9 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using SimpleFileBrowser;
-using Proyecto26;
 
 using UnityEngine.SceneManagement;
-using Login;
+using static Login;
 
 #pragma warning disable 0219
 #pragma warning disable 0414

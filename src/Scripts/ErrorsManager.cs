@@ -9,8 +9,6 @@ using SimpleJSON;
 using SqlCipher4Unity3D;
 using Debug = UnityEngine.Debug;
 using Object = UnityEngine.Object;
-using PribeRa.GAMSecurity;
-using TheNextFlow.UnityPlugins;
 
 public class ErrorsManager : MonoBehaviour
 {

@@ -5,7 +5,6 @@ using SimpleJSON;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using Utils;
 
 public class Login : MonoBehaviour
 {

@@ -5,9 +5,6 @@ using System.Linq;
 using System;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
-using B83.Win32;
-using badumna;
-using Unity.VectorGraphics;
 using UnityEngine.UI;
 
 

@@ -1387,7 +1387,7 @@ public class ECMReportsManager : MonoBehaviour
     }
     void ShowCompareResult(string content)
     {
-        htmlViewer.OpenHTML(content, name);
+        htmlViewer.OpenHTML(content, name, "", "", "");
     }
     static string HtmlText(object value)
     {
@@ -1729,7 +1729,7 @@ public class ECMReportsManager : MonoBehaviour
 
         html += "</body></html>";
 
-        htmlViewer.OpenHTML(html,name);
+        htmlViewer.OpenHTML(html,name, "", "", "");
     }
 
     public void ClearDate()

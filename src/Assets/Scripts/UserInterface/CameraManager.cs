@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using NativeCameraNamespace;
 using System.IO;
 using UnityEngine.Networking;
 
