@@ -16,6 +16,7 @@ namespace UnityEngine
         static readonly List<(Object obj, float at)> pendingDestroy = new List<(Object, float)>();
         static readonly List<Coroutine> running = new List<Coroutine>();
         static string pendingScene;
+        static readonly System.Collections.Concurrent.ConcurrentQueue<Action> posted = new System.Collections.Concurrent.ConcurrentQueue<Action>();
 
         /// <summary>Builds the named scene's objects; set by the host.</summary>
         public static Action<string> BuildScene;
@@ -31,11 +32,14 @@ namespace UnityEngine
         public static void Reset()
         {
             foreach (var g in objects.ToList()) g.destroyed = true;
-            objects.Clear(); pendingDestroy.Clear(); running.Clear();
+            objects.Clear(); pendingDestroy.Clear(); running.Clear(); posted.Clear();
             pendingScene = null; ActiveScene = ""; QuitRequested = false; FrameCount = 0; Time.time = 0;
         }
 
         public static void LoadScene(string name) { pendingScene = name; }
+
+        /// <summary>Runs an action on the engine's thread at the start of the next frame (plug-ins' callbacks).</summary>
+        public static void Post(Action action) { posted.Enqueue(action); }
 
         /// <summary>Loads a scene at once (the host's first scene).</summary>
         public static void StartScene(string name) { pendingScene = name; ApplySceneLoad(); }
@@ -46,6 +50,8 @@ namespace UnityEngine
             FrameCount++;
             Time.deltaTime = FrameStep;
             Time.time += FrameStep;
+            while (posted.TryDequeue(out var action))
+                try { action(); } catch (Exception ex) { Debug.LogException(ex); }
             foreach (var b in Behaviours().ToList())
                 if (!b.started && Alive(b)) { b.started = true; Call(b, "Start"); }
             foreach (var b in Behaviours().ToList())

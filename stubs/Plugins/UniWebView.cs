@@ -1,0 +1,103 @@
+// Stand-in for the UniWebView plug-in (a web view, which renders pages: not rebuilt). Load(url) puts a fresh
+// anti-forgery token in place of "[anti-forgery-token]" (kept in AntiForgeryToken), GETs the page without following
+// redirects, and raises OnPageStarted(view, url) for a redirect to a non-http scheme (the app's OAuth redirect).
+// PageText is the text of the page shown, for the player's `show`. There is no script engine: EvaluateJavaScript
+// answers an empty payload, and a script is reported when it differs from the last one (the PVZ page is polled every frame).
+using System;
+using System.Net;
+using System.Net.Http;
+using System.Text.RegularExpressions;
+using System.Threading;
+using UnityEngine;
+
+public enum UniWebViewTransitionEdge { None, Top, Left, Bottom, Right }
+
+public class UniWebViewNativeResultPayload
+{
+    public string resultCode = "0";
+    public string data = "";
+}
+
+public class UniWebView : MonoBehaviour
+{
+    public static string AntiForgeryToken;
+    static readonly HttpClient client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
+
+    public delegate void PageStartedDelegate(UniWebView webView, string url);
+    public event PageStartedDelegate OnPageStarted;
+
+    public RectTransform ReferenceRectTransform;
+    public string Url { get; private set; }
+    public string PageText { get; private set; }
+    public bool Visible { get; private set; }
+    string lastScript;
+
+    public void Load(string url, bool skipEncoding = false, string readAccessURL = null)
+    {
+        AntiForgeryToken = Guid.NewGuid().ToString("N");
+        Url = url.Replace("[anti-forgery-token]", AntiForgeryToken);
+        var requested = Url;
+        Interlocked.Increment(ref Engine.RequestsInFlight);
+        client.GetAsync(requested).ContinueWith(t =>
+        {
+            Interlocked.Decrement(ref Engine.RequestsInFlight);
+            Engine.Post(() => Loaded(requested, t.IsFaulted ? null : t.Result));
+        });
+    }
+
+    void Loaded(string requested, HttpResponseMessage response)
+    {
+        if (this == null || requested != Url) return;
+        if (response == null) { PageText = "(the page could not be loaded)"; return; }
+        var location = response.Headers.Location;
+        if ((int)response.StatusCode / 100 == 3 && location != null)
+        {
+            var next = location.IsAbsoluteUri ? location.OriginalString : new Uri(new Uri(requested), location).ToString();
+            if (next.StartsWith("http")) { Url = next; Load(next); }
+            else OnPageStarted?.Invoke(this, next);
+            return;
+        }
+        PageText = TextOf(response.Content.ReadAsStringAsync().Result);
+    }
+
+    public void LoadHTMLString(string htmlString, string baseUrl, bool skipEncoding = false)
+    {
+        Url = baseUrl;
+        PageText = TextOf(htmlString);
+    }
+
+    static string TextOf(string html)
+    {
+        var text = Regex.Replace(html ?? "", "<(script|style)[^>]*>.*?</\\1>", " ", RegexOptions.Singleline | RegexOptions.IgnoreCase);
+        text = Regex.Replace(text, "<(br|/p|/div|/tr|/h[1-6]|/li)[^>]*>", "\n", RegexOptions.IgnoreCase);
+        text = WebUtility.HtmlDecode(Regex.Replace(text, "<[^>]+>", " "));
+        return Regex.Replace(Regex.Replace(text, "[ \t\r]+", " "), "\\s*\n\\s*", "\n").Trim();
+    }
+
+    public bool Show(bool fade = false, UniWebViewTransitionEdge edge = UniWebViewTransitionEdge.None, float duration = 0.4f, Action completionHandler = null)
+    {
+        Visible = true;
+        completionHandler?.Invoke();
+        return true;
+    }
+
+    public bool Hide(bool fade = false, UniWebViewTransitionEdge edge = UniWebViewTransitionEdge.None, float duration = 0.4f, Action completionHandler = null)
+    {
+        Visible = false;
+        completionHandler?.Invoke();
+        return true;
+    }
+
+    public void CleanCache() { }
+
+    public void ClearCookies() { }
+
+    public void SetZoomEnabled(bool enabled) { }
+
+    public void EvaluateJavaScript(string jsString, Action<UniWebViewNativeResultPayload> completionHandler = null)
+    {
+        if (jsString != lastScript) Engine.Report("webview script: " + jsString);
+        lastScript = jsString;
+        if (completionHandler != null) Engine.Post(() => completionHandler(new UniWebViewNativeResultPayload()));
+    }
+}
