@@ -35,8 +35,12 @@ public class UniWebView : MonoBehaviour
     public void Load(string url, bool skipEncoding = false, string readAccessURL = null)
     {
         AntiForgeryToken = Guid.NewGuid().ToString("N");
-        Url = url.Replace("[anti-forgery-token]", AntiForgeryToken);
-        var requested = Url;
+        Fetch(url.Replace("[anti-forgery-token]", AntiForgeryToken));
+    }
+
+    void Fetch(string requested)
+    {
+        Url = requested;
         Interlocked.Increment(ref Engine.RequestsInFlight);
         client.GetAsync(requested).ContinueWith(t =>
         {
@@ -53,7 +57,7 @@ public class UniWebView : MonoBehaviour
         if ((int)response.StatusCode / 100 == 3 && location != null)
         {
             var next = location.IsAbsoluteUri ? location.OriginalString : new Uri(new Uri(requested), location).ToString();
-            if (next.StartsWith("http")) { Url = next; Load(next); }
+            if (next.StartsWith("http")) Fetch(next);
             else OnPageStarted?.Invoke(this, next);
             return;
         }
