@@ -27,6 +27,8 @@ namespace UnityEngine
         public static int FrameCount;
         /// <summary>Number of web requests in flight (WWW and the like), so the host can wait for them.</summary>
         public static int RequestsInFlight;
+        /// <summary>An open file, camera or gallery picker (set by the stand-in that opens it): the host answers with a path, or null to cancel.</summary>
+        public static (string prompt, Action<string> answer)? PendingPick;
 
         public static void Reset()
         {
@@ -56,6 +58,7 @@ namespace UnityEngine
             foreach (var d in pendingDestroy.Where(p => p.at <= Time.time).ToList()) { pendingDestroy.Remove(d); DestroyNow(d.obj); }
             objects.RemoveAll(g => g.destroyed);
             if (pendingScene != null) ApplySceneLoad();
+            Input.EndFrame();
         }
 
         /// <summary>Runs frames until the condition holds or the game time has passed (for hosts and tests).</summary>
