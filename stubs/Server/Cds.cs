@@ -1,9 +1,12 @@
 // Replacement of the app's CDS service (APIDomains.CDSDomain): /MachineDiagnosticServices/... paths.
 // Blobs: data/blobs/<BlobType>/index.json lists that type's blobs; each entry's "File" (default: FileName) is a file
 // in the same folder. Optional SNP, SNBegin, SNEnd, SNPType in an entry tie it to a serial number range.
+// A "Bundle" blob is the folder data/bundles/<FileName without extension>/, zipped when asked for with the FileName as
+// the archive's comment (the engine stand-in's AssetBundle: entries are the assets, the comment is the bundle's name).
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Text;
 using System.Text.Json;
@@ -29,6 +32,7 @@ namespace StandIn
     public partial class StandInServer
     {
         const string AppSettingsBlobType = "App_Settings_Text";
+        const string BundleBlobType = "Bundle";
 
         void MapCds()
         {
@@ -61,10 +65,25 @@ namespace StandIn
             string id = call.Query["blobRefID"] ?? "";
             BlobEntry blob = BlobTypes().SelectMany(Blobs).FirstOrDefault(b => b.BlobRefId == id);
             if (blob == null) { call.Error(404, "not_found", "no blob " + id); return; }
-            byte[] bytes = File.ReadAllBytes(Path.Combine(DataDir, "blobs", blob.BlobType, blob.File ?? blob.FileName));
+            byte[] bytes = blob.BlobType == BundleBlobType ? ZipBundle(blob.FileName)
+                : File.ReadAllBytes(Path.Combine(DataDir, "blobs", blob.BlobType, blob.File ?? blob.FileName));
             if (blob.BlobType == AppSettingsBlobType)
                 bytes = ApplySettingsOverrides(bytes);
             call.Json(new { Blob = Convert.ToBase64String(bytes) });
+        }
+
+        /// <summary>The files of data/bundles/(name without extension)/ as a zip archive whose comment is the name.</summary>
+        byte[] ZipBundle(string name)
+        {
+            string dir = Path.Combine(DataDir, "bundles", Path.GetFileNameWithoutExtension(name));
+            MemoryStream stream = new MemoryStream();
+            using (ZipArchive zip = new ZipArchive(stream, ZipArchiveMode.Create, true))
+            {
+                zip.Comment = name;
+                foreach (string file in Directory.GetFiles(dir, "*", SearchOption.AllDirectories).OrderBy(f => f, StringComparer.Ordinal))
+                    zip.CreateEntryFromFile(file, Path.GetRelativePath(dir, file).Replace('\\', '/'));
+            }
+            return stream.ToArray();
         }
 
         /// <summary>The app settings JSON with AppVersion / StopApp put in when they are set.</summary>
