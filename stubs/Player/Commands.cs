@@ -9,6 +9,7 @@ using System.Reflection;
 using System.Text;
 using System.Threading;
 using UnityEngine;
+using Object = UnityEngine.Object;
 using UnityEngine.UI;
 
 namespace Player
@@ -110,7 +111,7 @@ namespace Player
             var go = Find(name);
             if (go != null) return go;
             if (name.Contains('/') || name.Contains('#')) throw new CommandError("no object " + name);
-            go = new GameObject(name);
+            go = new GameObject(name) { layer = SceneBuilder.UILayer };
             if (type != null && type != typeof(GameObject)) go.AddComponent(type);
             Emit("made " + name + (type != null && type != typeof(GameObject) ? " (" + type.Name + ")" : ""));
             return go;
@@ -216,13 +217,13 @@ namespace Player
         void Key(string name)
         {
             if (!Enum.TryParse(name, true, out KeyCode key)) throw new CommandError("no key " + name);
-            Input.SetKeyForFrame(key);
+            Input.SetKey(key);
             Engine.Frame();
         }
 
         void Drag(GameObject go, float dx, float dy)
         {
-            Input.SetMouseForFrame(dx, dy);
+            Input.SetDrag(dx, dy);
             go.SendMessage("OnMouseDown");
             go.SendMessage("OnMouseDrag");
             Engine.Frame();
@@ -270,7 +271,8 @@ namespace Player
             var seen = Seen(go, full);
             bool any = false;
             foreach (Transform child in go.transform) any |= ShowTree(child.gameObject, depth + 1, all, full, lines);
-            if (!all && seen.Count == 0 && !any) return false;
+            // an object whose graphics show nothing (an empty text, an image) is left out; a plain object (a screen) is not
+            if (!all && seen.Count == 0 && !any && go.GetComponents<Graphic>().Length > 0) return false;
             lines.Insert(at, new string(' ', depth * 2) + go.name + (go.activeSelf ? "" : " (off)") + (seen.Count > 0 ? "  " + string.Join("  ", seen) : ""));
             return true;
         }
@@ -292,9 +294,12 @@ namespace Player
                         break;
                     case Button _: seen.Add("[button" + off + "]"); break;
                     case Text t: if (!string.IsNullOrEmpty(t.text)) seen.Add("\"" + Clip(t.text, full) + "\""); break;
+                    case Animation a when a is IEnumerable states:
+                        foreach (var st in states.OfType<AnimationState>()) seen.Add("[animation " + st.name + " speed " + st.speed.ToString(CultureInfo.InvariantCulture) + "]");
+                        break;
                     default:
-                        var page = WebPage(c);
-                        if (page != null) seen.Add("[page \"" + Clip(page, full) + "\"]");
+                        var page = WebPage(c, full);
+                        if (page != null) seen.Add(page);
                         break;
                 }
             }
@@ -302,11 +307,10 @@ namespace Player
         }
 
         /// <summary>The text of the page that a web view shows (the UniWebView stand-in's page text), or null.</summary>
-        static string WebPage(Component c)
+        static string WebPage(Component c, bool all)
         {
-            if (c.GetType().Name != "UniWebView") return null;
-            var p = c.GetType().GetProperty("PageText") ?? c.GetType().GetProperty("Text");
-            return p?.GetValue(c) as string;
+            if (!(c is UniWebView w)) return null;
+            return w.Visible ? "[page \"" + Clip(w.PageText, all) + "\"]" : all ? "[web view hidden]" : null;
         }
 
         static string Clip(string s, bool full)

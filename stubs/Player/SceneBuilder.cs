@@ -8,6 +8,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
+using Object = UnityEngine.Object;
 
 namespace Player
 {
@@ -78,7 +79,7 @@ namespace Player
         void Run()
         {
             // 1. every object inactive, parented, with its components (no Awake yet)
-            foreach (var o in scene) { var go = new GameObject(o.Name); go.SetActive(false); built[o] = go; }
+            foreach (var o in scene) { var go = new GameObject(o.Name) { layer = UILayer }; go.SetActive(false); built[o] = go; }
             foreach (var o in scene.Where(o => o.Parent != null))
             {
                 var parent = built.FirstOrDefault(p => p.Key.Name == o.Parent).Value;
@@ -211,9 +212,12 @@ namespace Player
             return asset;
         }
 
+        /// <summary>Unity's "UI" layer, which the scene's canvas objects are on (LanguagesManager translates only those).</summary>
+        public const int UILayer = 5;
+
         static GameObject MakeChild(Component owner, string name, bool active)
         {
-            var go = new GameObject(name);
+            var go = new GameObject(name) { layer = UILayer };
             go.transform.SetParent(owner.transform);
             if (!active) go.SetActive(false);
             return go;

@@ -26,7 +26,16 @@ namespace Player
 
         public static readonly Scene Policy = new Scene("Policy")
         {
-            new Obj("PolicyChecker", "PolicyChecker") { ["agree"] = V.Disabled },
+            new Obj("PolicyChecker", "PolicyChecker") { ["agree"] = V.Disabled, ["optionsPanel"] = V.Shown },
+            // the policy's text (LanguagesManager.Start fills PrivacyPolicyGrid in the "Policy" and "main" scenes)
+            new Obj("LanguagesManager", "LanguagesManager")
+            {
+                ["languagesExcel"] = V.Data("languagesExcel"),
+                ["PrivacyExcel"] = V.Data("PrivacyExcel"),
+                ["EULAExcel"] = V.Data("EULAExcel"),
+                ["PrivacyPolicyGrid"] = V.Shown,
+                ["EULAGrid"] = V.Shown,
+            },
         };
 
         public static readonly Scene Login = new Scene("Login")
