@@ -146,8 +146,7 @@ namespace Player
 
         void TypeText(string name, string text)
         {
-            var go = Find(name);
-            if (go == null || go.GetComponents<InputField>().Length == 0 && go.GetComponents<Text>().Length == 0) go = go ?? Widget(name, typeof(InputField));
+            var go = Find(name) ?? Widget(name, typeof(InputField));
             var field = go.GetComponents<InputField>().FirstOrDefault();
             if (field != null)
             {
@@ -256,6 +255,7 @@ namespace Player
 
         void Show(GameObject from, bool all)
         {
+            if (from != null && !all && !from.activeInHierarchy) { Emit(Objects.Path(from) + " is not shown (show -a shows it)"); return; }
             var roots = from != null ? new List<GameObject> { from } : Objects.All().Where(g => g.transform.parent == null).ToList();
             var lines = new List<string>();
             foreach (var r in roots) ShowTree(r, 0, all, from != null, lines);
