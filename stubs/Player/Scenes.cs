@@ -30,9 +30,9 @@ namespace Player
             // the policy's text (LanguagesManager.Start fills PrivacyPolicyGrid in the "Policy" and "main" scenes)
             new Obj("LanguagesManager", "LanguagesManager")
             {
-                ["languagesExcel"] = V.Data("languagesExcel"),
-                ["PrivacyExcel"] = V.Data("PrivacyExcel"),
-                ["EULAExcel"] = V.Data("EULAExcel"),
+                ["languagesExcel"] = V.Data("Languages"),
+                ["PrivacyExcel"] = V.Data("PrivacyPolicy"),
+                ["EULAExcel"] = V.Data("EULA"),
                 ["PrivacyPolicyGrid"] = V.Shown,
                 ["EULAGrid"] = V.Shown,
             },
@@ -73,9 +73,9 @@ namespace Player
                 ["ManualsDownloader.Key"] = ApiKey,
                 ["ManualsDownloader.ErrorMSG"] = V.Ref("MachinesManagerModule.ErrorMSG"),
                 ["ManualsDownloader.loadingPage"] = V.Ref("MachinesManagerModule.loadingPage"),
-                ["LanguagesManager.languagesExcel"] = V.Data("languagesExcel"),
-                ["LanguagesManager.PrivacyExcel"] = V.Data("PrivacyExcel"),
-                ["LanguagesManager.EULAExcel"] = V.Data("EULAExcel"),
+                ["LanguagesManager.languagesExcel"] = V.Data("Languages"),
+                ["LanguagesManager.PrivacyExcel"] = V.Data("PrivacyPolicy"),
+                ["LanguagesManager.EULAExcel"] = V.Data("EULA"),
                 ["LanguagesManager.Calculator"] = V.Ref("Calculator"),
                 ["EditModel.PartsSearchCamera"] = V.Ref("PartsSearchCamera"),
                 ["EditModel.TroubleshootingCamera"] = V.Ref("TroubleshootingCamera"),
