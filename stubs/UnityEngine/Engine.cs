@@ -114,7 +114,7 @@ namespace UnityEngine
 
         internal static Transform MakeChild(Transform parent, string name)
         {
-            var go = new GameObject(name, parent.gameObject.lazyChild) { lazyChild = true };
+            var go = new GameObject(name, parent.gameObject.lazyChild) { lazyChild = true, layer = parent.gameObject.layer };
             go.transform.SetParent(parent);
             return go.transform;
         }
@@ -234,7 +234,7 @@ namespace UnityEngine
                     var value = f.GetValue(copy);
                     if (value is Object o) { if (map.TryGetValue(o, out var mapped)) f.SetValue(copy, mapped); }
                     else if (value is Events.UnityEventBase ev) f.SetValue(copy, ev.Fresh());
-                    else if (value is IList list && value.GetType().IsGenericType && typeof(Object).IsAssignableFrom(value.GetType().GetGenericArguments()[0]))
+                    else if (value is IList list && value.GetType().IsGenericType)
                     {
                         var fresh = (IList)Activator.CreateInstance(value.GetType());
                         foreach (var item in list) fresh.Add(item is Object io && map.TryGetValue(io, out var m) ? m : item);
