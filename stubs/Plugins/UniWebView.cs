@@ -42,11 +42,11 @@ public class UniWebView : MonoBehaviour
     {
         Url = requested;
         Interlocked.Increment(ref Engine.RequestsInFlight);
-        client.GetAsync(requested).ContinueWith(t =>
+        client.GetAsync(requested).ContinueWith(t => Engine.Post(() =>
         {
             Interlocked.Decrement(ref Engine.RequestsInFlight);
-            Engine.Post(() => Loaded(requested, t.IsFaulted ? null : t.Result));
-        });
+            Loaded(requested, t.IsFaulted ? null : t.Result);
+        }));
     }
 
     void Loaded(string requested, HttpResponseMessage response)

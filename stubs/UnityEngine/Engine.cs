@@ -67,15 +67,17 @@ namespace UnityEngine
             Input.EndFrame();
         }
 
-        /// <summary>Runs frames until the condition holds or the game time has passed (for hosts and tests).</summary>
+        /// <summary>Runs frames until the condition holds or that much game time has passed, not counting the frames
+        /// that wait for a web request (for hosts and tests; a minute of wall time at most).</summary>
         public static bool RunUntil(Func<bool> condition, float seconds = 30f)
         {
-            float end = Time.time + seconds;
-            while (Time.time < end && !QuitRequested)
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            while (seconds > 0 && !QuitRequested && clock.Elapsed.TotalSeconds < 60)
             {
                 if (condition()) return true;
+                bool waiting = RequestsInFlight > 0;
                 Frame();
-                if (RequestsInFlight > 0) Thread.Sleep(1);
+                if (waiting) Thread.Sleep(1); else seconds -= FrameStep;
             }
             return condition();
         }

@@ -16,10 +16,23 @@ static class TestHost
         return dir;
     }
 
-    public static PlayerHost Start(string dataDir = null, Action<PlayerOptions> set = null)
+    public static PlayerHost Start(string dataDir = null, Action<PlayerOptions> set = null, string scene = "Policy")
     {
-        var options = new PlayerOptions { DataDir = dataDir ?? NewDataDir() };
+        var options = new PlayerOptions { DataDir = dataDir ?? NewDataDir(), FirstScene = scene };
         set?.Invoke(options);
         return PlayerHost.Start(options);
+    }
+
+    /// <summary>A player that starts at the Login scene (the policy accepted), run until the main scene or the time is up.</summary>
+    public static PlayerHost AtLogin(string dataDir = null, Action<PlayerOptions> set = null)
+    {
+        var host = Start(dataDir, set, "Login");
+        UntilScene("main");
+        return host;
+    }
+
+    public static bool UntilScene(string scene, float seconds = 20)
+    {
+        return UnityEngine.Engine.RunUntil(() => UnityEngine.Engine.ActiveScene == scene, seconds);
     }
 }
