@@ -1,5 +1,5 @@
 // Stand-in for the GoogleAnalyticsV3 plug-in (an analytics service: not rebuilt): sessions, screens and events are
-// recorded in Hits and reported.
+// reported.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -15,11 +15,8 @@ public class EventHitBuilder
 
 public class GoogleAnalyticsV3 : MonoBehaviour
 {
-    public static readonly List<string> Hits = new List<string>();
-
     void Record(string hit)
     {
-        Hits.Add(hit);
         Engine.Report("analytics: " + hit);
     }
 
