@@ -20,5 +20,10 @@ public class LoadingPage : MonoBehaviour
         washer1.transform.Rotate(0, 0, -Time.deltaTime * 300);
         washer2.transform.Rotate(0, 0, Time.deltaTime * 300);
         washer3.transform.Rotate(0, 0, -Time.deltaTime * 300);
+        if (!playTheScene)
+        {
+            playTheScene = true;
+            SceneManager.LoadSceneAsync(sceneToLoad);
+        }
     }
 }

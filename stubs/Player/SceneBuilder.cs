@@ -31,6 +31,8 @@ namespace Player
         /// <summary>Name of another object of the list that holds this one; null = a root object.</summary>
         public string Parent;
         public bool Active = true;
+        /// <summary>A page: what the code reaches under it (GetChild, Find) is its active content, not inactive templates.</summary>
+        public bool Content;
         /// <summary>Inspector values by "Component.field" (or "field" for the first component that has it).</summary>
         public readonly Dictionary<string, object> Values = new Dictionary<string, object>();
         public Obj(string name, params string[] components) { Name = name; Components = components; }
@@ -79,7 +81,13 @@ namespace Player
         void Run()
         {
             // 1. every object inactive, parented, with its components (no Awake yet)
-            foreach (var o in scene) { var go = new GameObject(o.Name) { layer = UILayer }; go.SetActive(false); built[o] = go; }
+            foreach (var o in scene)
+            {
+                var go = new GameObject(o.Name) { layer = UILayer };
+                go.SetActive(false);
+                if (o.Content) Engine.HoldsContent(go);
+                built[o] = go;
+            }
             foreach (var o in scene.Where(o => o.Parent != null))
             {
                 var parent = built.FirstOrDefault(p => p.Key.Name == o.Parent).Value;
@@ -174,7 +182,8 @@ namespace Player
             var t = f.FieldType;
             string name = owner.GetType().Name + "." + f.Name;
             // an object of the list named <Component>.<field> (a prefab or panel that the list describes)
-            var declared = scene.FirstOrDefault(o => o.Name == name && (o.Parent == null || built[o].transform.parent == owner.transform));
+            var declared = scene.FirstOrDefault(o => o.Name == name && (o.Parent == null || built[o].transform.parent == owner.transform
+                || scene.Count(other => other.Name == name) == 1));
             if (declared != null)
             {
                 var go = built[declared];

@@ -2,7 +2,8 @@
 // Blobs: data/blobs/<BlobType>/index.json lists that type's blobs; each entry's "File" (default: FileName) is a file
 // in the same folder. Optional SNP, SNBegin, SNEnd, SNPType in an entry tie it to a serial number range.
 // A "Bundle" blob is the folder data/bundles/<FileName without extension>/, zipped when asked for with the FileName as
-// the archive's comment (the engine stand-in's AssetBundle: entries are the assets, the comment is the bundle's name).
+// the archive's comment (the engine stand-in's AssetBundle: entries are the assets, the comment is the bundle's name);
+// {today-N} in its .xml sheets is the date N days before today.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -11,6 +12,7 @@ using System.Linq;
 using System.Text;
 using System.Text.Json;
 using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
 
 namespace StandIn
 {
@@ -81,7 +83,14 @@ namespace StandIn
             {
                 zip.Comment = name;
                 foreach (string file in Directory.GetFiles(dir, "*", SearchOption.AllDirectories).OrderBy(f => f, StringComparer.Ordinal))
-                    zip.CreateEntryFromFile(file, Path.GetRelativePath(dir, file).Replace('\\', '/'));
+                {
+                    string entry = Path.GetRelativePath(dir, file).Replace('\\', '/');
+                    if (!file.EndsWith(".xml")) { zip.CreateEntryFromFile(file, entry); continue; }
+                    // a date written {today-N} in a sheet is N days before the day it is served (the catalogue's "just added")
+                    string text = Regex.Replace(File.ReadAllText(file), @"\{today-(\d+)\}",
+                        m => DateTime.Today.AddDays(-int.Parse(m.Groups[1].Value)).ToString("yyyy-MM-dd"));
+                    using (StreamWriter writer = new StreamWriter(zip.CreateEntry(entry).Open())) writer.Write(text);
+                }
             }
             return stream.ToArray();
         }

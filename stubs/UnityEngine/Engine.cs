@@ -114,6 +114,9 @@ namespace UnityEngine
             return !t.IsAbstract && !t.IsInterface && typeof(Component).IsAssignableFrom(t) && t.Assembly.GetName().Name != "Program";
         }
 
+        /// <summary>The parts made on the spot under this object are active (a page's content, not a list's templates).</summary>
+        public static void HoldsContent(GameObject go) { go.lazyChild = true; }
+
         internal static Transform MakeChild(Transform parent, string name)
         {
             var go = new GameObject(name, parent.gameObject.lazyChild) { lazyChild = true, layer = parent.gameObject.layer };

@@ -40,7 +40,7 @@ public class UserPreferences : MonoBehaviour
                 Destroy(this.transform.GetChild(0).GetChild(0).Find("Groups").GetChild(0).GetChild(0).GetChild(i).gameObject);
             }
             // Creat New Groups 
-            for (int i = 1; i < MachinesManagerModule.settings.Groups.Count; i++)
+            for (int i = 0; i < MachinesManagerModule.settings.Groups.Count; i++)
             {
                 GameObject group = Instantiate(this.transform.GetChild(0).GetChild(0).Find("Groups").GetChild(0).GetChild(0).GetChild(0).gameObject) as GameObject;
 
