@@ -40,6 +40,7 @@ public class TelepathyLabManager : MonoBehaviour
     public static String[] Searchwords = new string[] { };
     public string username;
     public string pass;
+    public static string DSNDomain = "https://search.dev.example";
 
     public void Search()
     {
@@ -75,7 +76,7 @@ public class TelepathyLabManager : MonoBehaviour
     {
 
         Dictionary<string, string> headers = new Dictionary<string, string>();
-        string url = "https://search.dev.example/search?q=" + keyword;
+        string url = DSNDomain + "/search?q=" + keyword;
         var usernamepassword = username + ":" + pass;
         string authorizationHeaderValue = System.Convert.ToBase64String(System.Text.Encoding.ASCII.GetBytes(usernamepassword));
         headers["Authorization"] = "Basic " + authorizationHeaderValue;
@@ -469,7 +470,7 @@ public class TelepathyLabManager : MonoBehaviour
     public void GoBack()
     {
         CleanSubCategories();
-        if (selectedCategories.Count > 0)
+        if (selectedCategories.Count > 1)
         {
             selectedCategories.RemoveAt(selectedCategories.Count - 1);
             ShowSubCategories(selectedCategories[selectedCategories.Count - 1], false);

@@ -90,6 +90,7 @@ namespace Player
             APIDomains.SISFilesDomain = ServerUrl;
             APIDomains.SISAPIsDomain = ServerUrl;
             APIDomains.DevcatcomDomain = ServerUrl;
+            TelepathyLabManager.DSNDomain = ServerUrl;
         }
 
         void BuildScene(string name)
