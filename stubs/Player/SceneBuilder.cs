@@ -31,6 +31,8 @@ namespace Player
         /// <summary>Name of another object of the list that holds this one; null = a root object.</summary>
         public string Parent;
         public bool Active = true;
+        /// <summary>The text of the object's Text (a label that the scene shows).</summary>
+        public string Label;
         /// <summary>Inspector values by "Component.field" (or "field" for the first component that has it).</summary>
         public readonly Dictionary<string, object> Values = new Dictionary<string, object>();
         public Obj(string name, params string[] components) { Name = name; Components = components; }
@@ -93,6 +95,7 @@ namespace Player
                     var c = built[o].AddComponent(t);
                     if (Types.IsProject(t)) held.Add(c);
                 }
+            foreach (var o in scene.Where(o => o.Label != null)) built[o].GetComponent<UnityEngine.UI.Text>().text = o.Label;
             // 2. inspector values, then the rest of the fields
             foreach (var o in scene)
             {

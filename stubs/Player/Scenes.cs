@@ -15,6 +15,7 @@
 // holds statics only; RefreshTokeCookiesnModule is empty; RandIModule/RandIElement, Rotate, Drag, dontDestroyTest
 // belong to no screen of these scenes; Rotation sits on a model's parent (the 3D models' issue places it).
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Player
 {
@@ -154,11 +155,29 @@ namespace Player
                 ["AirBrake"] = V.Data("AirBrake"),
                 ["AirConditioning"] = V.Data("AirConditioning"),
                 ["BulkHeadNuts"] = V.Data("BulkHeadNuts"),
+                ["metric"] = V.Ref("Metric"),
+                ["english"] = V.Ref("English"),
             },
+            // the calculator's unit toggles (children 0 and 1 of its toggle group) and its category rows
+            new Obj("TorqueParser.toggleGroup") { Parent = "Calculator" },
+            new Obj("Metric", "Toggle") { Parent = "TorqueParser.toggleGroup" },
+            new Obj("English", "Toggle") { Parent = "TorqueParser.toggleGroup" },
+            TorqueRows("Nuts and Bolts", "Machine Screws", "Button Head and Set Screws", "G.E.T Fasteners", "37 Degree Flare Fittings",
+                "45 Flare Degree Fittings", "O-Ring Face Seal Fittings", "Straight Threaded Drain Plug", "Tapered Pipe Thread Fittings",
+                "Air Brake Fittings", "Air Conditioning Fittings", "Bulkhead Nuts"),
             new Obj("ConvertToDateTimeFormat", "InputField", "ConvertToDateTimeFormat"),
             new Obj("CartManager", "CartManager"),
             new Obj("ContactUs", "ContactUs"),
-            new Obj("TelepathyLabManager", "TelepathyLabManager") { ["username"] = "dsn-user", ["pass"] = "dsn-pass" },
+            new Obj("TelepathyLabManager", "TelepathyLabManager")
+            {
+                ["username"] = "dsn-user",
+                ["pass"] = "dsn-pass",
+                ["TicketsList"] = V.Shown,
+                ["SubCategoriesListObj"] = V.Shown,
+            },
+            // the category list: child 0 is its heading, the rows follow
+            new Obj("TelepathyLabManager.CategoriesListObj") { Parent = "TelepathyLabManager" },
+            new Obj("DSN categories", "Text") { Parent = "TelepathyLabManager.CategoriesListObj", Label = "Categories" },
             new Obj("PVZPlayer", "PVZPlayer") { ["Zipper"] = V.Ref("Zipper") },
             new Obj("Zipper", "Zipper"),
             new Obj("RemoteTroubleshoot", "RemoteTroubleshoot") { ["document"] = V.Data("document") },
@@ -179,5 +198,13 @@ namespace Player
         };
 
         public static readonly List<Scene> All = new List<Scene> { Policy, Login, Main, Loading };
+
+        /// <summary>Rows of the torque calculator, beside its Controller: each holds the label Text that its button hands to CheckTheInputs.</summary>
+        static Obj[] TorqueRows(params string[] labels)
+        {
+            return labels.SelectMany(l => new[] { new Obj("Torque row " + l) { Parent = "Calculator" }, new Obj(l, "Text") { Parent = "Torque row " + l, Label = l } }).ToArray();
+        }
+
+        public static void Add(this Scene scene, Obj[] objects) { foreach (var o in objects) scene.Add(o); }
     }
 }

@@ -90,10 +90,16 @@ namespace UnityEngine.UI
             {
                 if (value == current || options.Count == 0) return;
                 current = Mathf.Clamp(value, 0, options.Count - 1);
+                RefreshShownValue();
                 onValueChanged.Invoke(current);
             }
         }
-        public void AddOptions(List<string> texts) { options.AddRange(texts.Select(t => new OptionData(t))); }
+        public void AddOptions(List<string> texts) { options.AddRange(texts.Select(t => new OptionData(t))); RefreshShownValue(); }
+        /// <summary>The caption shows the chosen option: the Text of child 0 ("Label" in Unity's default dropdown), if there is one.</summary>
+        public void RefreshShownValue()
+        {
+            if (transform.childCount > 0) transform.GetChild(0).GetComponent<Text>().text = options.Count > 0 ? options[Mathf.Clamp(current, 0, options.Count - 1)].text : "";
+        }
         public void Show() { }
         internal override Object CloneShallow()
         {
