@@ -11,6 +11,7 @@ using System.Linq;
 using System.Text;
 using System.Text.Json;
 using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
 
 namespace StandIn
 {
@@ -38,6 +39,13 @@ namespace StandIn
         {
             Map("POST", "/MachineDiagnosticServices/BlobSchematics/SearchMasterBlob", SearchMasterBlob, bearer: true);
             Map("GET", "/MachineDiagnosticServices/BlobSchematics/DownloadBlobData", DownloadBlobData, bearer: true);
+            Map("GET", "/MachineDiagnosticServices/SNPrefix/SNPDetails", SnpDetails, bearer: true);
+            Map("GET", "/DraveLin/codes/AllCodes", AllCodes, bearer: true);
+            Map("GET", "/DraveLin/symptoms/Allsymptoms", AllSymptoms, bearer: true);
+            Map("GET", "/DraveLin/Procedures/FetchProcedureDetails", call => Procedure(call, call.Query["codeId"], "ProcedureDetails"), bearer: true);
+            Map("GET", "/DraveLin/Symptoms/FetchSymptomsDetails", call => Procedure(call, call.Query["SymptomID"], "SymptomDetails"), bearer: true);
+            Map("GET", "/DraveLin/Paragraph/FetchParagraph", Paragraph, bearer: true);
+            Map("GET", "/DraveLin/tables/viewTable", ViewTable, bearer: true);
         }
 
         // POST SearchMasterBlob (Bearer), JSON {"blobType":..} or {"blobType":.., "SNP":.., "SNBegin":.., "SNEnd":.., "SNPType":..}
@@ -128,6 +136,168 @@ namespace StandIn
             if (long.TryParse(haveBegin, out long hb) && long.TryParse(askEnd, out long ae) && hb > ae) return false;
             if (long.TryParse(askBegin, out long ab) && long.TryParse(haveEnd, out long he) && ab > he) return false;
             return true;
+        }
+    }
+
+    // Troubleshooting (DraveLin) and serial number ranges: data/cds/<PREFIX>.json, {"ranges": [SNPDetails rows],
+    // "SNBegin", "SNEnd", "modules": [{"mid", "description", "firstIe", "components": [[cid, text]], "failures":
+    // [[fmi, text]], "events": [[id, text]]}], "symptoms": [{"symptomID", "description", "ies": [[ie, title]]}],
+    // "procedures": {"<codeID or symptomID>": {"systemResponse", "steps": [{"DescriptionID", "ValuesGnumbers",
+    // "Results"}], "gnumbers": [[number, type]]}}, "paragraphs": {id: text}, "tables": {id: html}}.
+    // A module's codes are each component with each failure; a code or event without a procedure is not covered
+    // and links its own IE (numbered from firstIe); a symptom with a procedure is covered.
+    public partial class StandInServer
+    {
+        JsonNode CdsData(string prefix)
+        {
+            string file = Path.Combine(DataDir, "cds", (prefix ?? "").ToUpperInvariant() + ".json");
+            return prefix != null && Regex.IsMatch(prefix, "^[A-Za-z0-9]+$") && File.Exists(file) ? JsonNode.Parse(File.ReadAllText(file)) : null;
+        }
+
+        IEnumerable<JsonNode> AllCdsData() =>
+            Directory.GetFiles(Path.Combine(DataDir, "cds"), "*.json").Select(f => JsonNode.Parse(File.ReadAllText(f)));
+
+        static readonly string NoRecords = "{\"message\":\"No records found.\",\"content\":{\"data\":null}}";
+
+        static string Data(object data) => JsonSerializer.Serialize(new { message = "Success", content = new { data } }, JsonOptions);
+
+        // GET SNPDetails?SNP=<prefix> -> {"content":{"data":{"SNPList":[{SNP, SNBegin, SNEnd, SNPType, updatedTime}]}}}
+        void SnpDetails(Call call) =>
+            call.Text(Data(new { SNPList = CdsData(call.Query["SNP"])?["ranges"] ?? new JsonArray() }), "application/json");
+
+        /// <summary>The machine's troubleshooting data when it has codes for the asked serial number range, else null.</summary>
+        JsonNode CdsCodesData(Call call)
+        {
+            JsonNode data = CdsData(call.Query["SNP"]);
+            return data?["modules"] != null && Overlaps((string)data["SNBegin"], (string)data["SNEnd"], call.Query["SNBegin"], call.Query["SNEnd"]) ? data : null;
+        }
+
+        // GET AllCodes?SNP=&SNBegin=&SNEnd= -> {"content":{"data":{"SerialNumberList":[{"modules":[{mid, description, codesList, eventList}]}]}}}
+        void AllCodes(Call call)
+        {
+            JsonNode data = CdsCodesData(call);
+            call.Text(data == null ? NoRecords : Data(new { SerialNumberList = new[] { new { modules = Modules(data) } } }), "application/json");
+        }
+
+        // GET Allsymptoms?SNP=&SNBegin=&SNEnd= -> {"content":{"data":{"SerialNumberList":[{"symptoms":[{symptomID, description, isCovered, SymLinks}]}]}}}
+        void AllSymptoms(Call call)
+        {
+            JsonNode data = CdsCodesData(call);
+            call.Text(data == null ? NoRecords : Data(new { SerialNumberList = new[] { new { symptoms = Symptoms(data) } } }), "application/json");
+        }
+
+        static JsonArray Links(params (string ie, string title)[] links) =>
+            new JsonArray(links.Select(l => (JsonNode)new JsonObject { ["title"] = l.title, ["ieControlNumber"] = l.ie, ["mediaNumber"] = "", ["SISLink"] = "" }).ToArray());
+
+        static JsonArray Modules(JsonNode data)
+        {
+            JsonObject procedures = data["procedures"] as JsonObject ?? new JsonObject();
+            JsonArray modules = new JsonArray();
+            foreach (JsonNode m in data["modules"].AsArray())
+            {
+                string mid = (string)m["mid"];
+                int ie = (int)m["firstIe"];
+                JsonArray codes = new JsonArray(), events = new JsonArray();
+                foreach (JsonNode c in m["components"].AsArray())
+                    foreach (JsonNode f in m["failures"].AsArray())
+                    {
+                        string id = mid + "-" + c[0] + "-" + f[0], text = c[1] + " - " + f[1];
+                        bool covered = procedures.ContainsKey(id);
+                        codes.Add(new JsonObject
+                        {
+                            ["cidDescription"] = (string)c[1], ["fmiDescription"] = (string)f[1], ["component"] = (string)c[0],
+                            ["failure"] = (string)f[0], ["failureType"] = "FMI", ["componentType"] = "CID",
+                            ["isCovered"] = covered ? "true" : "false", ["description"] = text, ["codeID"] = id,
+                            ["SISLinks"] = covered ? Links() : Links(("i0" + ie++, text)),
+                        });
+                    }
+                foreach (JsonNode e in m["events"]?.AsArray() ?? new JsonArray())
+                {
+                    string id = mid + "-" + e[0];
+                    bool covered = procedures.ContainsKey(id);
+                    events.Add(new JsonObject
+                    {
+                        ["eventid"] = (string)e[0], ["failure"] = (string)e[0], ["failureType"] = "Event", ["eventType"] = "E",
+                        ["isCovered"] = covered ? "true" : "false", ["Description"] = (string)e[1], ["codeID"] = id,
+                        ["SISLinks"] = covered ? Links() : Links(("i0" + ie++, (string)e[1])),
+                    });
+                }
+                modules.Add(new JsonObject { ["mid"] = mid, ["description"] = (string)m["description"], ["codesList"] = codes, ["eventList"] = events });
+            }
+            return modules;
+        }
+
+        static JsonArray Symptoms(JsonNode data)
+        {
+            JsonObject procedures = data["procedures"] as JsonObject ?? new JsonObject();
+            return new JsonArray((data["symptoms"]?.AsArray() ?? new JsonArray()).Select(s => (JsonNode)new JsonObject
+            {
+                ["symptomID"] = (string)s["symptomID"], ["description"] = (string)s["description"],
+                ["isCovered"] = procedures.ContainsKey((string)s["symptomID"]) ? "true" : "false",
+                ["SymLinks"] = new JsonArray(new JsonObject { ["SISLinks"] = Links((s["ies"]?.AsArray() ?? new JsonArray()).Select(l => ((string)l[0], (string)l[1])).ToArray()) }),
+            }).ToArray());
+        }
+
+        /// <summary>The IEs that a machine's troubleshooting links (CDS codes, events, symptoms, procedure steps; the
+        /// IE column of its bundle's sheets) with their titles.</summary>
+        IEnumerable<KeyValuePair<string, string>> TroubleshootingIes(string prefix)
+        {
+            JsonNode data = CdsData(prefix);
+            if (data?["modules"] != null)
+                foreach (JsonNode link in Modules(data).SelectMany(m => m["codesList"].AsArray().Concat(m["eventList"].AsArray()))
+                    .Concat(Symptoms(data).Select(s => s["SymLinks"][0])).SelectMany(c => c["SISLinks"].AsArray()))
+                    yield return new KeyValuePair<string, string>((string)link["ieControlNumber"], (string)link["title"]);
+            foreach (JsonNode p in (data?["procedures"] as JsonObject)?.Select(p => p.Value) ?? Enumerable.Empty<JsonNode>())
+                foreach (JsonNode v in p["steps"].AsArray().SelectMany(s => s["ValuesGnumbers"].AsArray()).Where(v => ((string)v).StartsWith("i0")))
+                    yield return new KeyValuePair<string, string>((string)v, "Troubleshooting Step");
+            string index = Path.Combine(DataDir, "bundles", "machines3_win", "index.xml");
+            Match row = Regex.Match(File.ReadAllText(index), ">" + prefix + "<.*?>([^<>]+)\\.unity3d<");
+            string bundle = Path.Combine(DataDir, "bundles", row.Groups[1].Value);
+            if (row.Success && Directory.Exists(bundle))
+                foreach (string sheet in Directory.GetFiles(bundle, "*.xml"))
+                    foreach (Match ie in Regex.Matches(File.ReadAllText(sheet), ">(i0\\d+)<"))
+                        yield return new KeyValuePair<string, string>(ie.Groups[1].Value, "Troubleshooting Procedure");
+        }
+
+        // GET FetchProcedureDetails?codeId= / FetchSymptomsDetails?SymptomID= -> {"content":{"data":{"<kind>":{codeID
+        // or symptomID, systemResponse, stepsList, gnumberList}}}}; the two lists are JSON text with '' for quotes.
+        void Procedure(Call call, string id, string kind)
+        {
+            JsonNode p = AllCdsData().Select(d => d["procedures"]?[id ?? ""]).FirstOrDefault(x => x != null);
+            if (p == null) { call.Text(NoRecords, "application/json"); return; }
+            JsonArray steps = p["steps"].AsArray();
+            var list = steps.Select((s, i) => new
+            {
+                DescriptionID = (string)s["DescriptionID"], Parts = new string[0], Tools = new string[0],
+                ValuesGnumbers = s["ValuesGnumbers"].AsArray().Select(v => (string)v),
+                Results = s["Results"].AsArray().Select((r, j) => new { Result = (string)r, StepNumber = j == 0 && i + 1 < steps.Count ? (i + 2).ToString() : "end" }),
+            });
+            var gnumbers = new { List = (p["gnumbers"]?.AsArray() ?? new JsonArray()).Select(g => new { Number = (string)g[0], Type = (string)g[1] }) };
+            var details = new Dictionary<string, object>
+            {
+                [kind == "SymptomDetails" ? "symptomID" : "codeID"] = id, ["modifier"] = "", ["systemResponse"] = (string)p["systemResponse"],
+                ["stepsList"] = JsonSerializer.Serialize(new { StepsList = list }).Replace("\"", "''"),
+                ["gnumberList"] = JsonSerializer.Serialize(gnumbers).Replace("\"", "''"),
+            };
+            call.Text(Data(new Dictionary<string, object> { [kind] = details }), "application/json");
+        }
+
+        // GET FetchParagraph?paragraphId= -> {"content":{"data":{paragraphId, paragraphDescription}}}
+        void Paragraph(Call call)
+        {
+            string id = call.Query["paragraphId"] ?? "";
+            string text = AllCdsData().Select(d => (string)d["paragraphs"]?[id]).FirstOrDefault(t => t != null);
+            if (text == null) call.Error(404, "not_found", "no paragraph " + id);
+            else call.Text(Data(new { paragraphId = id, paragraphDescription = text }), "application/json");
+        }
+
+        // GET viewTable?tableid= -> {"content":{"data":{"HTML": URL-escaped table}}}
+        void ViewTable(Call call)
+        {
+            string id = call.Query["tableid"] ?? "";
+            string html = AllCdsData().Select(d => (string)d["tables"]?[id]).FirstOrDefault(t => t != null);
+            if (html == null) call.Error(404, "not_found", "no table " + id);
+            else call.Text(Data(new { HTML = Uri.EscapeDataString(html) }), "application/json");
         }
     }
 }

@@ -1,6 +1,13 @@
 // Replacement of the app's SIS files service (APIDomains.SISFilesDomain): /sisfiles/... paths.
 // The app sends "Cookie: SSOCookie=<Token.cookies>", but no server ever gives it a cookie (Token.cookies stays ""),
 // so the cookie is not checked: the app's CheckCookies only asks whether the warning gif loads.
+// Pictures: /sisfiles/<g[0..2]>/<g[3..5]>/<g>.gif for the G-numbers that the data names (IE pictures of data/sis/,
+// G-numbers of data/cds/ procedures): a blank GIF. Schematics: /sisfiles/schematics/<name>.pdf from data/sis/<name>.pdf.
+using System.IO;
+using System.Linq;
+using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
+
 namespace StandIn
 {
     public partial class StandInServer
@@ -8,6 +15,27 @@ namespace StandIn
         void MapSisFiles()
         {
             Map("GET", "/sisfiles/sisweb/images/warn.gif", call => call.Bytes(BlankGif, "image/gif"));
+            Map("GET", "/sisfiles/schematics/*", Schematic);
+            Map("GET", "/sisfiles/*", Picture);
+        }
+
+        void Schematic(Call call)
+        {
+            string name = Path.GetFileName(call.Path);
+            string file = Path.Combine(DataDir, "sis", name);
+            if (name.EndsWith(".pdf") && File.Exists(file)) call.Bytes(File.ReadAllBytes(file), "application/pdf");
+            else call.Error(404, "not_found", "no schematic " + name);
+        }
+
+        void Picture(Call call)
+        {
+            Match m = Regex.Match(call.Path, "^/sisfiles/(\\w{3})/(\\w{3})/(\\w+)\\.gif$", RegexOptions.IgnoreCase);
+            string g = m.Groups[3].Value.ToLowerInvariant();
+            bool known = m.Success && g.StartsWith(m.Groups[1].Value.ToLowerInvariant() + m.Groups[2].Value.ToLowerInvariant())
+                && (Directory.GetFiles(Path.Combine(DataDir, "sis"), "???.json").Any(f => JsonNode.Parse(File.ReadAllText(f))["images"].AsArray().Any(i => (string)i == g))
+                    || AllCdsData().Any(d => Regex.IsMatch(d["procedures"]?.ToJsonString() ?? "", "\"" + g + "\"")));
+            if (known) call.Bytes(BlankGif, "image/gif");
+            else call.Error(404, "not_found", "no picture " + call.Path);
         }
 
         /// <summary>A 1x1 transparent GIF: a blank placeholder.</summary>

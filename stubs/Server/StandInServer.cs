@@ -69,6 +69,7 @@ namespace StandIn
             MapBackEnd();
             MapCds();
             MapSisFiles();
+            MapSis();
             MapServices();
         }
 
@@ -157,7 +158,11 @@ namespace StandIn
             Call call = new Call(ctx);
             try
             {
-                if (!routes.TryGetValue(call.Method + " " + call.Path, out Route route))
+                Route route = null;
+                // a path ending with "/*" takes the paths under it
+                for (string path = call.Path; route == null && path.Length > 0; path = path.Substring(0, path.LastIndexOf('/')))
+                    routes.TryGetValue(call.Method + " " + (path == call.Path ? path : path + "/*"), out route);
+                if (route == null)
                     call.Error(404, "not_found", "no such path: " + call.Method + " " + call.Path);
                 else if (!route.Bearer || Authenticate(call))
                     route.Handler(call);

@@ -1,8 +1,7 @@
 using System.Collections;
 using UnityEngine;
 
-// Downloads the main bundle and a machine's bundle into the AssetBundles table. Written from its callers; the
-// machine bundle comes with the download job.
+// Downloads the main bundle and a machine's bundle into the AssetBundles table. Written from its callers.
 public class AssetBundlesDownloader : MonoBehaviour
 {
     public static bool stop;
@@ -22,8 +21,23 @@ public class AssetBundlesDownloader : MonoBehaviour
         yield return null;
     }
 
+    // The machine's bundle, named in the main bundle's index.xml (Col2 prefix, Col3-Col4 serial range, Col5 bundle).
     public IEnumerator GetMachineBundle()
     {
-        yield break;
+        var index = GetComponent<MachinesManagerModule>().MachinesIndex;
+        for (int i = 1; index != null && i < index.Count && MachineInfo.bundleName == ""; i++)
+        {
+            if (index[i]["Col2"].ToUpper() == MachineInfo.prefix.ToUpper() && long.Parse(index[i]["Col3"]) <= long.Parse(MachineInfo.sn) && long.Parse(MachineInfo.sn) <= long.Parse(index[i]["Col4"]))
+                MachineInfo.bundleName = index[i]["Col5"];
+        }
+        foreach (Blob blob in blobsManager.GetBlobID("Bundle", new Range()))
+        {
+            if (!stop && blob.FileName == MachineInfo.bundleName)
+            {
+                blob.bytes = blobsManager.DownloadBlob(blob.BlobRefId);
+                blobsManager.SaveBlob(blob);
+            }
+        }
+        yield return null;
     }
 }

@@ -463,7 +463,7 @@ public class ManualsDownloader : MonoBehaviour
 
 		queue++;
 		yield return GetIEsGroup(jsonString);
-		if (htmlsCounter < HTMLList.Count - 1)
+		if (htmlsCounter < HTMLList.Count)
 		{
 			IeDownloader ie = new IeDownloader();
 			for (int m = 0; m < 100; m++)
@@ -1178,7 +1178,7 @@ public class ManualsDownloader : MonoBehaviour
 		{
 			string ieContent = "";
 			string self = "";
-			foreach (XmlNode attribute in infoTypeAttribute.ChildNodes)
+			foreach (XmlNode attribute in infoTypeAttribute.ChildNodes.Cast<XmlNode>().ToList())
 			{
 				if (attribute.Name == "ieContent")
 				{
