@@ -66,6 +66,7 @@ namespace Player
                 ["MachinesManagerModule.MachinePage"] = V.Ref("MachinePage"),
                 ["MachinesManagerModule.MachineDownloadPage"] = V.Ref("MachineDownloadPage"),
                 ["MachinesManagerModule.MachinesTypesGrid"] = V.Shown,
+                ["MachinesManagerModule.DownloadMachinesLists"] = V.Shown,
                 ["MachinesUIModule.ModelManager"] = V.Ref("ModelManager"),
                 ["MachinesUIModule.TroubleshootingManager"] = V.Ref("TroubleshootingManager"),
                 ["MachinesUIModule.TroubleshootingCamera"] = V.Ref("TroubleshootingCamera"),
@@ -74,8 +75,10 @@ namespace Player
                 ["MachinesUIModule.DownloadMachinesLists"] = V.Ref("MachinesManagerModule.DownloadMachinesLists"),
                 ["MachinesUIModule.JustAddedLists"] = V.Ref("MachinesManagerModule.JustAddedLists"),
                 ["MachinesUIModule.LoadingProductPage"] = V.Ref("MachinesManagerModule.LoadingProductPage"),
+                ["MachinesUIModule.SchematicsPanel"] = V.Ref("SchematicsPanel"),
+                ["MachinesUIModule.WireTracingPanel"] = V.Ref("WireTracingPanel"),
                 ["ManualsDownloader.Key"] = ApiKey,
-                ["ManualsDownloader.ErrorMSG"] = V.Ref("MachinesManagerModule.ErrorMSG"),
+                ["ManualsDownloader.ErrorMSG"] = V.Shown, // its own message ("Your data is updated"): SaveData clears the download page's
                 ["ManualsDownloader.loadingPage"] = V.Ref("MachinesManagerModule.loadingPage"),
                 ["LanguagesManager.languagesExcel"] = V.Data("Languages"),
                 ["LanguagesManager.PrivacyExcel"] = V.Data("PrivacyPolicy"),
@@ -103,6 +106,11 @@ namespace Player
             new Obj("DownloadPanel") { Active = false },
             new Obj("DownloadScroll") { Parent = "DownloadPanel" },
             new Obj("MachineDownloadPage") { Parent = "DownloadScroll", Active = false },
+            // the machine page's lists of schematic PDFs and wire-tracing files: rows are copied from the list's first child
+            new Obj("SchematicsPanel") { Active = false },
+            new Obj("Content") { Parent = "SchematicsPanel" },
+            new Obj("WireTracingPanel") { Active = false },
+            new Obj("Content") { Parent = "WireTracingPanel" },
             new Obj("ModelManager", "ModelsManager"),
             new Obj("TroubleshootingCamera", "Camera", "Zoom"),
             new Obj("PartsSearchCamera", "Camera", "Zoom"),
@@ -117,7 +125,12 @@ namespace Player
             new Obj("PartsSearch", "PartsSearch") { Parent = "PartsSearchPanel", ["Manager"] = V.Ref("Manager") },
             new Obj("PartsSearch.partPrefab", "result") { Parent = "PartsSearch", Active = false, ["CartManager"] = V.Ref("CartManager"), ["partSearhManager"] = V.Ref("PartsSearch") },
             new Obj("PartsSearch.subPartPrefab", "result") { Parent = "PartsSearch", Active = false, ["CartManager"] = V.Ref("CartManager"), ["partSearhManager"] = V.Ref("PartsSearch") },
-            new Obj("UserPreferences", "UserPreferences") { ["Manager"] = V.Ref("Manager") },
+            new Obj("UserPreferences", "UserPreferences")
+            {
+                ["Manager"] = V.Ref("Manager"),
+                // the languages in the order of the languages sheet's columns and of settings.Language
+                ["languagesList"] = V.Options("English", "العربية", "Español", "Bahasa Indonesia", "中文", "Français", "Русский", "Português", "日本語", "Italiano", "Deutsch"),
+            },
             new Obj("HTMLViewer", "HTMLViewer") { ["webview"] = V.Shown },
             new Obj("GoogleAnalyticsManager", "GoogleAnalyticsManager"),
             new Obj("EBook2", "EBook2")
