@@ -103,7 +103,7 @@ namespace Player
             new Obj("MachinePanel") { Active = false },
             new Obj("MachineScroll") { Parent = "MachinePanel" },
             new Obj("MachinePage") { Parent = "MachineScroll" },
-            new Obj("DownloadPanel") { Active = false },
+            new Obj("DownloadPanel"),
             new Obj("DownloadScroll") { Parent = "DownloadPanel" },
             new Obj("MachineDownloadPage") { Parent = "DownloadScroll", Active = false },
             // the machine page's lists of schematic PDFs and wire-tracing files: rows are copied from the list's first child

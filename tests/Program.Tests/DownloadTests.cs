@@ -1,0 +1,183 @@
+using System.IO;
+using System.Linq;
+using Player;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class DownloadTests
+{
+    const int D6T = 1, D8T = 2; // the type buttons of the track-type tractors family, in the catalogue's order
+
+    /// <summary>From the main screen: the family, the machine type, the sections (the download page's toggles), the
+    /// serial number, Download; run until the download ends and the machine page has opened, or the time is up.</summary>
+    static void Download(PlayerHost host, int type, params int[] toggles)
+    {
+        host.Run("click \"MachinesManagerModule.FamliesGrid/0(Clone)#1\"");
+        host.Run("click \"MachinesManagerModule.MachinesTypesGrid/0(Clone)#" + type + "\"");
+        foreach (int t in toggles)
+        {
+            host.Run("toggle \"Toggle (" + t + ")\" on");
+            host.Run("call MachinesManagerModule.CheckInfoTypesSelection @\"Toggle (" + t + ")\"");
+        }
+        host.Run("type SN 123");
+        host.Run("call MachinesManagerModule.UpdateSN @SN");
+        host.Run("call MachinesManagerModule.Download");
+        Engine.RunUntil(() => !host.Find("MachinesManagerModule.loadingPage").activeSelf, 60);
+        host.Wait(10); // the machine page opens
+    }
+
+    static bool Downloaded(string sn) => MachinesManagerModule.MachinesCollection.DownloadedMachines.Any(m => m.prefix + m.sn == sn);
+
+    static T Row<T>(System.Linq.Expressions.Expression<System.Func<T, bool>> where) where T : new() =>
+        Login.SQLiteManager.db.Table<T>().Where(where).FirstOrDefault();
+
+    [Fact]
+    public void DownloadWritesTheExcelAndTheCdsMachinesAndOpensTheMachinePage()
+    {
+        using (var host = TestHost.AtLogin())
+        {
+            host.Wait(6);
+            Download(host, D8T, 3, 5);
+            var info = Row<InfoTypes>(x => x.SN == "J8B00123");
+            Assert.Equal("excel", info.Source);
+            Assert.Contains("<FullMedia> <mediaContent><document><mediaTitle>D8T Track-Type Tractor Operation", info.OMM);
+            Assert.Contains("/sisfiles/schematics/UENR8040.pdf", info.Schematics);
+            Assert.Contains("data:image/gif;base64,", Row<IE>(x => x.ieNumber == "i08100001").ieContent); // a manual's IE
+            Assert.Contains("data:image/gif;base64,", Row<IE>(x => x.ieNumber == "i08090006").ieContent); // a bundle sheet's IE
+            Assert.StartsWith("%PDF", System.Text.Encoding.ASCII.GetString(Login.SQLiteManager.db.Table<PDFS>().First().PdfContent));
+            Assert.NotNull(Row<Blob>(x => x.BlobType == "Wire Tracing" && x.SNprefix == "J8B"));
+            Assert.NotNull(Row<Range>(x => x.SN == "J8B00123" && x.SNType == "schematic"));
+            Assert.NotNull(Row<AssetBundles>(x => x.name == "d8t_win.unity3d"));
+            Assert.True(Downloaded("J8B00123"));
+            Assert.True(host.Find("MachinePanel").activeSelf);
+
+            Download(host, D6T);
+            info = Row<InfoTypes>(x => x.SN == "GZB00123");
+            Assert.Equal("CDS", info.Source);
+            Assert.Contains("\"codeID\":\"36-110-3\"", info.CodesList);
+            Assert.Contains("\"symptomID\":\"S101\"", info.SymptomsList);
+            Assert.True(Login.SQLiteManager.db.Table<IE>().Count() >= 101 + 15);
+            Assert.NotNull(Row<IE>(x => x.ieNumber == "i07600004")); // the 101st IE: the second batch holds it alone
+            Assert.Equal("Disconnect the sensor. Measure the voltage at the harness connector.", Row<Steps>(x => x.ID == "1001").step);
+            Assert.NotNull(Row<Results>(x => x.ID == "5002"));
+            Assert.Contains("<table", Row<Tables>(x => x.ID == "7001").table);
+            Assert.NotNull(Row<Images>(x => x.ImgNum == "g06100003"));
+            Assert.NotNull(Row<CodeProcedures>(x => x.ID == "36-110-3"));
+            Assert.NotNull(Row<SymptomsProcedures>(x => x.ID == "S102"));
+            Assert.NotNull(Row<AssetBundles>(x => x.name == "d6t_win.unity3d"));
+            Assert.True(Downloaded("GZB00123"));
+            Assert.Null(Debug.LastException);
+        }
+    }
+
+    [Fact]
+    public void StoppingPartWayLeavesNoMachineAndAServerErrorShowsItsNumber()
+    {
+        using (var host = TestHost.AtLogin())
+        {
+            host.Wait(6);
+            var downloader = host.Get<ManualsDownloader>();
+            host.Run("click \"MachinesManagerModule.FamliesGrid/0(Clone)#1\"");
+            host.Run("click \"MachinesManagerModule.MachinesTypesGrid/0(Clone)#" + D6T + "\"");
+            host.Run("type SN 123");
+            host.Run("call MachinesManagerModule.UpdateSN @SN");
+            host.Run("call MachinesManagerModule.Download");
+            Assert.True(Engine.RunUntil(() => downloader.HTMLList.Count > 0, 30));
+            host.Run("call MachinesManagerModule.StopDownloading");
+            host.Wait(10);
+            Assert.False(host.Find("MachinesManagerModule.loadingPage").activeSelf);
+            Assert.False(Downloaded("GZB00123"));
+
+            host.Run("call MachinesManagerModule.Download");
+            Assert.True(Engine.RunUntil(() => downloader.HTMLList.Count > 0, 30));
+            Token.UserToken = "expired"; // the server refuses what follows: the IEs' batch
+            var popUp = host.Find("ManualsDownloader.PopUpErrorMsg");
+            Assert.True(Engine.RunUntil(() => popUp.activeSelf, 30));
+            Assert.Equal("Downloading Failure Occurred 104", popUp.transform.GetChild(0).GetChild(0).GetComponent<Text>().text);
+            host.Wait(5);
+            Assert.False(Downloaded("GZB00123"));
+        }
+    }
+
+    [Fact]
+    public void UpdateDownloadsTheMachinePageSectionsAgain()
+    {
+        using (var host = TestHost.AtLogin())
+        {
+            host.Wait(6);
+            Download(host, D8T, 3);
+            Login.SQLiteManager.db.Delete(Row<IE>(x => x.ieNumber == "i08100001"));
+            host.Run("call MachinesManagerModule.UpdateMachine");
+            var message = host.Find("ManualsDownloader.ErrorMSG").GetComponent<Text>();
+            Assert.True(Engine.RunUntil(() => message.text == "Your data is updated", 60));
+            Assert.NotNull(Row<IE>(x => x.ieNumber == "i08100001"));
+            Assert.Contains("<mediaTitle>D8T Track-Type Tractor Operation", Row<InfoTypes>(x => x.SN == "J8B00123").OMM);
+        }
+    }
+
+    [Fact]
+    public void ManualsListMediaSectionsAndIEsAndWorkOfflineInArabic()
+    {
+        string data;
+        using (var host = TestHost.AtLogin())
+        {
+            data = host.DataDir;
+            host.Wait(6);
+            Download(host, D6T, 3);
+            host.Run("call EBook2.ChooseTheSection OMM");
+            var rows = host.Find("EBook2.grids[0]/Content").transform;
+            string Rows() => string.Join("|", Enumerable.Range(1, rows.childCount - 1).Select(i => rows.GetChild(i)).Where(r => r.gameObject.activeSelf).Select(r => r.GetChild(0).GetComponent<Text>().text));
+            Assert.Equal("D6T Track-Type Tractor Operation and Maintenance Manual", Rows());
+            host.Run("click \"EBook2.grids[0]/Content/0(Clone)\"");
+            Assert.Equal("Safety Section|Maintenance Section", Rows()); // the safety section came on two pages
+            host.Run("click \"EBook2.grids[0]/Content/0(Clone)#1\"");
+            Assert.Equal(6, Rows().Split('|').Length);
+            host.Run("click \"EBook2.grids[0]/Content/0(Clone)#3\"");
+            var page = host.Find("HTMLViewer.webview(Clone)").GetComponent<UniWebView>();
+            Assert.NotNull(page);
+            Assert.Contains("Burn Prevention", host.Run("show \"HTMLViewer.webview(Clone)\""));
+            host.Run("key Escape");
+            Assert.True(page == null);
+            host.Run("click EBook2.backButton2");
+            Assert.Equal("Safety Section|Maintenance Section", Rows());
+            host.Run("call EBook2.Reset");
+            Assert.Equal("", Rows());
+        }
+        using (var host = TestHost.AtLogin(data, o => o.Offline = true))
+        {
+            host.Wait(6);
+            host.Run("click \"MachinesManagerModule.DownloadMachinesLists/0(Clone)\"");
+            host.Run("choose UserPreferences.languagesList 1");
+            host.Run("call UserPreferences.SelectLanguage @UserPreferences.languagesList");
+            host.Run("call UserPreferences.Save");
+            host.Run("call EBook2.ChooseTheSection OMM");
+            Assert.Equal("دليل التشغيل والصيانة", host.Find("EBook2.Title").GetComponent<Text>().text);
+            host.Run("click \"EBook2.grids[0]/Content/0(Clone)\"");
+            host.Run("click \"EBook2.grids[0]/Content/0(Clone)#2\"");
+            host.Run("click \"EBook2.grids[0]/Content/0(Clone)#1\"");
+            Assert.Contains("Engine Oil Level - Check", host.Run("show \"HTMLViewer.webview(Clone)\""));
+            Assert.Null(Debug.LastException);
+        }
+    }
+
+    [Fact]
+    public void SchematicsOpenThePdfAndWireTracingOpensInTheViewer()
+    {
+        using (var host = TestHost.AtLogin())
+        {
+            host.Wait(6);
+            Download(host, D8T, 5);
+            host.Run("call MachinesUIModule.ToggleObj @MachinesUIModule.SchematicsPanel");
+            host.Run("call MachinesUIModule.PrepareSchematicsList");
+            string shown = host.Run("click \"SchematicsPanel/Content/0(Clone)\"");
+            Assert.Contains("java.io.File(\"/pdfs/D8T Track-Type Tractor El.pdf\")), \"application/pdf\")", shown);
+            Assert.Contains("startActivity", shown);
+            Assert.StartsWith("%PDF", File.ReadAllText(Path.Combine(host.DataDir, "pdfs", "D8T Track-Type Tractor El.pdf")));
+            host.Run("call MachinesUIModule.ToggleObj @MachinesUIModule.WireTracingPanel");
+            host.Run("call MachinesUIModule.PrepareWireTracingList");
+            host.Run("click \"WireTracingPanel/Content/0(Clone)\"");
+            Assert.Contains("D8T Starting and Charging Circuit", host.Run("show \"HTMLViewer.webview(Clone)\""));
+        }
+    }
+}
