@@ -101,14 +101,18 @@ public class DownloadTests
     }
 
     [Fact]
-    public void UpdateDownloadsTheMachinePageSectionsAgain()
+    public void AnUpdateDownloadsTheMachinePageSectionsAgain()
     {
         using (var host = TestHost.AtLogin())
         {
             host.Wait(6);
             Download(host, D8T, 3);
             Login.SQLiteManager.db.Delete(Row<IE>(x => x.ieNumber == "i08100001"));
-            host.Run("call MachinesManagerModule.UpdateMachine");
+            // downloaded before the catalogue's date of D8T: the row's update button and the update message's button
+            MachinesManagerModule.MachinesCollection.DownloadedMachines[0].date = new System.DateTime(2020, 1, 1).ToString();
+            host.Run("call MachinesManagerModule.UpdateMainMenuUI");
+            Assert.True(host.Find("MachinesManagerModule.DownloadMachinesLists/0(Clone)").transform.GetChild(4).GetComponent<Button>().interactable);
+            host.Find("MachinesManagerModule.UpdateMSG").transform.GetChild(0).GetChild(2).GetComponent<Button>().onClick.Invoke();
             var message = host.Find("ManualsDownloader.ErrorMSG").GetComponent<Text>();
             Assert.True(Engine.RunUntil(() => message.text == "Your data is updated", 60));
             Assert.NotNull(Row<IE>(x => x.ieNumber == "i08100001"));
