@@ -10,8 +10,9 @@ public class DownloadTests
     const int D6T = 1, D8T = 2; // the type buttons of the track-type tractors family, in the catalogue's order
 
     /// <summary>From the main screen: the family, the machine type, the sections (the download page's toggles), the
-    /// serial number, Download; run until the download ends and the machine page has opened, or the time is up.</summary>
-    static void Download(PlayerHost host, int type, params int[] toggles)
+    /// serial number, Download; run until the download ends and the machine page has opened, or the time is up.
+    /// True when the loading bar reached 100 %.</summary>
+    static bool Download(PlayerHost host, int type, params int[] toggles)
     {
         host.Run("click \"MachinesManagerModule.FamliesGrid/0(Clone)#1\"");
         host.Run("click \"MachinesManagerModule.MachinesTypesGrid/0(Clone)#" + type + "\"");
@@ -23,8 +24,11 @@ public class DownloadTests
         host.Run("type SN 123");
         host.Run("call MachinesManagerModule.UpdateSN @SN");
         host.Run("call MachinesManagerModule.Download");
-        Engine.RunUntil(() => !host.Find("MachinesManagerModule.loadingPage").activeSelf, 60);
+        bool full = false;
+        var bar = host.Find("MachinesUIModule.LoadingText").GetComponent<Text>();
+        Engine.RunUntil(() => (full |= bar.text == "100%") && !host.Find("MachinesManagerModule.loadingPage").activeSelf, 60);
         host.Wait(10); // the machine page opens
+        return full;
     }
 
     static bool Downloaded(string sn) => MachinesManagerModule.MachinesCollection.DownloadedMachines.Any(m => m.prefix + m.sn == sn);
@@ -38,7 +42,7 @@ public class DownloadTests
         using (var host = TestHost.AtLogin())
         {
             host.Wait(6);
-            Download(host, D8T, 3, 5);
+            Assert.True(Download(host, D8T, 3, 5));
             var info = Row<InfoTypes>(x => x.SN == "J8B00123");
             Assert.Equal("excel", info.Source);
             Assert.Contains("<FullMedia> <mediaContent><document><mediaTitle>D8T Track-Type Tractor Operation", info.OMM);
@@ -52,7 +56,7 @@ public class DownloadTests
             Assert.True(Downloaded("J8B00123"));
             Assert.True(host.Find("MachinePanel").activeSelf);
 
-            Download(host, D6T);
+            Assert.True(Download(host, D6T));
             info = Row<InfoTypes>(x => x.SN == "GZB00123");
             Assert.Equal("CDS", info.Source);
             Assert.Contains("\"codeID\":\"36-110-3\"", info.CodesList);
