@@ -72,8 +72,10 @@ namespace Player
                 ["MachinesUIModule.DownloadMachinesLists"] = V.Ref("MachinesManagerModule.DownloadMachinesLists"),
                 ["MachinesUIModule.JustAddedLists"] = V.Ref("MachinesManagerModule.JustAddedLists"),
                 ["MachinesUIModule.LoadingProductPage"] = V.Ref("MachinesManagerModule.LoadingProductPage"),
+                ["MachinesUIModule.SchematicsPanel"] = V.Ref("SchematicsPanel"),
+                ["MachinesUIModule.WireTracingPanel"] = V.Ref("WireTracingPanel"),
                 ["ManualsDownloader.Key"] = ApiKey,
-                ["ManualsDownloader.ErrorMSG"] = V.Ref("MachinesManagerModule.ErrorMSG"),
+                ["ManualsDownloader.ErrorMSG"] = V.Shown, // its own message ("Your data is updated"): SaveData clears the download page's
                 ["ManualsDownloader.loadingPage"] = V.Ref("MachinesManagerModule.loadingPage"),
                 ["LanguagesManager.languagesExcel"] = V.Data("Languages"),
                 ["LanguagesManager.PrivacyExcel"] = V.Data("PrivacyPolicy"),
@@ -131,6 +133,11 @@ namespace Player
             new Obj("ErrorsManager.errorLine", "Error") { Parent = "TroubleshootingManager", Active = false },
             new Obj("ErrorsManager.errorLineActive", "Error") { Parent = "TroubleshootingManager", Active = false },
             new Obj("LoadingCanvas"),
+            // the machine page's lists of schematic PDFs and wire-tracing files: rows are copied from the list's first child
+            new Obj("SchematicsPanel") { Active = false },
+            new Obj("Content") { Parent = "SchematicsPanel" },
+            new Obj("WireTracingPanel") { Active = false },
+            new Obj("Content") { Parent = "WireTracingPanel" },
             new Obj("ModelManager", "ModelsManager"),
             new Obj("TroubleshootingCamera", "Camera", "Zoom"),
             new Obj("PartsSearchCamera", "Camera", "Zoom"),
@@ -148,7 +155,7 @@ namespace Player
             new Obj("UserPreferences", "UserPreferences")
             {
                 ["Manager"] = V.Ref("Manager"),
-                ["languagesList"] = V.Options("English", "العربية"),
+                ["languagesList"] = V.Options("English", "العربية", "Español", "Bahasa Indonesia", "中文", "Français", "Русский", "Português", "日本語", "Italiano", "Deutsch"),
                 ["PreferencesSNList"] = V.Shown,
             },
             new Obj("PreferencesPanel") { Parent = "UserPreferences", Content = true },
