@@ -800,6 +800,10 @@ public class ErrorsManager : MonoBehaviour
 		}
 
 		currentError = tempProcedure;
+		int frq = FrqAccess.ErrorNum.IndexOf(currentError.GetComponent<Error>().DTC); // remember how often each code is opened
+		if (frq < 0) { FrqAccess.ErrorNum.Add(currentError.GetComponent<Error>().DTC); FrqAccess.Frequent.Add(0); frq = FrqAccess.Frequent.Count - 1; }
+		FrqAccess.Frequent[frq]++;
+		SaveUsage();
 
 		StartNewProcedure();
 		BriefDescPanel.transform.GetChild(0).Find("show bottom bar").GetComponent<Button>().onClick.RemoveAllListeners();

@@ -130,8 +130,17 @@ namespace Player
                 ["ErrorsManager.partSearchPage"] = V.Ref("PartsSearch"),
                 ["ErrorsManager.UserPrefrenceManager"] = V.Ref("UserPreferences"),
             },
-            new Obj("ErrorsManager.errorLine", "Error") { Parent = "TroubleshootingManager", Active = false },
-            new Obj("ErrorsManager.errorLineActive", "Error") { Parent = "TroubleshootingManager", Active = false },
+            new Obj("ErrorsManager.errorLine", "Error") { Parent = "TroubleshootingManager", Active = false, Content = true },
+            new Obj("ErrorsManager.errorLineActive", "Error") { Parent = "TroubleshootingManager", Active = false, Content = true },
+            new Obj("ErrorsManager.SymptomLine", "Button") { Parent = "TroubleshootingManager", Active = false, Content = true },
+            // the codes and symptoms lists: rows go under the list's first child, after its heading
+            new Obj("ErrorsManager.ErrorsList") { Parent = "TroubleshootingManager" },
+            new Obj("Codes") { Parent = "ErrorsManager.ErrorsList" },
+            new Obj("Codes heading", "Text") { Parent = "Codes", Label = "Codes" },
+            new Obj("ErrorsManager.SymptomsList") { Parent = "TroubleshootingManager", Active = false },
+            new Obj("Symptoms") { Parent = "ErrorsManager.SymptomsList" },
+            new Obj("Symptoms heading", "Text") { Parent = "Symptoms", Label = "Symptoms" },
+            new Obj("ErrorsManager.BriefDescPanel") { Parent = "TroubleshootingManager", Active = false, Content = true },
             new Obj("LoadingCanvas"),
             // the machine page's lists of schematic PDFs and wire-tracing files: rows are copied from the list's first child
             new Obj("SchematicsPanel") { Active = false },
@@ -139,6 +148,9 @@ namespace Player
             new Obj("WireTracingPanel") { Active = false },
             new Obj("Content") { Parent = "WireTracingPanel" },
             new Obj("ModelManager", "ModelsManager"),
+            // the loaded models' parents: dragging one turns the model (Rotation)
+            new Obj("ModelsManager.TroubleshootingModel", "Rotation") { Parent = "ModelManager" },
+            new Obj("ModelsManager.PartSearchModel", "Rotation") { Parent = "ModelManager" },
             new Obj("TroubleshootingCamera", "Camera", "Zoom"),
             new Obj("PartsSearchCamera", "Camera", "Zoom"),
             new Obj("PartsSearchManager", "PartSearch3D")

@@ -1,20 +1,24 @@
 using UnityEngine;
 
-// The marker outline that locates a part on the model. Written from its callers; its behaviour comes with the
-// troubleshooting job.
+// The marker outline that locates a part on the model (EditModel pans, turns and scales it while the markers page
+// is open). Written from its callers.
 public class MarkerLocations : MonoBehaviour
 {
     public GameObject Outline;
+    public float step = 0.1f;
 
     public void Initialize()
     {
+        Outline.transform.localScale = Vector3.one; // back to the part's size
     }
 
     public void ZoomIn()
     {
+        Outline.transform.localScale = Outline.transform.localScale * (1 + step);
     }
 
     public void ZoomOut()
     {
+        Outline.transform.localScale = Outline.transform.localScale * (1 - step);
     }
 }

@@ -1,27 +1,36 @@
 using UnityEngine;
 
-// Zooms a model camera in and out. Written from its callers; its behaviour comes with the troubleshooting job.
+// Zooms a model camera in and out (its field of view). Written from its callers (MachinesUIModule, EditModel,
+// PartSearch3D.ResetMachine, which resets the view to 60 and the camera to cameraOriginalPos).
 public class Zoom : MonoBehaviour
 {
     public GameObject normalModel;
     public GameObject arModel;
     public Vector3 cameraOriginalPos;
+    public float step = 5f, min = 15f, max = 90f;
 
     public void Initialize(GameObject normal, GameObject ar)
     {
         normalModel = normal;
         arModel = ar;
+        cameraOriginalPos = transform.position;
     }
 
     public void ZoomIn()
     {
+        Camera cam = GetComponent<Camera>();
+        cam.fieldOfView = Mathf.Max(min, cam.fieldOfView - step);
     }
 
     public void ZoomOut()
     {
+        Camera cam = GetComponent<Camera>();
+        cam.fieldOfView = Mathf.Min(max, cam.fieldOfView + step);
     }
 
     public void ResetSize()
     {
+        GetComponent<Camera>().fieldOfView = 60;
+        transform.position = cameraOriginalPos;
     }
 }
