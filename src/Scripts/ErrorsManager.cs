@@ -2004,6 +2004,7 @@ public class ErrorsManager : MonoBehaviour
 		{
 			Debug.Log(www.error);
 			NoInternetActiveCodes.transform.GetComponent<Text>().text = MainManager.transform.GetComponent<LanguagesManager>().TranslateText("Not product link subscribed", 0, MachinesManagerModule.settings.Language);
+			NoInternetActiveCodes.SetActive(true);
 			ShowActiveCodes.interactable = true;
 			occurrenceCountText.gameObject.SetActive(false);
 			LastReportedText.gameObject.SetActive(false);

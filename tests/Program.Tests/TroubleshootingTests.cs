@@ -1,0 +1,80 @@
+using System.Linq;
+using Player;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class TroubleshootingTests
+{
+    const int D6T = 1, D8T = 2; // the type buttons of the track-type tractors family, in the catalogue's order
+
+    /// <summary>Downloads the machine (serial 123) as DownloadTests does, then opens its troubleshooting screen.</summary>
+    static PlayerHost Open(int type)
+    {
+        var host = TestHost.AtLogin();
+        host.Wait(6);
+        host.Run("call MachinesUIModule.ShowTheRightPage @AvailablePage");
+        host.Run("click \"MachinesManagerModule.FamliesGrid/0(Clone)#1\"");
+        host.Run("click \"MachinesManagerModule.MachinesTypesGrid/0(Clone)#" + type + "\"");
+        host.Run("type SN 123");
+        host.Run("call MachinesManagerModule.UpdateSN @SN");
+        host.Run("call MachinesManagerModule.Download");
+        Engine.RunUntil(() => host.Find("ProductCanvas").activeSelf, 60);
+        host.Wait(10);
+        host.Run("call MachinesUIModule.PrepareTroubleshootingPartsSearch 1");
+        host.Wait(3);
+        host.Run("call MachinesUIModule.ToggleObj @TroubleshootingManager");
+        return host;
+    }
+
+    /// <summary>The shown rows of a list (codes or symptoms): their first text, or first and last.</summary>
+    static string[] Rows(PlayerHost host, string list) =>
+        host.Find(list).transform.GetChild(0).GetComponentsInChildren<Button>().Where(b => b.gameObject.activeInHierarchy)
+            .Select(b => string.Join(" | ", b.GetComponentsInChildren<Text>().Select(t => t.text))).ToArray();
+
+    static Button Row(PlayerHost host, string code) => host.Find("ErrorsManager.ErrorsList").GetComponentsInChildren<Button>()
+        .First(b => b.gameObject.activeInHierarchy && b.GetComponentInChildren<Text>().text == code);
+
+    [Fact]
+    public void TheExcelMachineLoadsItsModelAndListsCodesAndSymptomsThatTheSearchesFilter()
+    {
+        using (var host = Open(D8T))
+        {
+            Assert.Equal(3, ModelsManager.ModelMode);
+            Assert.Equal(15, ModelsManager.NormalModelTroubleshooting.transform.GetChild(0).childCount);
+            Assert.Equal("D8T_AR", ModelsManager.ARModelPartSearch.name);
+            Assert.Equal(new[] { "36-168-4 | Electrical System Voltage Low", "36-100-1 | Low Engine Oil Pressure",
+                "36-110-0 | High Coolant Temperature", "36-190-8 | Engine Speed Sensor Abnormal Frequency" }, Rows(host, "ErrorsManager.ErrorsList"));
+            host.Run("type ErrorsManager.searchField OIL");
+            host.Run("call ErrorsManager.SearchForError @ErrorsManager.searchField");
+            Assert.Equal(new[] { "36-100-1 | Low Engine Oil Pressure" }, Rows(host, "ErrorsManager.ErrorsList"));
+            Row(host, "36-100-1").onClick.Invoke();
+            var brief = host.Find("ErrorsManager.BriefDescPanel").GetComponentsInChildren<Text>().Select(t => t.text).ToArray();
+            Assert.Equal(new[] { "36-100-1", "Low Engine Oil Pressure", "Check the oil level", "Warning lamp on", "Oil level low", "1080014 Lubrication Part" },
+                brief.Where(t => t != "").ToArray());
+            Assert.Contains("\"ErrorNum\":[\"36-100-1\"],\"Frequent\":[1]", System.IO.File.ReadAllText(host.DataDir + "/FrequentUse/J8B00123"));
+            host.Run("type ErrorsManager.searchField blade");
+            host.Run("call ErrorsManager.SearchForSymptom @ErrorsManager.searchField");
+            host.Run("call ErrorsManager.ShowHideSymptoms");
+            Assert.Equal(new[] { "Blade drifts down" }, Rows(host, "ErrorsManager.SymptomsList"));
+            Assert.Null(Debug.LastException);
+        }
+    }
+
+    [Fact]
+    public void TheCdsMachineListsItsCodesAndItsActiveCodesWithTheHourMeter()
+    {
+        using (var host = Open(D6T))
+        {
+            Assert.Contains("36-110-3 | Engine Control-Engine Coolant Temperature Sensor - Voltage Above Normal", Rows(host, "ErrorsManager.ErrorsList"));
+            host.Run("call ErrorsManager.GetActiveCodes");
+            host.Wait(2);
+            var rows = Rows(host, "ErrorsManager.ErrorsList");
+            Assert.Equal(new[] { "36-110-3 | Engine Coolant Temperature Sensor: Voltage Above Normal | 4", "E0171(2) | Low Hydraulic Oil Level | 2" }, rows.Take(2));
+            Assert.Equal(2, rows.Count(r => r.Split(" | ").Length == 3)); // 36-168-4, reported 20 days ago, is out of the last week
+            Assert.Equal("SMU:2210", host.Find("ErrorsManager.SMUHoursText").GetComponent<Text>().text);
+            Assert.StartsWith("Last Reported:" + System.DateTime.UtcNow.AddDays(-1.2).ToString("yyyy-MM-dd"), host.Find("ErrorsManager.LastReportedText").GetComponent<Text>().text);
+            Assert.Null(Debug.LastException);
+        }
+    }
+}
