@@ -129,6 +129,7 @@ namespace Player
                 ["ErrorsManager.MainManager"] = V.Ref("Manager"),
                 ["ErrorsManager.partSearchPage"] = V.Ref("PartsSearch"),
                 ["ErrorsManager.UserPrefrenceManager"] = V.Ref("UserPreferences"),
+                ["ErrorsManager.ProcedureBack"] = V.Ref("ErrorsManager.BackButton"), // the step's back button
             },
             new Obj("ErrorsManager.errorLine", "Error") { Parent = "TroubleshootingManager", Active = false, Content = true },
             new Obj("ErrorsManager.errorLineActive", "Error") { Parent = "TroubleshootingManager", Active = false, Content = true },
@@ -141,6 +142,12 @@ namespace Player
             new Obj("Symptoms") { Parent = "ErrorsManager.SymptomsList" },
             new Obj("Symptoms heading", "Text") { Parent = "Symptoms", Label = "Symptoms" },
             new Obj("ErrorsManager.BriefDescPanel") { Parent = "TroubleshootingManager", Active = false, Content = true },
+            // the guided procedure: the step (its text, values and parts) and the result (OK / Not OK and their buttons)
+            new Obj("ErrorsManager.procedureSubPrefab") { Parent = "TroubleshootingManager" },
+            new Obj("Steps Panel") { Parent = "ErrorsManager.procedureSubPrefab", Content = true },
+            new Obj("Result Panel") { Parent = "ErrorsManager.procedureSubPrefab", Content = true },
+            new Obj("CDS Results Panel") { Parent = "ErrorsManager.procedureSubPrefab", Active = false, Content = true },
+            new Obj("CDS Steps Panel") { Parent = "ErrorsManager.procedureSubPrefab", Active = false, Content = true },
             new Obj("LoadingCanvas"),
             // the machine page's lists of schematic PDFs and wire-tracing files: rows are copied from the list's first child
             new Obj("SchematicsPanel") { Active = false },

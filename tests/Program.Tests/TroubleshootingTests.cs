@@ -77,4 +77,35 @@ public class TroubleshootingTests
             Assert.Null(Debug.LastException);
         }
     }
+
+    static string Text(PlayerHost host, string path) => host.Find(path).GetComponent<Text>().text;
+
+    [Fact]
+    public void AGuidedProcedureOpensItsValuesAndPartsStepsToTheNamedStepGoesBackAndFinishes()
+    {
+        using (var host = Open(D8T))
+        {
+            var errors = host.Get<ErrorsManager>();
+            Row(host, "36-168-4").onClick.Invoke();
+            host.Run("click \"show bottom bar\"");
+            Assert.Equal("Measure the battery voltage", Text(host, "Steps Panel/0/0/0"));
+            var slots = host.Find("Steps Panel/1/3").transform.Cast<Transform>().Skip(1).ToArray();
+            var part = ModelsManager.NormalModelTroubleshooting.GetComponentsInChildren<Transform>().First(t => t.name == "1080004--Electrical Part");
+            Assert.Same(errors.materialToHighlight, part.GetComponent<Renderer>().material); // the step's part is located
+            slots[0].GetChild(0).GetComponent<Button>().onClick.Invoke();
+            Assert.Contains("i08090001", host.Find("HTMLViewer.webview(Clone)").GetComponent<UniWebView>().PageText);
+            slots[1].GetChild(0).GetComponent<Button>().onClick.Invoke();
+            Assert.Equal("24 - 28 V", errors.valuesBox.transform.GetChild(1).GetComponent<Text>().text);
+            slots[0].GetChild(1).GetComponent<Button>().onClick.Invoke();
+            Assert.Contains("openurl: https://sis2.cat.com/", host.Run("wait 1"));
+            host.Run("click \"Result Panel/2\""); // OK: "Go to Step 2"
+            Assert.Equal("Check the alternator output", Text(host, "Steps Panel/0/0/0"));
+            host.Run("click ErrorsManager.BackButton");
+            Assert.Equal("Measure the battery voltage", Text(host, "Steps Panel/0/0/0"));
+            host.Run("call ErrorsManager.ToggleStepsResults 2");
+            host.Run("click \"Result Panel/3\""); // Not OK: "Charge the battery" names no step
+            Assert.True(host.Find("ProcedureFeedBack.FeedbackScreen").activeSelf);
+            Assert.Null(Debug.LastException);
+        }
+    }
 }
