@@ -108,4 +108,30 @@ public class TroubleshootingTests
             Assert.Null(Debug.LastException);
         }
     }
+
+    [Fact]
+    public void ASolvedProcedureSavesAGuidedReportWithItsStepsTickedPartsAndNotes()
+    {
+        using (var host = Open(D8T))
+        {
+            Row(host, "36-168-4").onClick.Invoke();
+            host.Run("click \"show bottom bar\"");
+            host.Run("type ErrorsManager.ObservedServiceReport 12.1 V");
+            host.Run("click \"Result Panel/3\"");
+            host.Run("call ErrorsManager.CreateServiceReportObj true");
+            Assert.Equal("1080004 Electrical Part", Text(host, "Part row(Clone)/Part toggle/Part name"));
+            host.Run("toggle \"Part row(Clone)/Part toggle\" on");
+            host.Run("type \"ProcedureFeedBack.PartTextField(Clone)/Part text\" 7X-1234 battery");
+            host.Run("toggle \"ProcedureFeedBack.PartTextField(Clone)/Part text toggle\" on");
+            host.Run("type ProcedureFeedBack.RepairNotesForServiceReports Charged the battery");
+            host.Run("call ProcedureFeedBack.IncludePartsNotes true");
+            host.Run("call ProcedureFeedBack.SendTheFilteredPartsList");
+            var report = JsonUtility.FromJson<ServiceReport>(Login.SQLiteManager.db.Table<ServiceReportLibrary2>().First().Report);
+            Assert.Equal(new[] { "1080004 Electrical Part", "7X-1234 battery" }, report.PartResolution.Select(p => p.Part));
+            Assert.Equal("Charged the battery", report.RepairNotes);
+            Assert.Equal("Measure the battery voltage / Charge the battery / 12.1 V", string.Join(", ", report.GuidedSteps.Select(g => g.StepId + " / " + g.ResultId + " / " + g.Observed)));
+            Assert.Equal("168", report.DiagnosticCode.ComponentId);
+            Assert.Null(Debug.LastException);
+        }
+    }
 }
