@@ -142,6 +142,11 @@ namespace Player
             new Obj("Symptoms") { Parent = "ErrorsManager.SymptomsList" },
             new Obj("Symptoms heading", "Text") { Parent = "Symptoms", Label = "Symptoms" },
             new Obj("ErrorsManager.BriefDescPanel") { Parent = "TroubleshootingManager", Active = false, Content = true },
+            // a code's IEs list, the fuzzy matches of an active code and the ticket (feedback) screen of an unknown one
+            new Obj("ErrorsManager.IEListPage") { Parent = "TroubleshootingManager", Active = false, Content = true },
+            new Obj("ErrorsManager.FuzzySearchScreen") { Parent = "TroubleshootingManager", Active = false },
+            new Obj("ErrorsManager.FuzzyItemsList") { Parent = "ErrorsManager.FuzzySearchScreen" },
+            new Obj("ErrorsManager.TicketsSystem") { Parent = "TroubleshootingManager", Active = false, Content = true },
             // the guided procedure: the step (its text, values and parts) and the result (OK / Not OK and their buttons)
             new Obj("ErrorsManager.procedureSubPrefab") { Parent = "TroubleshootingManager" },
             new Obj("Steps Panel") { Parent = "ErrorsManager.procedureSubPrefab", Content = true },

@@ -45,6 +45,8 @@ public class TroubleshootingTests
             Assert.Equal("D8T_AR", ModelsManager.ARModelPartSearch.name);
             Assert.Equal(new[] { "36-168-4 | Electrical System Voltage Low", "36-100-1 | Low Engine Oil Pressure",
                 "36-110-0 | High Coolant Temperature", "36-190-8 | Engine Speed Sensor Abnormal Frequency" }, Rows(host, "ErrorsManager.ErrorsList"));
+            Row(host, "36-190-8").onClick.Invoke(); // not fully covered: its IE
+            Assert.Contains("i08090004", host.Find("HTMLViewer.webview(Clone)").GetComponent<UniWebView>().PageText);
             host.Run("type ErrorsManager.searchField OIL");
             host.Run("call ErrorsManager.SearchForError @ErrorsManager.searchField");
             Assert.Equal(new[] { "36-100-1 | Low Engine Oil Pressure" }, Rows(host, "ErrorsManager.ErrorsList"));
@@ -70,8 +72,9 @@ public class TroubleshootingTests
             host.Run("call ErrorsManager.GetActiveCodes");
             host.Wait(2);
             var rows = Rows(host, "ErrorsManager.ErrorsList");
-            Assert.Equal(new[] { "36-110-3 | Engine Coolant Temperature Sensor: Voltage Above Normal | 4", "E0171(2) | Low Hydraulic Oil Level | 2" }, rows.Take(2));
-            Assert.Equal(2, rows.Count(r => r.Split(" | ").Length == 3)); // 36-168-4, reported 20 days ago, is out of the last week
+            Assert.Equal(new[] { "36-110-3 | Engine Coolant Temperature Sensor: Voltage Above Normal | 4",
+                "27-110-3 | Coolant Temperature Sensor: Voltage Above Normal | 1", "E0171(2) | Low Hydraulic Oil Level | 2" }, rows.Take(3));
+            Assert.Equal(3, rows.Count(r => r.Split(" | ").Length == 3)); // 36-168-4, reported 20 days ago, is out of the last week
             Assert.Equal("SMU:2210", host.Find("ErrorsManager.SMUHoursText").GetComponent<Text>().text);
             Assert.StartsWith("Last Reported:" + System.DateTime.UtcNow.AddDays(-1.2).ToString("yyyy-MM-dd"), host.Find("ErrorsManager.LastReportedText").GetComponent<Text>().text);
             Assert.Null(Debug.LastException);
@@ -131,6 +134,29 @@ public class TroubleshootingTests
             Assert.Equal("Charged the battery", report.RepairNotes);
             Assert.Equal("Measure the battery voltage / Charge the battery / 12.1 V", string.Join(", ", report.GuidedSteps.Select(g => g.StepId + " / " + g.ResultId + " / " + g.Observed)));
             Assert.Equal("168", report.DiagnosticCode.ComponentId);
+            Assert.Null(Debug.LastException);
+        }
+    }
+
+    [Fact]
+    public void AnActiveCodeWithNoProcedureOffersItsFuzzyMatchesOrTheTicketScreenAndASymptomListsItsIEs()
+    {
+        using (var host = Open(D6T))
+        {
+            host.Run("call ErrorsManager.GetActiveCodes");
+            host.Wait(2);
+            Row(host, "27-110-3").onClick.Invoke();
+            Assert.True(host.Find("ErrorsManager.FuzzySearchScreen").activeSelf);
+            Assert.Equal(new[] { "36-110-3" }, host.Find("ErrorsManager.FuzzyItemsList").GetComponentsInChildren<Button>().Select(b => b.GetComponentInChildren<Text>().text));
+            Row(host, "E0171(2)").onClick.Invoke();
+            Assert.True(host.Find("ErrorsManager.TicketsSystem").activeSelf);
+            Assert.StartsWith("Please support this fault code (E0171(2)) for D6T - GZB00123", host.Find("ErrorsManager.TicketsSystem/0/1").GetComponent<InputField>().text);
+            host.Find("ErrorsManager.SymptomsList").GetComponentsInChildren<Button>(true).First(b => b.GetComponentInChildren<Text>(true).text == "Engine Overheats").onClick.Invoke();
+            var ies = host.Find("ErrorsManager.IEListPage/0/0/0").transform.Cast<Transform>().Skip(1).ToArray();
+            Assert.Equal(new[] { "i07600001 Cooling System - Test", "i07600002 Coolant Temperature Gauge - Check" },
+                ies.Select(r => r.GetChild(0).GetChild(0).GetComponent<Text>().text + " " + r.GetChild(0).GetChild(1).GetComponent<Text>().text));
+            ies[1].GetComponent<Button>().onClick.Invoke();
+            Assert.Contains("i07600002", host.Find("HTMLViewer.webview(Clone)").GetComponent<UniWebView>().PageText);
             Assert.Null(Debug.LastException);
         }
     }
