@@ -160,4 +160,20 @@ public class TroubleshootingTests
             Assert.Null(Debug.LastException);
         }
     }
+
+    [Fact]
+    public void ActiveCodesOfAMachineWithoutSubscriptionSaySoAndARefusedTokenLogsOut()
+    {
+        using (var host = Open(D8T))
+        {
+            host.Run("call ErrorsManager.GetActiveCodes");
+            host.Wait(2);
+            Assert.True(host.Find("ErrorsManager.NoInternetActiveCodes").activeSelf);
+            Assert.Equal("Not product link subscribed", Text(host, "ErrorsManager.NoInternetActiveCodes"));
+            Assert.DoesNotContain(Rows(host, "ErrorsManager.ErrorsList"), r => r.Split(" | ").Length == 3);
+            Token.UserToken = "refused";
+            host.Run("call ErrorsManager.GetActiveCodes");
+            Assert.True(TestHost.UntilScene("Login"));
+        }
+    }
 }
