@@ -142,6 +142,13 @@ namespace Player
             new Obj("Symptoms") { Parent = "ErrorsManager.SymptomsList" },
             new Obj("Symptoms heading", "Text") { Parent = "Symptoms", Label = "Symptoms" },
             new Obj("ErrorsManager.BriefDescPanel") { Parent = "TroubleshootingManager", Active = false, Content = true },
+            // the main bundle's warnings: a list whose first row is the template, and the opened warning
+            new Obj("UIManager.WarningGrid") { Parent = "TroubleshootingManager", Active = false },
+            new Obj("Warnings heading", "Text") { Parent = "UIManager.WarningGrid", Label = "Warnings" },
+            new Obj("Warnings scroll") { Parent = "UIManager.WarningGrid" },
+            new Obj("Warnings list") { Parent = "Warnings scroll" },
+            new Obj("Warning row", "Button") { Parent = "Warnings list", Active = false },
+            new Obj("Warning title", "Text") { Parent = "Warning row" },
             // a code's IEs list, the fuzzy matches of an active code and the ticket (feedback) screen of an unknown one
             new Obj("ErrorsManager.IEListPage") { Parent = "TroubleshootingManager", Active = false, Content = true },
             new Obj("ErrorsManager.FuzzySearchScreen") { Parent = "TroubleshootingManager", Active = false },
@@ -284,7 +291,27 @@ namespace Player
             new Obj("LoadingPage", "LoadingPage"),
         };
 
-        public static readonly List<Scene> All = new List<Scene> { Policy, Login, Main, Loading };
+        // the Remove & Install demo (UIManager.PlayScene loads it): a model that plays its animation (the animation's
+        // events call RandIElement.changeColor at each step), its AR copy, the parts each step highlights, an options bar
+        public static readonly Scene RemoveAndInstall = new Scene("RemoveAndInstall")
+        {
+            new Obj("RandIModule", "RandIModule")
+            {
+                ["animationName"] = "Remove and Install",
+                ["partToHighlight"] = V.Refs("Starter", "Alternator"),
+                ["partToHighlight2"] = V.Refs("AR Starter", "AR Alternator"),
+            },
+            new Obj("RandIModule.Normalmodel", "Animation", "Rotate", "Drag", "RandIElement") { Parent = "RandIModule", ["Rotate.horizental"] = true, ["manager"] = V.Ref("RandIModule") },
+            new Obj("Starter") { Parent = "RandIModule.Normalmodel" },
+            new Obj("Alternator") { Parent = "RandIModule.Normalmodel" },
+            new Obj("RandIModule.ARModel", "Animation") { Parent = "RandIModule" },
+            new Obj("AR Starter") { Parent = "RandIModule.ARModel" },
+            new Obj("AR Alternator") { Parent = "RandIModule.ARModel" },
+            new Obj("OptionsBar", "Animation"),
+            new Obj("Main Camera", "Camera"),
+        };
+
+        public static readonly List<Scene> All = new List<Scene> { Policy, Login, Main, Loading, RemoveAndInstall };
 
         /// <summary>Rows of the torque calculator, beside its Controller: each holds the label Text that its button hands to CheckTheInputs.</summary>
         static Obj[] TorqueRows(params string[] labels)

@@ -176,4 +176,50 @@ public class TroubleshootingTests
             Assert.True(TestHost.UntilScene("Login"));
         }
     }
+
+    [Fact]
+    public void TheModelToolsPanTurnZoomAndSwitchTheModelTheWarningsOpenAndTheRemoveAndInstallDemoHighlightsItsSteps()
+    {
+        using (var host = Open(D8T))
+        {
+            var model = ModelsManager.NormalModelTroubleshooting.transform;
+            host.Run("call EditModel.PanModel left");
+            host.Run("call EditModel.Rotate up");
+            Assert.Equal(new Vector3(-0.03f, 0, 0), model.localPosition);
+            Assert.Equal(357f, model.localEulerAngles.x, 3);
+            host.Run("call EditModel.ZoomIn");
+            host.Run("call EditModel.ZoomIn");
+            host.Run("call EditModel.ZoomOut");
+            Assert.Equal(55f, host.Find("TroubleshootingCamera").GetComponent<Camera>().fieldOfView);
+            var holder = host.Find("ModelsManager.TroubleshootingModel").transform;
+            var before = holder.eulerAngles;
+            host.Run("call ErrorsManager.ToggleRotation 0");
+            host.Run("drag ModelsManager.TroubleshootingModel 40 10");
+            Assert.Equal(before, holder.eulerAngles);
+            host.Run("call ErrorsManager.ToggleRotation 1");
+            host.Run("drag ModelsManager.TroubleshootingModel 40 10");
+            Assert.NotEqual(before, holder.eulerAngles);
+            host.Run("call ErrorsManager.resetTheModel");
+            Assert.Equal(Vector3.zero, model.eulerAngles);
+            host.Run("call ArNormalSwitch.ChangeToAR 1");
+            Assert.True(ModelsManager.ARModelTroubleshooting.activeInHierarchy && !model.gameObject.activeSelf);
+            host.Run("call ArNormalSwitch.ChangeTo3D 1");
+            Assert.True(model.gameObject.activeInHierarchy && !ModelsManager.ARModelTroubleshooting.activeInHierarchy);
+
+            host.Run("call UIManager.ShowWarningsList");
+            host.Run("click \"Warning row(Clone)#2\"");
+            Assert.Equal("Hot Fluids", Text(host, "UIManager.WarningTitle"));
+
+            host.Run("call UIManager.PlayScene RemoveAndInstall");
+            Assert.True(TestHost.UntilScene("RemoveAndInstall"));
+            var demo = host.Get<RandIModule>();
+            host.Run("call RandIModule.playAnimation");
+            host.Run("call RandIElement.changeColor");
+            Assert.Same(demo.highlightingMaterial, host.Find("Starter").GetComponent<Renderer>().material);
+            Assert.NotSame(demo.highlightingMaterial, host.Find("AR Alternator").GetComponent<Renderer>().material);
+            host.Run("call RandIElement.changeColor");
+            Assert.Same(demo.highlightingMaterial, host.Find("AR Alternator").GetComponent<Renderer>().material);
+            Assert.Null(Debug.LastException);
+        }
+    }
 }
