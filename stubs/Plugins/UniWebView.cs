@@ -1,6 +1,6 @@
 // Stand-in for the UniWebView plug-in (a web view, which renders pages: not rebuilt). Load(url) puts a fresh
 // anti-forgery token in place of "[anti-forgery-token]" (kept in AntiForgeryToken), GETs the page without following
-// redirects, and raises OnPageStarted(view, url) for a redirect to a non-http scheme (the app's OAuth redirect).
+// redirects (a file:// page is read from disk), and raises OnPageStarted(view, url) for a redirect to a non-http scheme (the app's OAuth redirect).
 // PageText is the text of the page shown, for the player's `show`. There is no script engine: EvaluateJavaScript
 // answers an empty payload, and a script is reported when it differs from the last one (the PVZ page is polled every frame).
 using System;
@@ -35,6 +35,14 @@ public class UniWebView : MonoBehaviour
     public void Load(string url, bool skipEncoding = false, string readAccessURL = null)
     {
         AntiForgeryToken = Guid.NewGuid().ToString("N");
+        if (url.StartsWith("file://", StringComparison.OrdinalIgnoreCase)) // a local page (the unzipped PVZ viewer)
+        {
+            var path = Uri.UnescapeDataString(url.Substring(7));
+            while (path.StartsWith("//")) path = path.Substring(1);
+            Url = url;
+            PageText = System.IO.File.Exists(path) ? TextOf(System.IO.File.ReadAllText(path)) : "(the page could not be loaded)";
+            return;
+        }
         Fetch(url.Replace("[anti-forgery-token]", AntiForgeryToken));
     }
 

@@ -151,7 +151,7 @@ namespace StandIn
     // "SNBegin", "SNEnd", "modules": [{"mid", "description", "firstIe", "components": [[cid, text]], "failures":
     // [[fmi, text]], "events": [[id, text]]}], "symptoms": [{"symptomID", "description", "ies": [[ie, title]]}],
     // "procedures": {"<codeID or symptomID>": {"systemResponse", "steps": [{"DescriptionID", "ValuesGnumbers",
-    // "Results"}], "gnumbers": [[number, type]]}}, "paragraphs": {id: text}, "tables": {id: html}}.
+    // "Results", "parts"}], "gnumbers": [[number, type]]}}, "paragraphs": {id: text}, "tables": {id: html}}.
     // A module's codes are each component with each failure; a code or event without a procedure is not covered
     // and links its own IE (numbered from firstIe); a symptom with a procedure is covered.
     public partial class StandInServer
@@ -276,7 +276,7 @@ namespace StandIn
             JsonArray steps = p["steps"].AsArray();
             var list = steps.Select((s, i) => new
             {
-                DescriptionID = (string)s["DescriptionID"], Parts = new string[0], Tools = new string[0],
+                DescriptionID = (string)s["DescriptionID"], Parts = (s["parts"]?.AsArray() ?? new JsonArray()).Select(v => (string)v).ToArray(), Tools = new string[0],
                 ValuesGnumbers = s["ValuesGnumbers"].AsArray().Select(v => (string)v),
                 Results = s["Results"].AsArray().Select((r, j) => new { Result = (string)r, StepNumber = j == 0 && i + 1 < steps.Count ? (i + 2).ToString() : "end" }),
             });

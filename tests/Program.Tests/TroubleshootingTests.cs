@@ -8,15 +8,15 @@ public class TroubleshootingTests
 {
     const int D6T = 1, D8T = 2; // the type buttons of the track-type tractors family, in the catalogue's order
 
-    /// <summary>Downloads the machine (serial 123) as DownloadTests does, then opens its troubleshooting screen.</summary>
-    static PlayerHost Open(int type)
+    /// <summary>Downloads the machine as DownloadTests does, then opens its troubleshooting screen.</summary>
+    static PlayerHost Open(int type, string serial = "123")
     {
         var host = TestHost.AtLogin();
         host.Wait(6);
         host.Run("call MachinesUIModule.ShowTheRightPage @AvailablePage");
         host.Run("click \"MachinesManagerModule.FamliesGrid/0(Clone)#1\"");
         host.Run("click \"MachinesManagerModule.MachinesTypesGrid/0(Clone)#" + type + "\"");
-        host.Run("type SN 123");
+        host.Run("type SN " + serial);
         host.Run("call MachinesManagerModule.UpdateSN @SN");
         host.Run("call MachinesManagerModule.Download");
         Engine.RunUntil(() => host.Find("ProductCanvas").activeSelf, 60);
@@ -219,6 +219,31 @@ public class TroubleshootingTests
             Assert.NotSame(demo.highlightingMaterial, host.Find("AR Alternator").GetComponent<Renderer>().material);
             host.Run("call RandIElement.changeColor");
             Assert.Same(demo.highlightingMaterial, host.Find("AR Alternator").GetComponent<Renderer>().material);
+            Assert.Null(Debug.LastException);
+        }
+    }
+
+    [Fact]
+    public void APvzMachineShowsTheViewerPageAndItsCdsProcedureStepsBackAndSendsThePartToThePage()
+    {
+        using (var host = Open(D6T, "50123"))
+        {
+            Assert.Equal(1, ModelsManager.ModelMode);
+            Assert.True(System.IO.File.Exists(host.DataDir + "/ptcplugin10/partsearch.html"));
+            var view = host.Find("PVZPlayer.webView").GetComponent<UniWebView>();
+            Assert.Contains("PVZ viewer", view.PageText);
+            Assert.False(view.Visible); // the troubleshooting panel's toggle hides it
+            host.Run("call ModelsManager.HideShowPVZViewer true");
+            Assert.True(view.Visible);
+            Row(host, "36-110-3").onClick.Invoke();
+            Assert.Contains("AssignSearchFieldAndSearch(\"1070001Cooling Part\")", host.Run("click \"show bottom bar\""));
+            Assert.Equal("Disconnect the sensor. Measure the voltage at the harness connector.", Text(host, "CDS Steps Panel/0/0/0"));
+            var results = host.Find("CDS Results Panel/0").transform.Cast<Transform>().Skip(1).ToArray();
+            Assert.Equal("Not OK - Go to the next step.", results[0].GetChild(0).GetChild(0).GetChild(0).GetComponent<Text>().text);
+            results[0].GetChild(1).GetComponent<Button>().onClick.Invoke();
+            Assert.StartsWith("Check the harness", Text(host, "CDS Steps Panel/0/0/0"));
+            host.Run("click ErrorsManager.BackButton");
+            Assert.StartsWith("Disconnect the sensor", Text(host, "CDS Steps Panel/0/0/0"));
             Assert.Null(Debug.LastException);
         }
     }
