@@ -113,13 +113,17 @@ public class TroubleshootingTests
     }
 
     [Fact]
-    public void ASolvedProcedureSavesAGuidedReportWithItsStepsTickedPartsAndNotes()
+    public void ASolvedProcedureSavesAGuidedReportWithItsStepsPhotosTickedPartsAndNotes()
     {
         using (var host = Open(D8T))
         {
             Row(host, "36-168-4").onClick.Invoke();
             host.Run("click \"show bottom bar\"");
             host.Run("type ErrorsManager.ObservedServiceReport 12.1 V");
+            string photo = host.DataDir + "/photo.png";
+            System.IO.File.WriteAllBytes(photo, new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' });
+            host.Run("call LoadImageModule.OpenCamera @ImagesListManager");
+            host.Run("pick " + photo);
             host.Run("click \"Result Panel/3\"");
             host.Run("call ErrorsManager.CreateServiceReportObj true");
             Assert.Equal("1080004 Electrical Part", Text(host, "Part row(Clone)/Part toggle/Part name"));
@@ -133,6 +137,7 @@ public class TroubleshootingTests
             Assert.Equal(new[] { "1080004 Electrical Part", "7X-1234 battery" }, report.PartResolution.Select(p => p.Part));
             Assert.Equal("Charged the battery", report.RepairNotes);
             Assert.Equal("Measure the battery voltage / Charge the battery / 12.1 V", string.Join(", ", report.GuidedSteps.Select(g => g.StepId + " / " + g.ResultId + " / " + g.Observed)));
+            Assert.Equal("iVBORw==", report.GuidedSteps[0].FileReferences.Single().FileRefId);
             Assert.Equal("168", report.DiagnosticCode.ComponentId);
             Assert.Null(Debug.LastException);
         }
