@@ -5,7 +5,7 @@ using UnityEngine;
 public class MarkerLocations : MonoBehaviour
 {
     public GameObject Outline;
-    public float step = 0.1f;
+    const float step = 0.1f;
 
     public void Initialize()
     {

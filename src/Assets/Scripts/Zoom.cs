@@ -7,7 +7,7 @@ public class Zoom : MonoBehaviour
     public GameObject normalModel;
     public GameObject arModel;
     public Vector3 cameraOriginalPos;
-    public float step = 5f, min = 15f, max = 90f;
+    const float step = 5f, min = 15f, max = 90f; // degrees of the field of view
 
     public void Initialize(GameObject normal, GameObject ar)
     {
