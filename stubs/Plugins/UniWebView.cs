@@ -7,7 +7,6 @@ using System;
 using System.Net;
 using System.Net.Http;
 using System.Text.RegularExpressions;
-using System.Threading;
 using UnityEngine;
 
 public enum UniWebViewTransitionEdge { None, Top, Left, Bottom, Right }
@@ -41,10 +40,10 @@ public class UniWebView : MonoBehaviour
     void Fetch(string requested)
     {
         Url = requested;
-        Interlocked.Increment(ref Engine.RequestsInFlight);
+        int started = Engine.RequestStarted();
         client.GetAsync(requested).ContinueWith(t => Engine.Post(() =>
         {
-            Interlocked.Decrement(ref Engine.RequestsInFlight);
+            Engine.RequestEnded(started);
             Loaded(requested, t.IsFaulted ? null : t.Result);
         }));
     }

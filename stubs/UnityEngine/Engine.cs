@@ -28,6 +28,10 @@ namespace UnityEngine
         public static int FrameCount;
         /// <summary>Number of web requests in flight (WWW and the like), so the host can wait for them.</summary>
         public static int RequestsInFlight;
+        /// <summary>A request's start: what RequestEnded takes, so a request of an engine since reset does not count.</summary>
+        public static int RequestStarted() { Interlocked.Increment(ref RequestsInFlight); return generation; }
+        public static void RequestEnded(int startedIn) { if (startedIn == generation) Interlocked.Decrement(ref RequestsInFlight); }
+        static int generation;
         /// <summary>An open file, camera or gallery picker (set by the stand-in that opens it): the host answers with a path, or null to cancel.</summary>
         public static (string prompt, Action<string> answer)? PendingPick;
 
@@ -36,6 +40,7 @@ namespace UnityEngine
             foreach (var g in objects.ToList()) g.destroyed = true;
             objects.Clear(); pendingDestroy.Clear(); running.Clear(); posted.Clear();
             pendingScene = null; ActiveScene = ""; QuitRequested = false; FrameCount = 0; Time.time = 0;
+            generation++; RequestsInFlight = 0;
         }
 
         public static void LoadScene(string name) { pendingScene = name; }

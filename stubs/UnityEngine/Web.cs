@@ -27,13 +27,13 @@ namespace UnityEngine
         public WWW(string url, byte[] postData, Dictionary<string, string> headers)
         {
             this.url = url;
-            Interlocked.Increment(ref Engine.RequestsInFlight);
+            int started = Engine.RequestStarted();
             Task.Run(async () =>
             {
                 try { await Send(postData, headers); }
                 catch (HttpRequestException e) when (e.StatusCode == null) { errorText = "Cannot connect to destination host"; }
                 catch (Exception e) { errorText = e.Message; }
-                finally { done = true; Interlocked.Decrement(ref Engine.RequestsInFlight); }
+                finally { done = true; Engine.RequestEnded(started); }
             });
         }
 
