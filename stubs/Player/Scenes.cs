@@ -134,7 +134,22 @@ namespace Player
             new Obj("ImagesListManager", "ImagesListManager") { ["WebViewMobile"] = V.Shown },
             new Obj("LoadImageModule", "LoadImageModule", "CameraManager", "FileImporter"),
             new Obj("SidePanelManager", "SidePanelManager"),
-            new Obj("ECMReportsManager", "ECMReportsManager") { ["Key"] = ApiKey },
+            new Obj("ECMReportsManager", "ECMReportsManager")
+            {
+                ["Key"] = ApiKey,
+                ["ReportUIItem"] = V.Ref("ReportUIItem"),
+                ["ComparedECMReportsUIItem"] = V.Ref("ComparedECMReportsUIItem"),
+                ["UploadButton"] = V.Disabled,
+                ["CompareLocallyButton"] = V.Disabled,
+                ["CompareButton"] = V.Disabled,
+                ["FilterButton"] = V.Disabled,
+            },
+            // the two lists hold their row template as child 0, which the code keeps when it refreshes them
+            new Obj("ECMReportsManager.ReportsListUI") { Parent = "ECMReportsManager" },
+            new Obj("ReportUIItem", "ECMReportItem") { Parent = "ECMReportsManager.ReportsListUI", Active = false },
+            new Obj("ECMReportsManager.ComparedReportsListUI") { Parent = "ECMReportsManager" },
+            new Obj("ComparedECMReportsUIItem", "ComparedECMReportsItem") { Parent = "ECMReportsManager.ComparedReportsListUI", Active = false },
+            new Obj("ECMReportsManager.SaveComparedReportsButton", "Button") { Parent = "ECMReportsManager", Active = false },
             new Obj("FileBrowserSimple", "FileBrowserSimple"),
             new Obj("NotificationBarManager", "NotificationBarManager"),
             new Obj("Calculator", "TorqueParser")

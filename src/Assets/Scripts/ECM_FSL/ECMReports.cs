@@ -20,7 +20,7 @@ public class ECMReportsManager : MonoBehaviour
     public Text timeFrom, timeTo;
     public string Key;
     public GameObject LoadingScreen;
-    string[] PathsToCompareLocally = new string[2];
+    string[] PathsToCompareLocally = new string[] { "", "" };
     public InputField SNField;
     public Text ErrorMsg;
     string FileToUpload = "";
@@ -138,6 +138,8 @@ public class ECMReportsManager : MonoBehaviour
 
         var report1 = ConvertXMLToObj(report1String);
         var report2 = ConvertXMLToObj(report2String);
+        report1.ID = PathsToCompareLocally[0];
+        report2.ID = PathsToCompareLocally[1];
 
 
         List<ReportContent> ReportsToCompareObjsList = new List<ReportContent>();
@@ -210,7 +212,7 @@ public class ECMReportsManager : MonoBehaviour
         {
             
            DateTime reportDate = Convert.ToDateTime(i.date);
-            if (reportDate >= fromDate && reportDate < toDate)
+            if (reportDate >= fromDate && reportDate < toDate.AddDays(1))
             {
                 ECMReportsFiltered.Add(i);
             }
@@ -231,6 +233,7 @@ public class ECMReportsManager : MonoBehaviour
         if (sn.Replace(" ", "") == "" || sn.Length > 8)
         {
             ErrorMsg.text = "Please check SN";
+            ErrorMsg.gameObject.SetActive(true);
         }
         else
         {
@@ -1971,7 +1974,7 @@ public class ECMReportsManager : MonoBehaviour
             formContent.Headers.ContentType.MediaType = "multipart/form-data";
 
             formContent.Headers.Add("metadata", "{\"type\":\"psr\"}");
-            int slashIndex = path.LastIndexOf("\\") + 1;
+            int slashIndex = path.LastIndexOfAny(new[] { '\\', '/' }) + 1;
             int dotIndex = path.Length;
             string fileName = path.Substring(slashIndex, dotIndex - slashIndex);
             Debug.Log(fileName);
