@@ -15,6 +15,7 @@
 // holds statics only; RefreshTokeCookiesnModule is empty; RandIModule/RandIElement, Rotate, Drag, dontDestroyTest
 // belong to no screen of these scenes; Rotation sits on a model's parent (the 3D models' issue places it).
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Player
 {
@@ -62,6 +63,7 @@ namespace Player
                 ["MachinesManagerModule.UserPrefrenceManager"] = V.Ref("UserPreferences"),
                 ["MachinesManagerModule.ErrorMSG"] = V.Shown,
                 ["MachinesManagerModule.ErrorMSG2"] = V.Shown,
+                ["MachinesUIModule.Pages"] = V.Refs("DownloadedPage", "JustAddedPage", "AvailablePage"),
                 ["MachinesUIModule.ModelManager"] = V.Ref("ModelManager"),
                 ["MachinesUIModule.TroubleshootingManager"] = V.Ref("TroubleshootingManager"),
                 ["MachinesUIModule.TroubleshootingCamera"] = V.Ref("TroubleshootingCamera"),
@@ -70,8 +72,10 @@ namespace Player
                 ["MachinesUIModule.DownloadMachinesLists"] = V.Ref("MachinesManagerModule.DownloadMachinesLists"),
                 ["MachinesUIModule.JustAddedLists"] = V.Ref("MachinesManagerModule.JustAddedLists"),
                 ["MachinesUIModule.LoadingProductPage"] = V.Ref("MachinesManagerModule.LoadingProductPage"),
+                ["MachinesUIModule.SchematicsPanel"] = V.Ref("SchematicsPanel"),
+                ["MachinesUIModule.WireTracingPanel"] = V.Ref("WireTracingPanel"),
                 ["ManualsDownloader.Key"] = ApiKey,
-                ["ManualsDownloader.ErrorMSG"] = V.Ref("MachinesManagerModule.ErrorMSG"),
+                ["ManualsDownloader.ErrorMSG"] = V.Shown, // its own message ("Your data is updated"): SaveData clears the download page's
                 ["ManualsDownloader.loadingPage"] = V.Ref("MachinesManagerModule.loadingPage"),
                 ["LanguagesManager.languagesExcel"] = V.Data("Languages"),
                 ["LanguagesManager.PrivacyExcel"] = V.Data("PrivacyPolicy"),
@@ -80,6 +84,43 @@ namespace Player
                 ["EditModel.PartsSearchCamera"] = V.Ref("PartsSearchCamera"),
                 ["EditModel.TroubleshootingCamera"] = V.Ref("TroubleshootingCamera"),
             },
+            // the home screen's pages (MachinesUIModule.ShowTheRightPage switches them): the downloaded machines, the
+            // machines just added to the catalogue, and the catalogue (families, types, search results, download page)
+            new Obj("DownloadedPage"),
+            new Obj("MachinesManagerModule.DownloadMachinesLists") { Parent = "DownloadedPage" },
+            new Obj("MachinesManagerModule.GroupsList") { Parent = "DownloadedPage" },
+            new Obj("JustAddedPage") { Active = false },
+            new Obj("MachinesManagerModule.JustAddedLists") { Parent = "JustAddedPage" },
+            new Obj("AvailablePage") { Active = false },
+            new Obj("FamiliesScroll") { Parent = "AvailablePage" },
+            new Obj("FamiliesViewport") { Parent = "FamiliesScroll" },
+            new Obj("MachinesManagerModule.FamliesGrid") { Parent = "FamiliesViewport" },
+            new Obj("TypesScroll") { Parent = "AvailablePage" },
+            new Obj("TypesViewport") { Parent = "TypesScroll" },
+            new Obj("MachinesManagerModule.MachinesTypesGrid") { Parent = "TypesViewport" },
+            new Obj("SearchScroll") { Parent = "AvailablePage", Active = false },
+            new Obj("SearchViewport") { Parent = "SearchScroll" },
+            new Obj("MachinesManagerModule.MachinesSearchList") { Parent = "SearchViewport" },
+            new Obj("DownloadPanel") { Parent = "AvailablePage" },
+            new Obj("MachinesManagerModule.MachineDownloadPage") { Parent = "DownloadPanel", Active = false },
+            new Obj("DownloadPageBody") { Parent = "MachinesManagerModule.MachineDownloadPage" },
+            new Obj("DownloadPageHeader") { Parent = "DownloadPageBody", Content = true },
+            new Obj("DownloadPageSerial") { Parent = "DownloadPageBody", Content = true },
+            new Obj("DownloadPageSections") { Parent = "DownloadPageBody" },
+            // the section toggles, named as CheckInfoTypesSelection reads them (the first two are always downloaded)
+            new Obj("DownloadSectionsList") { Parent = "DownloadPageSections" },
+            new Obj("TroubleshootingToggle", "Toggle") { Parent = "DownloadSectionsList", Content = true },
+            new Obj("ManualsToggle", "Toggle") { Parent = "DownloadSectionsList", Content = true },
+            new Obj("Toggle (1)", "Toggle") { Parent = "DownloadSectionsList", Content = true },
+            new Obj("Toggle (2)", "Toggle") { Parent = "DownloadSectionsList", Content = true },
+            new Obj("Toggle (3)", "Toggle") { Parent = "DownloadSectionsList", Content = true },
+            new Obj("Toggle (4)", "Toggle") { Parent = "DownloadSectionsList", Content = true },
+            new Obj("Toggle (5)", "Toggle") { Parent = "DownloadSectionsList", Content = true },
+            new Obj("Toggle (6)", "Toggle") { Parent = "DownloadSectionsList", Content = true },
+            // the machine's page, opened from a downloaded machine's row
+            new Obj("ProductCanvas") { Active = false },
+            new Obj("ProductPanel") { Parent = "ProductCanvas" },
+            new Obj("MachinesManagerModule.MachinePage") { Parent = "ProductPanel", Content = true },
             new Obj("TroubleshootingManager", "UIManager", "ErrorsManager")
             {
                 ["UIManager.manager"] = V.Ref("TroubleshootingManager"),
@@ -92,6 +133,11 @@ namespace Player
             new Obj("ErrorsManager.errorLine", "Error") { Parent = "TroubleshootingManager", Active = false },
             new Obj("ErrorsManager.errorLineActive", "Error") { Parent = "TroubleshootingManager", Active = false },
             new Obj("LoadingCanvas"),
+            // the machine page's lists of schematic PDFs and wire-tracing files: rows are copied from the list's first child
+            new Obj("SchematicsPanel") { Active = false },
+            new Obj("Content") { Parent = "SchematicsPanel" },
+            new Obj("WireTracingPanel") { Active = false },
+            new Obj("Content") { Parent = "WireTracingPanel" },
             new Obj("ModelManager", "ModelsManager"),
             new Obj("TroubleshootingCamera", "Camera", "Zoom"),
             new Obj("PartsSearchCamera", "Camera", "Zoom"),
@@ -106,7 +152,13 @@ namespace Player
             new Obj("PartsSearch", "PartsSearch") { Parent = "PartsSearchPanel", ["Manager"] = V.Ref("Manager") },
             new Obj("PartsSearch.partPrefab", "result") { Parent = "PartsSearch", Active = false, ["CartManager"] = V.Ref("CartManager"), ["partSearhManager"] = V.Ref("PartsSearch") },
             new Obj("PartsSearch.subPartPrefab", "result") { Parent = "PartsSearch", Active = false, ["CartManager"] = V.Ref("CartManager"), ["partSearhManager"] = V.Ref("PartsSearch") },
-            new Obj("UserPreferences", "UserPreferences") { ["Manager"] = V.Ref("Manager") },
+            new Obj("UserPreferences", "UserPreferences")
+            {
+                ["Manager"] = V.Ref("Manager"),
+                ["languagesList"] = V.Options("English", "العربية", "Español", "Bahasa Indonesia", "中文", "Français", "Русский", "Português", "日本語", "Italiano", "Deutsch"),
+                ["PreferencesSNList"] = V.Shown,
+            },
+            new Obj("PreferencesPanel") { Parent = "UserPreferences", Content = true },
             new Obj("HTMLViewer", "HTMLViewer") { ["webview"] = V.Shown },
             new Obj("GoogleAnalyticsManager", "GoogleAnalyticsManager"),
             new Obj("EBook2", "EBook2")
@@ -169,17 +221,38 @@ namespace Player
                 ["AirBrake"] = V.Data("AirBrake"),
                 ["AirConditioning"] = V.Data("AirConditioning"),
                 ["BulkHeadNuts"] = V.Data("BulkHeadNuts"),
+                ["metric"] = V.Ref("Metric"),
+                ["english"] = V.Ref("English"),
             },
+            // the calculator's unit toggles (children 0 and 1 of its toggle group) and its category rows
+            new Obj("TorqueParser.toggleGroup") { Parent = "Calculator" },
+            new Obj("Metric", "Toggle") { Parent = "TorqueParser.toggleGroup" },
+            new Obj("English", "Toggle") { Parent = "TorqueParser.toggleGroup" },
+            TorqueRows("Nuts and Bolts", "Machine Screws", "Button Head and Set Screws", "G.E.T Fasteners", "37 Degree Flare Fittings",
+                "45 Flare Degree Fittings", "O-Ring Face Seal Fittings", "Straight Threaded Drain Plug", "Tapered Pipe Thread Fittings",
+                "Air Brake Fittings", "Air Conditioning Fittings", "Bulkhead Nuts"),
             new Obj("ConvertToDateTimeFormat", "InputField", "ConvertToDateTimeFormat"),
             new Obj("CartManager", "CartManager"),
             new Obj("ContactUs", "ContactUs"),
-            new Obj("TelepathyLabManager", "TelepathyLabManager") { ["username"] = "dsn-user", ["pass"] = "dsn-pass" },
+            new Obj("TelepathyLabManager", "TelepathyLabManager")
+            {
+                ["username"] = "dsn-user",
+                ["pass"] = "dsn-pass",
+                ["TicketsList"] = V.Shown,
+                ["SubCategoriesListObj"] = V.Shown,
+            },
+            // the category list: child 0 is its heading, the rows follow
+            new Obj("TelepathyLabManager.CategoriesListObj") { Parent = "TelepathyLabManager" },
+            new Obj("DSN categories", "Text") { Parent = "TelepathyLabManager.CategoriesListObj", Label = "Categories" },
             new Obj("PVZPlayer", "PVZPlayer") { ["Zipper"] = V.Ref("Zipper") },
             new Obj("Zipper", "Zipper"),
             new Obj("RemoteTroubleshoot", "RemoteTroubleshoot") { ["document"] = V.Data("document") },
             new Obj("DeveloperMode", "DeveloperMode"),
             new Obj("ColorsPanel", "ColorsPanel"),
+            // the download page's group list; a new group's name is typed into GroupNameField
             new Obj("DropDownModule", "Dropdown", "DropDownModule"),
+            new Obj("GroupNameField", "InputField") { Parent = "DropDownModule" },
+            new Obj("DropDownModule.GroupName", "Text") { Parent = "GroupNameField" },
             new Obj("ResizeGrid", "GridLayoutGroup", "ResizeGrid"),
             new Obj("MapLocator", "MapLocator"),
             new Obj("BlobsManager", "BlobsManager"),
@@ -194,5 +267,13 @@ namespace Player
         };
 
         public static readonly List<Scene> All = new List<Scene> { Policy, Login, Main, Loading };
+
+        /// <summary>Rows of the torque calculator, beside its Controller: each holds the label Text that its button hands to CheckTheInputs.</summary>
+        static Obj[] TorqueRows(params string[] labels)
+        {
+            return labels.SelectMany(l => new[] { new Obj("Torque row " + l) { Parent = "Calculator" }, new Obj(l, "Text") { Parent = "Torque row " + l, Label = l } }).ToArray();
+        }
+
+        public static void Add(this Scene scene, Obj[] objects) { foreach (var o in objects) scene.Add(o); }
     }
 }
