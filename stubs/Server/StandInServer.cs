@@ -70,6 +70,7 @@ namespace StandIn
             MapCds();
             MapSisFiles();
             MapServices();
+            MapParts();
         }
 
         /// <summary>Starts the server on 127.0.0.1. port 0 = a free port. dataDir/stateDir null = the defaults.</summary>
