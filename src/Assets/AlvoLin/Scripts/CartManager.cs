@@ -27,6 +27,7 @@ public class CartManager : MonoBehaviour
     void LoadCart()
     {
         string sn = MachineInfo.prefix + MachineInfo.sn;
+        totalParts = 0;
         MachinesManagerModule.cartsManager = Login.SQLiteManager.db.Table<Carts>().Where(x => x.sn == sn).FirstOrDefault();
         if (MachinesManagerModule.cartsManager != null && MachinesManagerModule.cartsManager.cart != "" && MachinesManagerModule.cartsManager.cart != null)
         {
