@@ -150,8 +150,30 @@ namespace Player
             // the parts search page; PartSearch3D moves its parent
             new Obj("PartsSearchPanel", "Move"),
             new Obj("PartsSearch", "PartsSearch") { Parent = "PartsSearchPanel", ["Manager"] = V.Ref("Manager") },
+            // its lists by child index: 0 parts (0 = rows), 1 sub-parts (0/0 = rows), 2 manuals (0 = rows); then the rows
+            new Obj("PartsList") { Parent = "PartsSearch" },
+            new Obj("PartsRows") { Parent = "PartsList" },
+            new Obj("SubPartsList") { Parent = "PartsSearch", Active = false },
+            new Obj("SubPartsView") { Parent = "SubPartsList" },
+            new Obj("SubPartsRows") { Parent = "SubPartsView" },
+            new Obj("PartsSearch.ManualsPanel") { Parent = "PartsSearch", Active = false },
+            new Obj("ManualsRows") { Parent = "PartsSearch.ManualsPanel" },
+            new Obj("PartsSearch.manualPrefab") { Parent = "PartsSearch", Active = false },
+            new Obj("ManualButton", "Button") { Parent = "PartsSearch.manualPrefab" },
+            new Obj("MediaTitle", "Text") { Parent = "ManualButton" },
+            new Obj("MediaNumber", "Text") { Parent = "ManualButton" },
+            new Obj("ManualLink", "Text") { Parent = "ManualButton", Active = false },
             new Obj("PartsSearch.partPrefab", "result") { Parent = "PartsSearch", Active = false, ["CartManager"] = V.Ref("CartManager"), ["partSearhManager"] = V.Ref("PartsSearch") },
             new Obj("PartsSearch.subPartPrefab", "result") { Parent = "PartsSearch", Active = false, ["CartManager"] = V.Ref("CartManager"), ["partSearhManager"] = V.Ref("PartsSearch") },
+            new Obj("PartRow") { Parent = "PartsSearch.partPrefab" },
+            new Obj("PartName", "Text") { Parent = "PartRow" },
+            new Obj("PartNumber", "Text") { Parent = "PartRow" },
+            new Obj("SubPartName", "Text") { Parent = "PartsSearch.subPartPrefab" },
+            new Obj("SubPartNumber", "Text") { Parent = "PartsSearch.subPartPrefab" },
+            new Obj("SubPartComments", "Text") { Parent = "PartsSearch.subPartPrefab" },
+            new Obj("SubPartQuantity", "InputField") { Parent = "PartsSearch.subPartPrefab" },
+            new Obj("SubPartReference", "Text") { Parent = "PartsSearch.subPartPrefab" },
+            new Obj("Serviceable") { Parent = "PartsSearch.subPartPrefab", Active = false },
             new Obj("UserPreferences", "UserPreferences")
             {
                 ["Manager"] = V.Ref("Manager"),
@@ -232,7 +254,11 @@ namespace Player
                 "45 Flare Degree Fittings", "O-Ring Face Seal Fittings", "Straight Threaded Drain Plug", "Tapered Pipe Thread Fittings",
                 "Air Brake Fittings", "Air Conditioning Fittings", "Bulkhead Nuts"),
             new Obj("ConvertToDateTimeFormat", "InputField", "ConvertToDateTimeFormat"),
-            new Obj("CartManager", "CartManager"),
+            new Obj("CartManager", "CartManager") { ["CartList"] = V.Shown },
+            new Obj("CartManager.MSG") { Parent = "CartManager", Active = false },
+            new Obj("CartMessage", "Text") { Parent = "CartManager.MSG" },
+            new Obj("CartManager.CartNotifications") { Parent = "CartManager", Active = false },
+            new Obj("CartBadge", "Text") { Parent = "CartManager.CartNotifications" },
             new Obj("ContactUs", "ContactUs"),
             new Obj("TelepathyLabManager", "TelepathyLabManager")
             {

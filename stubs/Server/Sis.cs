@@ -40,6 +40,7 @@ namespace StandIn
         void SisUrlHandler(Call call)
         {
             string url = call.Request.Headers["url"] ?? "";
+            if (url.Contains(PartsLink)) { PartsUrl(call); return; } // the parts search's links (Parts.cs)
             Match m = Regex.Match(url, "/sisws/rest/v1/fullmedia/sn/([^/]+)/infotypeid/([^/]+)/");
             if (!Uri.TryCreate(url, UriKind.Absolute, out Uri uri) || !m.Success) { call.Error(400, "bad_request", "not a full media url: " + url); return; }
             var query = HttpUtility.ParseQueryString(uri.Query);

@@ -74,6 +74,7 @@ namespace StandIn
             MapDsn();
             MapProductLink();
             MapEcm();
+            MapParts();
         }
 
         /// <summary>Starts the server on 127.0.0.1. port 0 = a free port. dataDir/stateDir null = the defaults.</summary>
