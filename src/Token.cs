@@ -38,7 +38,7 @@ public class Token : MonoBehaviour
         UserPreferences.logout = true;
         string LoginUrl = Login.LoginDomain + url;
         
-        UniWeb.GetComponent<UniWebView>().OnPageStarted += (view, pageUrl) => cleanThCode(pageUrl);
+        UniWeb.GetComponent<UniWebView>().OnPageStarted += (view, pageUrl) => { cookies = UniWebView.GetCookie(Login.LoginDomain, "SSOCookie"); cleanThCode(pageUrl); };
         UniWeb.GetComponent<UniWebView>().Load(LoginUrl, false);
         UniWeb.GetComponent<UniWebView>().Show(false, UniWebViewTransitionEdge.None, 0.4f);
         

@@ -1,8 +1,8 @@
 // Stand-in for the UniWebView plug-in (a web view, which renders pages: not rebuilt). Load(url) puts a fresh
 // anti-forgery token in place of "[anti-forgery-token]" (kept in AntiForgeryToken), GETs the page without following
 // redirects, and raises OnPageStarted(view, url) for a redirect to a non-http scheme (the app's OAuth redirect).
-// PageText is the text of the page shown, for the player's `show`. There is no script engine: EvaluateJavaScript
-// answers an empty payload, and a script is reported when it differs from the last one (the PVZ page is polled every frame).
+// Cookies that pages set are kept (GetCookie, ClearCookies). PageText is the text of the page shown, for the player's
+// `show`. There is no script engine: EvaluateJavaScript answers an empty payload, and a script is reported when it differs from the last one (the PVZ page is polled every frame).
 using System;
 using System.Net;
 using System.Net.Http;
@@ -20,7 +20,11 @@ public class UniWebViewNativeResultPayload
 public class UniWebView : MonoBehaviour
 {
     public static string AntiForgeryToken;
-    static readonly HttpClient client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
+    static readonly CookieContainer cookies = new CookieContainer();
+    static readonly HttpClient client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false, CookieContainer = cookies });
+
+    /// <summary>The value of a cookie that the pages shown set for the url ("" when none).</summary>
+    public static string GetCookie(string url, string key, bool skipEncoding = false) { return cookies.GetCookies(new Uri(url))[key]?.Value ?? ""; }
 
     public delegate void PageStartedDelegate(UniWebView webView, string url);
     public event PageStartedDelegate OnPageStarted;
@@ -93,7 +97,7 @@ public class UniWebView : MonoBehaviour
 
     public void CleanCache() { }
 
-    public void ClearCookies() { }
+    public void ClearCookies() { foreach (Cookie cookie in cookies.GetAllCookies()) cookie.Expired = true; }
 
     public void SetZoomEnabled(bool enabled) { }
 

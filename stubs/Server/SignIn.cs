@@ -71,6 +71,7 @@ namespace StandIn
             }
             string code = NewId(24);
             codes[code] = (users[login].catloginid, DateTime.UtcNow + CodeLifetime);
+            call.Response.AppendCookie(new System.Net.Cookie("SSOCookie", NewId(24), "/")); // the single sign-on session (SIS files)
             call.Redirect("x-field-technician://oauth2/authorize?code=" + code + "&state=" + RawQueryValue(call, "state"));
         }
 

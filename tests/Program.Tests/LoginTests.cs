@@ -26,6 +26,7 @@ public class LoginTests
             Assert.True(File.Exists(Path.Combine(host.DataDir, "lastlogin", "CDS")));
             var row = Login.SQLiteManager.db.Table<Tokens>().Where(t => t.CWSuser == "tech1").FirstOrDefault();
             Assert.Equal(Token.UserToken, row.token);
+            Assert.NotEqual("", row.cookies); // the sign-in's session cookie, which SIS files are fetched with
             Assert.True(Login.KeysStillGood);
         }
     }

@@ -48,7 +48,6 @@ public class PartsTests
     {
         using (var host = AtMachine(null, "D6T", "01234"))
         {
-            Token.cookies = "sso"; // the illustrations are fetched with the SIS cookie, which no sign-in step sets yet
             Search(host, "pump");
             Assert.Equal(new[] { "D6T Track-Type Tractor Parts Manual", "C9.3 Industrial Engine Parts Manual" }, Column(host, "ManualsRows", "ManualButton/MediaTitle"));
             Step(host, "click ManualButton");
