@@ -2,7 +2,8 @@
 // anti-forgery token in place of "[anti-forgery-token]" (kept in AntiForgeryToken), GETs the page without following
 // redirects, and raises OnPageStarted(view, url) for a redirect to a non-http scheme (the app's OAuth redirect).
 // Cookies that pages set are kept (GetCookie, ClearCookies). PageText is the text of the page shown, for the player's
-// `show`. There is no script engine: EvaluateJavaScript answers an empty payload, and a script is reported when it differs from the last one (the PVZ page is polled every frame).
+// `show`. There is no script engine: EvaluateJavaScript answers an empty payload, and a script is reported when it
+// differs from the last one (the PVZ page is polled every frame).
 using System;
 using System.Net;
 using System.Net.Http;
