@@ -54,6 +54,8 @@ namespace UnityEngine
         /// <summary>One frame: Start, Update, coroutines, then the end-of-frame work.</summary>
         public static void Frame()
         {
+            // as Unity's own context: an await in a script resumes on the engine's thread, in a later frame
+            if (!(SynchronizationContext.Current is MainThreadContext)) SynchronizationContext.SetSynchronizationContext(new MainThreadContext());
             FrameCount++;
             Time.deltaTime = FrameStep;
             Time.time += FrameStep;
@@ -70,6 +72,11 @@ namespace UnityEngine
             objects.RemoveAll(g => g.destroyed);
             if (pendingScene != null) ApplySceneLoad();
             Input.EndFrame();
+        }
+
+        sealed class MainThreadContext : SynchronizationContext
+        {
+            public override void Post(SendOrPostCallback callback, object state) { Engine.Post(() => callback(state)); }
         }
 
         /// <summary>Runs frames until the condition holds or that much game time has passed, not counting the frames
