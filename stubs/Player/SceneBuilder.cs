@@ -349,7 +349,7 @@ namespace Player
         {
             for (; t != null && IsProject(t); t = t.BaseType)
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (!f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute), false) && (f.IsPublic || f.GetCustomAttributes().Any(a => a.GetType().Name == "SerializeFieldAttribute")))
+                    if (!f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute), false) && (f.IsPublic || f.GetCustomAttributes().Any(a => a is SerializeField)))
                         yield return f;
         }
 
