@@ -223,6 +223,7 @@ namespace Player
         void Drag(GameObject go, float dx, float dy)
         {
             Input.SetDrag(dx, dy);
+            Physics.Pointed = go.transform; // the object dragged (or tapped: drag 0 0) is under the pointer
             go.SendMessage("OnMouseDown");
             go.SendMessage("OnMouseDrag");
             Engine.Frame();

@@ -177,7 +177,10 @@ namespace Player
                 ["partsPage"] = V.Ref("PartsSearch"),
                 ["NormalCamera"] = V.Ref("PartsSearchCamera"),
                 ["Manager"] = V.Ref("Manager"),
+                ["textField"] = V.Ref("PartsSearch.searchKeyword"), // the text of the parts page's search field
             },
+            new Obj("PartSearch3D.field", "InputField") { Parent = "PartsSearchManager" },
+            new Obj("PartSearch3DText", "Text") { Parent = "PartSearch3D.field" }, // the field's text (SimulateSearch's keyword)
             // the parts search page; PartSearch3D moves its parent
             new Obj("PartsSearchPanel", "Move"),
             new Obj("PartsSearch", "PartsSearch") { Parent = "PartsSearchPanel", ["Manager"] = V.Ref("Manager") },
@@ -205,6 +208,8 @@ namespace Player
             new Obj("SubPartQuantity", "InputField") { Parent = "PartsSearch.subPartPrefab" },
             new Obj("SubPartReference", "Text") { Parent = "PartsSearch.subPartPrefab" },
             new Obj("Serviceable") { Parent = "PartsSearch.subPartPrefab", Active = false },
+            new Obj("PartsSearchField", "InputField") { Parent = "PartsSearch" },
+            new Obj("PartsSearch.searchKeyword", "Text") { Parent = "PartsSearchField" },
             new Obj("UserPreferences", "UserPreferences")
             {
                 ["Manager"] = V.Ref("Manager"),

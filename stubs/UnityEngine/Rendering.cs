@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine: the 3D side (materials, renderers, cameras, colliders, physics, animations). Nothing
 // is drawn: a material keeps its colour, a renderer its material, a camera maps screen to world one to one, a raycast
-// hits nothing, and an Animation keeps named states (speed, time, length) that Play does not advance.
+// hits only the collider the host put under the pointer (Physics.Pointed), and an Animation keeps named states (speed, time, length) that Play does not advance.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -49,12 +49,18 @@ namespace UnityEngine
 
     public struct RaycastHit
     {
-        public Transform transform { get { return null; } }
+        public Transform transform { get; set; }
     }
 
     public static class Physics
     {
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask) { hitInfo = default(RaycastHit); return false; }
+        /// <summary>The object under the pointer (the host sets it): a raycast hits it when it is shown and has a collider.</summary>
+        public static Transform Pointed;
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask)
+        {
+            hitInfo = new RaycastHit { transform = Pointed != null && Pointed.gameObject.activeInHierarchy && Pointed.GetComponents<Collider>().Length > 0 ? Pointed : null };
+            return hitInfo.transform != null;
+        }
     }
 
     public class Animation : Behaviour

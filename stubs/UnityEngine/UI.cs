@@ -67,8 +67,10 @@ namespace UnityEngine.UI
         public string text
         {
             get { return content; }
-            set { if (content == (value ?? "")) return; content = value ?? ""; onValueChanged.Invoke(content); }
+            set { if (content == (value ?? "")) return; content = value ?? ""; ShowText(); onValueChanged.Invoke(content); }
         }
+        /// <summary>As Unity's label: the text shows in the Text of the field's first child that has one.</summary>
+        void ShowText() { var label = transform.Cast<Transform>().SelectMany(c => c.GetComponents<Text>()).FirstOrDefault(); if (label != null) label.text = content; }
     }
 
     public class Dropdown : Selectable

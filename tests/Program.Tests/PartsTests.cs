@@ -7,17 +7,25 @@ using Xunit;
 
 public class PartsTests
 {
-    /// <summary>Main, with a machine chosen as the user does: its type button, then its serial number.</summary>
-    static PlayerHost AtMachine(string data, string type, string sn)
+    /// <summary>Main, with the D6T (GZB00123) downloaded (or, with data, reopened from the downloaded list) in parts-search mode.</summary>
+    static PlayerHost AtMachine(string data = null)
     {
         var host = TestHost.AtLogin(data);
         host.Wait(6);
-        var grid = host.Find("MachinesManagerModule.MachinesTypesGrid").transform;
-        for (int i = 1; i < grid.childCount; i++)
-            if (grid.GetChild(i).GetChild(0).GetComponent<Text>().text == type) grid.GetChild(i).GetComponent<Button>().onClick.Invoke();
-        host.Run("type SerialNumber " + sn);
-        host.Run("call MachinesManagerModule.UpdateSN @SerialNumber");
-        ModelsManager.NormalModelPartSearch = new GameObject(type); // the model that the 3D models' issue loads
+        if (data == null)
+        {
+            host.Run("call MachinesUIModule.ShowTheRightPage @AvailablePage");
+            host.Run("click \"MachinesManagerModule.FamliesGrid/0(Clone)#1\"");
+            host.Run("click \"MachinesManagerModule.MachinesTypesGrid/0(Clone)#1\"");
+            host.Run("type SN 123");
+            host.Run("call MachinesManagerModule.UpdateSN @SN");
+            host.Run("call MachinesManagerModule.Download");
+            Engine.RunUntil(() => host.Find("ProductCanvas").activeSelf, 60);
+            host.Wait(10);
+        }
+        else host.Run("click \"MachinesManagerModule.DownloadMachinesLists/0(Clone)\"");
+        host.Run("call MachinesUIModule.PrepareTroubleshootingPartsSearch 2");
+        host.Wait(3);
         return host;
     }
 
@@ -46,7 +54,7 @@ public class PartsTests
     [Fact]
     public void AKeywordListsManualsThenGroupsThenViewsThenPartsWithTheirIllustrationAndStepsBack()
     {
-        using (var host = AtMachine(null, "D6T", "01234"))
+        using (var host = AtMachine())
         {
             Search(host, "pump");
             Assert.Equal(new[] { "D6T Track-Type Tractor Parts Manual", "C9.3 Industrial Engine Parts Manual" }, Column(host, "ManualsRows", "ManualButton/MediaTitle"));
@@ -74,15 +82,15 @@ public class PartsTests
     [Fact]
     public void NoMatchSaysNotFoundOnlyTheMachinesManualsAreListedAndSIS2GetsTheKeywordBeforeDashes()
     {
-        using (var host = AtMachine(null, "320", "00042"))
+        using (var host = AtMachine())
         {
-            Search(host, "pump");
+            Search(host, "bucket");
             Assert.True(host.Find("PartsSearch.noExistMessage").activeSelf);
             Search(host, "filter");
             Assert.False(host.Find("PartsSearch.noExistMessage").activeSelf);
-            Assert.Equal(new[] { "320 Hydraulic Excavator Parts Manual" }, Column(host, "ManualsRows", "ManualButton/MediaTitle"));
+            Assert.Equal(new[] { "D6T Track-Type Tractor Parts Manual", "C9.3 Industrial Engine Parts Manual" }, Column(host, "ManualsRows", "ManualButton/MediaTitle"));
             host.Run("type SisKeyword 3284664--ELEMENT AS");
-            Assert.Contains("#/refine?serialNumber=DKY00042&keyword=3284664&isMedia=false", Step(host, "call PartsSearch.SearchInSIS2 @SisKeyword"));
+            Assert.Contains("#/refine?serialNumber=GZB00123&keyword=3284664&isMedia=false", Step(host, "call PartsSearch.SearchInSIS2 @SisKeyword"));
             Assert.Null(Debug.LastException);
         }
     }
@@ -91,7 +99,7 @@ public class PartsTests
     public void APartGoesToTheCartWithItsQuantityAndTheCartOfTheMachineStaysAfterARestart()
     {
         string data;
-        using (var host = AtMachine(null, "D6T", "01234"))
+        using (var host = AtMachine())
         {
             data = host.DataDir;
             host.Run("call CartManager.PrepareCartPage");
@@ -108,12 +116,12 @@ public class PartsTests
             host.Run("click CartManager.CartList/0(Clone)/4");
             Assert.Equal("3", host.Find("CartBadge").GetComponent<Text>().text);
         }
-        using (var host = AtMachine(data, "D6T", "01234"))
+        using (var host = AtMachine(data))
         {
             host.Run("call CartManager.PrepareCartPage");
             host.Run("call CartManager.ShowCart");
             Assert.Equal(new[] { "3" }, Column(host, "CartManager.CartList", "2"));
-            Assert.Contains("openurl: mailto:?subject=Shopping%20Cart%20(D6T-GZB01234)&body=", host.Run("call CartManager.SendListEmail"));
+            Assert.Contains("openurl: mailto:?subject=Shopping%20Cart%20(D6T-GZB00123)&body=", host.Run("call CartManager.SendListEmail"));
             host.Run("call CartManager.RemoveAllItems");
             Assert.Empty(Column(host, "CartManager.CartList", "2"));
             Assert.Null(Debug.LastException);
@@ -123,17 +131,66 @@ public class PartsTests
     [Fact]
     public void AnotherMachineHasItsOwnCartAndTheBadgeCountsItsPartsOnly()
     {
-        using (var host = AtMachine(null, "D6T", "01234"))
+        using (var host = AtMachine())
         {
             host.Run("call CartManager.PrepareCartPage");
             host.Get<CartManager>().AddToCart("360-9554", "FILTER AS-FUEL", 5);
-            host.Find("MachinesManagerModule.MachinesTypesGrid").transform.Cast<Transform>()
-                .First(t => t.GetChild(0).GetComponent<Text>().text == "320").GetComponent<Button>().onClick.Invoke();
+            host.Run("click \"MachinesManagerModule.MachinesTypesGrid/0(Clone)#2\""); // the D8T
+            host.Run("call MachinesManagerModule.UpdateSN @SN"); // J8B00123
             host.Run("call CartManager.PrepareCartPage");
             host.Get<CartManager>().AddToCart("328-4664", "ELEMENT AS-HYDRAULIC FILTER", 1);
             Assert.Equal("1", host.Find("CartBadge").GetComponent<Text>().text);
             host.Run("call CartManager.ShowCart");
             Assert.Equal(new[] { "328-4664" }, Column(host, "CartManager.CartList", "0"));
+        }
+    }
+
+    /// <summary>The numbers of the parts of the parts-search model that are shown.</summary>
+    static string[] ShownParts() => ModelsManager.NormalModelPartSearch.GetComponentsInChildren<Transform>()
+        .Where(t => t.name.Contains("--")).Select(t => t.name.Split("--")[0]).ToArray();
+
+    /// <summary>The systems shown on each model (troubleshooting and parts search, normal and AR).</summary>
+    static string[] ShownSystems() => new[] { ModelsManager.NormalModelTroubleshooting, ModelsManager.ARModelTroubleshooting, ModelsManager.NormalModelPartSearch, ModelsManager.ARModelPartSearch }
+        .Select(m => string.Join(",", m.transform.GetChild(0).Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.name))).Distinct().ToArray();
+
+    [Fact]
+    public void OnTheModelASearchHighlightsItsPartsATapClimbsToItsSystemAndEachSystemShowsAndHides()
+    {
+        using (var host = AtMachine())
+        {
+            host.Run("call MachinesUIModule.ToggleObj @PartsSearchManager");
+            var model = host.Get<PartSearch3D>();
+            host.Run("type PartSearch3D.field cooling");
+            host.Run("call PartSearch3D.Search false");
+            Material Of(string part) => host.Find("D6T_Model/" + part).GetComponent<Renderer>().material;
+            Assert.Same(model.highlightedMaterial, Of("Cooling System/1070001--Cooling Part"));
+            Assert.Same(model.transparentMaterial, Of("Engine/1070000--Engine Part"));
+            host.Run("call PartSearch3D.ShowOnlyGroup");
+            Assert.Equal(new[] { "1070001" }, ShownParts());
+            host.Run("call PartSearch3D.HideOnlyGroup");
+            Assert.Empty(ShownParts());
+            host.Run("call PartSearch3D.ResetMachine");
+            Assert.Equal(15, ShownParts().Length);
+            string part = "\"ModelsManager.PartSearchModel/d6t(Clone)(Clone)/D6T_Model/Hydraulic/1070005--Hydraulic Part\" 0 0";
+            host.Run("drag " + part);
+            host.Run("drag " + part); // the second tap climbs to the part's system
+            Assert.Equal("Hydraulic", host.Find("PartSearch3D.field").GetComponent<InputField>().text);
+            host.Run("call PartSearch3D.HideOnly");
+            Assert.DoesNotContain("1070005", ShownParts());
+            host.Run("call PartSearch3D.GoLevelUpDown true");
+            host.Run("call PartSearch3D.ShowOnly");
+            Assert.Equal(new[] { "1070005" }, ShownParts());
+            host.Run("call PartSearch3D.ResetMachine");
+            for (int i = 0; i < 15; i++) host.Run("call SystemParts.ShowHideParts " + i);
+            Assert.Equal(new[] { "Outline" }, ShownSystems()); // all flipped: the outline starts hidden
+            host.Run("call SystemParts.Reset");
+            Assert.Equal(14, Assert.Single(ShownSystems()).Split(',').Length);
+            Assert.DoesNotContain("Outline", ShownSystems()[0]);
+            host.Run("type PartSearch3D.field filter");
+            Step(host, "call PartSearch3D.SimulateSearch @PartSearch3DText");
+            Assert.Equal(2, Column(host, "ManualsRows", "ManualButton/MediaTitle").Length);
+            Assert.True(host.Find("PartsSearchPanel").activeSelf);
+            Assert.Null(Debug.LastException);
         }
     }
 }
