@@ -176,7 +176,7 @@ public class ImagesListManager : MonoBehaviour
     {
         for (int i = 0; i < ImagesBytes.Count; i++)
         {
-            if(imageObj.Path == ImagesBytes[i].Path)
+            if(imageObj == ImagesBytes[i])
             {
                 Destroy(imageObj.ButtonObj);
                 ImagesBytes.RemoveAt(i);

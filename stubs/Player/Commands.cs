@@ -164,11 +164,14 @@ namespace Player
 
         void Call(string target, List<string> args)
         {
+            int colon = target.LastIndexOf(':'); // <object>:<Component>.<Method>: the component on that object (a prefab copy's)
+            var on = colon > 0 ? Find(target.Substring(0, colon)) ?? throw new CommandError("no object " + target.Substring(0, colon)) : null;
+            target = target.Substring(colon + 1);
             int dot = target.LastIndexOf('.');
             if (dot <= 0) throw new CommandError("call <Component>.<Method> [args]");
             string typeName = target.Substring(0, dot), methodName = target.Substring(dot + 1);
             var type = Types.Find(typeName) ?? throw new CommandError("no component type " + typeName);
-            var comp = Objects.All().OrderBy(g => g.activeInHierarchy ? 0 : 1).SelectMany(g => g.GetComponents<Component>()).FirstOrDefault(c => type.IsInstanceOfType(c))
+            var comp = on != null ? on.GetComponent(type) ?? throw new CommandError(on.name + " has no " + typeName) : Objects.All().OrderBy(g => g.activeInHierarchy ? 0 : 1).SelectMany(g => g.GetComponents<Component>()).FirstOrDefault(c => type.IsInstanceOfType(c))
                 ?? throw new CommandError("no " + typeName + " in the scene");
             var methods = type.GetMethods(BindingFlags.Public | BindingFlags.Instance)
                 .Where(m => m.Name == methodName && m.GetParameters().Length == args.Count).ToList();

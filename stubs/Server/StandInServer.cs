@@ -73,6 +73,7 @@ namespace StandIn
             MapServices();
             MapDsn();
             MapProductLink();
+            MapServiceReports();
         }
 
         /// <summary>Starts the server on 127.0.0.1. port 0 = a free port. dataDir/stateDir null = the defaults.</summary>

@@ -63,7 +63,6 @@ public class ServiceReportsManager : MonoBehaviour {
 
         newItem.DateTime = date;
 
-        newItem.imagesList.AutoSave = true;
 
         for (int i = 0; i < FileReferences.Count; i++)
         {
@@ -71,6 +70,7 @@ public class ServiceReportsManager : MonoBehaviour {
 
             newItem.imagesList.ReadImagesAndAddToList(new KeyValuePair<string, byte[]>("", bytes));
         }
+        newItem.imagesList.AutoSave = true;
 
         UnguidedItemsList.Add(newItem);
         newItem.gameObject.SetActive(true);
