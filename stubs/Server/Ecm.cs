@@ -32,13 +32,8 @@ namespace StandIn
         {
             Map("GET", "/assetManagement/ecmReports/", EcmReports, bearer: true);
             Map("POST", "/assetManagement/ecmReports/content", UploadEcmReport, bearer: true);
-            foreach (string xml in EcmReportFiles())
-                MapRecreation(Path.GetFileNameWithoutExtension(xml));
+            Map("GET", "/assetManagement/ecmReports/*", EcmRecreation, bearer: true);
         }
-
-        // The recreation of each report has its own path: the route table holds exact paths.
-        void MapRecreation(string id) =>
-            Map("GET", "/assetManagement/ecmReports/" + id + "/recreation", call => EcmRecreation(call, id), bearer: true);
 
         IEnumerable<string> EcmReportFiles()
         {
@@ -79,10 +74,13 @@ namespace StandIn
         }
 
         // GET /assetManagement/ecmReports/<id>/recreation -> {"header":{"fileInfo":{..., id, serialNumber}}, "dataSource":{"ecm":[...]}}
-        void EcmRecreation(Call call, string id)
+        void EcmRecreation(Call call)
         {
             if (!HasSubscriptionKey(call)) return;
-            string xml = EcmReportFiles().First(f => Path.GetFileNameWithoutExtension(f) == id);
+            string[] parts = call.Path.Split('/'); // "", assetManagement, ecmReports, <id>, recreation
+            string id = parts.Length == 5 && parts[4] == "recreation" ? parts[3] : null;
+            string xml = EcmReportFiles().FirstOrDefault(f => Path.GetFileNameWithoutExtension(f) == id);
+            if (xml == null) { call.Error(404, "not_found", "no such report: " + call.Path); return; }
             XDocument doc = XDocument.Load(xml);
             var report = (Dictionary<string, object>)EcmJson(doc.Root);
             var fileInfo = (Dictionary<string, object>)((Dictionary<string, object>)report["header"])["fileInfo"];
@@ -115,7 +113,6 @@ namespace StandIn
                 dealerCode = new List<string> { call.User.catafltncode },
             }));
             doc.Save(Path.Combine(UploadedEcmDir, id + ".xml"));
-            lock (routes) MapRecreation(id);
             call.Json(new { id });
         }
 
