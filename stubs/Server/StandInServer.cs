@@ -91,7 +91,8 @@ namespace StandIn
             HttpListener l = listener;
             listener = null;
             if (l == null) return;
-            try { l.Stop(); l.Close(); } catch (ObjectDisposedException) { }
+            // .NET's managed listener may throw while it takes down a port that a connection is being accepted on
+            try { l.Stop(); l.Close(); } catch (Exception e) when (e is ObjectDisposedException || e is ArgumentNullException) { }
         }
 
         public void Dispose() => Stop();
