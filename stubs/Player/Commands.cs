@@ -247,10 +247,14 @@ namespace Player
         {
             float until = Time.time + seconds;
             var clock = System.Diagnostics.Stopwatch.StartNew();
-            while (!Engine.QuitRequested && (Time.time < until || Engine.RequestsInFlight > 0) && clock.Elapsed.TotalSeconds < 120)
+            bool wasWaiting = false; // a request that ended since the last frame: one more frame runs its callback
+            while (!Engine.QuitRequested && clock.Elapsed.TotalSeconds < 120)
             {
+                bool waiting = Engine.RequestsInFlight > 0;
+                if (!waiting && !wasWaiting && Time.time >= until) break;
                 Engine.Frame();
-                if (Engine.RequestsInFlight > 0) Thread.Sleep(1);
+                if (waiting) Thread.Sleep(1);
+                wasWaiting = waiting;
             }
             if (Engine.RequestsInFlight > 0) Emit("error: requests still in flight after 120 s");
         }

@@ -37,7 +37,7 @@ namespace UnityEngine
 
         public static void Reset()
         {
-            foreach (var g in objects.ToList()) g.destroyed = true;
+            foreach (var g in objects.ToList()) { g.destroyed = true; foreach (var c in g.components) c.destroyed = true; }
             objects.Clear(); pendingDestroy.Clear(); running.Clear(); posted.Clear();
             pendingScene = null; ActiveScene = ""; QuitRequested = false; FrameCount = 0; Time.time = 0;
             generation++; RequestsInFlight = 0;
@@ -54,8 +54,17 @@ namespace UnityEngine
         /// <summary>One frame: Start, Update, coroutines, then the end-of-frame work.</summary>
         public static void Frame()
         {
-            // as Unity's own context: an await in a script resumes on the engine's thread, in a later frame
-            if (!(SynchronizationContext.Current is MainThreadContext)) SynchronizationContext.SetSynchronizationContext(new MainThreadContext());
+            // as Unity's own context: an await in a script resumes on the engine's thread, in a later frame (the host's
+            // own context comes back after the frame)
+            var hostContext = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(mainThread);
+            try { RunFrame(); } finally { SynchronizationContext.SetSynchronizationContext(hostContext); }
+        }
+
+        static readonly MainThreadContext mainThread = new MainThreadContext();
+
+        static void RunFrame()
+        {
             FrameCount++;
             Time.deltaTime = FrameStep;
             Time.time += FrameStep;
