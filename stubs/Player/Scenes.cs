@@ -12,8 +12,10 @@
 // Components not placed in any scene: ErrorsParser, CreatePDF, TelepathyLabItem, SQLCipherManager (Login.SQLiteManager)
 // and XmlParser are made with `new` by the code; Error, result, TicketUI, DSNCategoryUI, ECMReportItem,
 // ComparedECMReportsItem, UnguidedServiceServiceReportItem are rows of prefabs (field wiring makes them); MachineInfo
-// holds statics only; RefreshTokeCookiesnModule is empty; RandIModule/RandIElement, Rotate, Drag, dontDestroyTest
-// belong to no screen of these scenes; Rotation sits on a model's parent (the 3D models' issue places it).
+// holds statics only; RefreshTokeCookiesnModule is empty; dontDestroyTest belongs to no screen of these scenes;
+// RandIModule/RandIElement, Rotate and Drag are in the Remove & Install demo; Rotation sits on the models' parents.
+// Obj.Content = what the code reaches under that object (GetChild, Find) is its active content, not templates;
+// Obj.Label = the object's Text.
 using System.Collections.Generic;
 using System.Linq;
 
