@@ -9,29 +9,6 @@ public class DownloadTests
 {
     const int D6T = 1, D8T = 2; // the type buttons of the track-type tractors family, in the catalogue's order
 
-    /// <summary>From the main screen: the family, the machine type, the sections (the download page's toggles), the
-    /// serial number, Download; run until the download ends and the machine page has opened, or the time is up.
-    /// True when the loading bar reached 100 %.</summary>
-    static bool Download(PlayerHost host, int type, params int[] toggles)
-    {
-        host.Run("call MachinesUIModule.ShowTheRightPage @AvailablePage");
-        host.Run("click \"MachinesManagerModule.FamliesGrid/0(Clone)#1\"");
-        host.Run("click \"MachinesManagerModule.MachinesTypesGrid/0(Clone)#" + type + "\"");
-        foreach (int t in toggles)
-        {
-            host.Run("toggle \"Toggle (" + t + ")\" on");
-            host.Run("call MachinesManagerModule.CheckInfoTypesSelection @\"Toggle (" + t + ")\"");
-        }
-        host.Run("type SN 123");
-        host.Run("call MachinesManagerModule.UpdateSN @SN");
-        host.Run("call MachinesManagerModule.Download");
-        bool full = false;
-        var bar = host.Find("MachinesUIModule.LoadingText").GetComponent<Text>();
-        Engine.RunUntil(() => (full |= bar.text == "100%") && !host.Find("MachinesManagerModule.loadingPage").activeSelf, 60);
-        host.Wait(10); // the machine page opens
-        return full;
-    }
-
     static bool Downloaded(string sn) => MachinesManagerModule.MachinesCollection.DownloadedMachines.Any(m => m.prefix + m.sn == sn);
 
     static T Row<T>(System.Linq.Expressions.Expression<System.Func<T, bool>> where) where T : new() =>
@@ -43,7 +20,7 @@ public class DownloadTests
         using (var host = TestHost.AtLogin())
         {
             host.Wait(6);
-            Assert.True(Download(host, D8T, 3, 5));
+            Assert.True(TestHost.Download(host, D8T, "123", 3, 5));
             var info = Row<InfoTypes>(x => x.SN == "J8B00123");
             Assert.Equal("excel", info.Source);
             Assert.Contains("<FullMedia> <mediaContent><document><mediaTitle>D8T Track-Type Tractor Operation", info.OMM);
@@ -57,7 +34,7 @@ public class DownloadTests
             Assert.True(Downloaded("J8B00123"));
             Assert.True(host.Find("ProductCanvas").activeSelf);
 
-            Assert.True(Download(host, D6T));
+            Assert.True(TestHost.Download(host, D6T, "123"));
             info = Row<InfoTypes>(x => x.SN == "GZB00123");
             Assert.Equal("CDS", info.Source);
             Assert.Contains("\"codeID\":\"36-110-3\"", info.CodesList);
@@ -112,7 +89,7 @@ public class DownloadTests
         using (var host = TestHost.AtLogin())
         {
             host.Wait(6);
-            Download(host, D8T, 3);
+            TestHost.Download(host, D8T, "123", 3);
             Login.SQLiteManager.db.Delete(Row<IE>(x => x.ieNumber == "i08100001"));
             // downloaded before the catalogue's date of D8T: the row's update button and the update message's button
             MachinesManagerModule.MachinesCollection.DownloadedMachines[0].date = new System.DateTime(2020, 1, 1).ToString();
@@ -134,7 +111,7 @@ public class DownloadTests
         {
             data = host.DataDir;
             host.Wait(6);
-            Download(host, D6T, 3);
+            TestHost.Download(host, D6T, "123", 3);
             host.Run("call EBook2.ChooseTheSection OMM");
             var rows = host.Find("EBook2.grids[0]/Content").transform;
             string Rows() => string.Join("|", Enumerable.Range(1, rows.childCount - 1).Select(i => rows.GetChild(i)).Where(r => r.gameObject.activeSelf).Select(r => r.GetChild(0).GetComponent<Text>().text));
@@ -177,7 +154,7 @@ public class DownloadTests
         using (var host = TestHost.AtLogin())
         {
             host.Wait(6);
-            Download(host, D8T, 5);
+            TestHost.Download(host, D8T, "123", 5);
             host.Run("call MachinesUIModule.ToggleObj @MachinesUIModule.SchematicsPanel");
             host.Run("call MachinesUIModule.PrepareSchematicsList");
             string shown = host.Run("click \"SchematicsPanel/Content/0(Clone)\"");

@@ -18,7 +18,7 @@ public class MainScreenTests
     }
 
     /// <summary>A main screen after sign-in, its catalogue built.</summary>
-    static PlayerHost Main(string data = null, Action<PlayerOptions> set = null)
+    static PlayerHost AtMain(string data = null, Action<PlayerOptions> set = null)
     {
         var host = TestHost.AtLogin(data, set);
         host.Wait(6);
@@ -48,7 +48,7 @@ public class MainScreenTests
     [Fact]
     public void TheCatalogueShowsFamiliesTypesAndJustAddedAndSortsAndSearches()
     {
-        using (var host = Main())
+        using (var host = AtMain())
         {
             Assert.Equal("HYDRAULIC EXCAVATORS,TRACK-TYPE TRACTORS,WHEEL LOADERS", Rows(host, "MachinesManagerModule.FamliesGrid"));
             Assert.Equal(6, host.Find("MachinesManagerModule.MachinesTypesGrid").transform.childCount - 1);
@@ -84,7 +84,7 @@ public class MainScreenTests
     [Fact]
     public void TheDownloadPageShowsTheTypeAndRefusesBadOrDownloadedSerialNumbers()
     {
-        using (var host = Main())
+        using (var host = AtMain())
         {
             Choose(host, 1, 1, "");
             var page = host.Find("MachinesManagerModule.MachineDownloadPage").transform.GetChild(0);
@@ -116,7 +116,7 @@ public class MainScreenTests
     [Fact]
     public void TheDownloadedListFiltersSearchesOpensAMachinePageAndDeletes()
     {
-        using (var host = Main())
+        using (var host = AtMain())
         {
             AddMachine(host, 2, 1, "77");
             Choose(host, 1, 1, "");
@@ -164,7 +164,7 @@ public class MainScreenTests
     public void GroupsLanguageAndColoursAreKeptAcrossARestart()
     {
         string data;
-        using (var host = Main())
+        using (var host = AtMain())
         {
             data = host.DataDir;
             AddMachine(host, 2, 1, "77");
@@ -189,7 +189,7 @@ public class MainScreenTests
             host.Run("call MachinesManagerModule.SaveSettings");
             Assert.Equal("حفارات هيدروليكية,جرارات مجنزرة,لوادر بعجلات", Rows(host, "MachinesManagerModule.FamliesGrid"));
         }
-        using (var host = Main(data))
+        using (var host = AtMain(data))
         {
             Assert.Equal((1, 3), (MachinesManagerModule.settings.Language, MachinesManagerModule.settings.GeoMaterialColor));
             Assert.Equal("Site A", MachinesManagerModule.MachinesCollection.DownloadedMachines[1].group);
@@ -211,7 +211,7 @@ public class MainScreenTests
     [Fact]
     public void LogoutAndALoginOver30DaysOldGoBackToTheLoginScene()
     {
-        using (var host = Main())
+        using (var host = AtMain())
         {
             Assert.Contains("scene loaded: Login", host.Run("call UserPreferences.Logout"));
             Assert.False(File.Exists(Path.Combine(host.DataDir, "lastlogin", "user")));
@@ -225,7 +225,7 @@ public class MainScreenTests
     [Fact]
     public void PlaySceneGoesThroughTheLoadingSceneAndThePagesSwitch()
     {
-        using (var host = Main())
+        using (var host = AtMain())
         {
             host.Run("call MachinesUIModule.ShowTheRightPage @JustAddedPage");
             Assert.Equal((false, true), (host.Find("DownloadedPage").activeSelf, host.Find("JustAddedPage").activeSelf));
@@ -243,7 +243,7 @@ public class MainScreenTests
     [Fact]
     public void ARefusedTokenOnDownloadLogsOutAndReopensTheDownloadPageAfterSignIn()
     {
-        using (var host = Main())
+        using (var host = AtMain())
         {
             var manager = host.Get<MachinesManagerModule>();
             Assert.True(manager.CheckIfTokenValid() && manager.CheckCookies());
@@ -271,12 +271,12 @@ public class MainScreenTests
     public void OfflineTheMainSceneLoadsTheMachinesFromTheDatabase()
     {
         string data;
-        using (var host = Main())
+        using (var host = AtMain())
         {
             data = host.DataDir;
             AddMachine(host, 2, 1, "77");
         }
-        using (var host = Main(data, o => o.Offline = true))
+        using (var host = AtMain(data, o => o.Offline = true))
         {
             Assert.Equal("DKY00077", Rows(host, "MachinesManagerModule.DownloadMachinesLists", "0/3"));
             Assert.Equal(3, host.Find("MachinesManagerModule.FamliesGrid").transform.childCount - 1);

@@ -13,16 +13,7 @@ public class PartsTests
         var host = TestHost.AtLogin(data);
         host.Wait(6);
         if (data == null)
-        {
-            host.Run("call MachinesUIModule.ShowTheRightPage @AvailablePage");
-            host.Run("click \"MachinesManagerModule.FamliesGrid/0(Clone)#1\"");
-            host.Run("click \"MachinesManagerModule.MachinesTypesGrid/0(Clone)#1\"");
-            host.Run("type SN 123");
-            host.Run("call MachinesManagerModule.UpdateSN @SN");
-            host.Run("call MachinesManagerModule.Download");
-            Engine.RunUntil(() => host.Find("ProductCanvas").activeSelf, 60);
-            host.Wait(10);
-        }
+            TestHost.Download(host, 1, "123");
         else host.Run("click \"MachinesManagerModule.DownloadMachinesLists/0(Clone)\"");
         host.Run("call MachinesUIModule.PrepareTroubleshootingPartsSearch 2");
         host.Wait(3);

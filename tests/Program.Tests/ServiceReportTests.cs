@@ -15,18 +15,7 @@ public class ServiceReportTests
     static void ReadAnIE(PlayerHost host)
     {
         host.Wait(6);
-        host.Run("call MachinesUIModule.ShowTheRightPage @AvailablePage");
-        host.Run("click \"MachinesManagerModule.FamliesGrid/0(Clone)#1\"");
-        host.Run("click \"MachinesManagerModule.MachinesTypesGrid/0(Clone)#1\"");
-        host.Run("toggle \"Toggle (3)\" on");
-        host.Run("call MachinesManagerModule.CheckInfoTypesSelection @\"Toggle (3)\"");
-        host.Run("type SN 123");
-        host.Run("call MachinesManagerModule.UpdateSN @SN");
-        host.Run("call MachinesManagerModule.Download");
-        var loading = host.Find("MachinesManagerModule.loadingPage");
-        bool started = false;
-        Engine.RunUntil(() => (started |= loading.activeSelf) && !loading.activeSelf, 60);
-        host.Wait(10);
+        TestHost.Download(host, 1, "123", 3);
         host.Run("call EBook2.ChooseTheSection OMM");
         host.Run("click \"EBook2.grids[0]/Content/0(Clone)\"");
         host.Run("click \"EBook2.grids[0]/Content/0(Clone)#2\"");

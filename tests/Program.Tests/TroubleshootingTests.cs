@@ -8,19 +8,12 @@ public class TroubleshootingTests
 {
     const int D6T = 1, D8T = 2; // the type buttons of the track-type tractors family, in the catalogue's order
 
-    /// <summary>Downloads the machine as DownloadTests does, then opens its troubleshooting screen.</summary>
+    /// <summary>Downloads the machine, then opens its troubleshooting screen.</summary>
     static PlayerHost Open(int type, string serial = "123")
     {
         var host = TestHost.AtLogin();
         host.Wait(6);
-        host.Run("call MachinesUIModule.ShowTheRightPage @AvailablePage");
-        host.Run("click \"MachinesManagerModule.FamliesGrid/0(Clone)#1\"");
-        host.Run("click \"MachinesManagerModule.MachinesTypesGrid/0(Clone)#" + type + "\"");
-        host.Run("type SN " + serial);
-        host.Run("call MachinesManagerModule.UpdateSN @SN");
-        host.Run("call MachinesManagerModule.Download");
-        Engine.RunUntil(() => host.Find("ProductCanvas").activeSelf, 60);
-        host.Wait(10);
+        TestHost.Download(host, type, serial);
         host.Run("call MachinesUIModule.PrepareTroubleshootingPartsSearch 1");
         host.Wait(3);
         host.Run("call MachinesUIModule.ToggleObj @TroubleshootingManager");
