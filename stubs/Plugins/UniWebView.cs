@@ -14,7 +14,6 @@ public enum UniWebViewTransitionEdge { None, Top, Left, Bottom, Right }
 
 public class UniWebViewNativeResultPayload
 {
-    public string resultCode = "0";
     public string data = "";
 }
 

@@ -383,33 +383,21 @@ namespace UnityEngine
     public class AsyncOperation : YieldInstruction
     {
         public virtual bool isDone { get { return true; } }
-        public float progress { get { return isDone ? 1f : 0f; } }
-        public bool allowSceneActivation = true;
     }
 
     public static partial class Time
     {
         public static float time { get; internal set; }
         public static float deltaTime { get; internal set; }
-        public static float timeScale = 1f;
-        public static float realtimeSinceStartup { get { return time; } }
-        public static float unscaledDeltaTime { get { return deltaTime; } }
-        public static int frameCount { get { return Engine.FrameCount; } }
     }
 }
 
 namespace UnityEngine.SceneManagement
 {
-    public struct Scene
-    {
-        public string name;
-    }
-
     public static class SceneManager
     {
         public static void LoadScene(string sceneName) { Engine.LoadScene(sceneName); }
         public static void LoadScene(int sceneBuildIndex) { Engine.LoadScene(sceneBuildIndex.ToString()); }
         public static AsyncOperation LoadSceneAsync(string sceneName) { Engine.LoadScene(sceneName); return new AsyncOperation(); }
-        public static Scene GetActiveScene() { return new Scene { name = Engine.ActiveScene }; }
     }
 }

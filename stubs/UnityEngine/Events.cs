@@ -10,7 +10,6 @@ namespace UnityEngine.Events
     public abstract class UnityEventBase
     {
         internal UnityEventBase Fresh() { return (UnityEventBase)System.Activator.CreateInstance(GetType()); }
-        public abstract int ListenerCount { get; }
         public abstract void RemoveAllListeners();
     }
 
@@ -18,9 +17,7 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction> listeners = new List<UnityAction>();
         public void AddListener(UnityAction call) { listeners.Add(call); }
-        public void RemoveListener(UnityAction call) { listeners.Remove(call); }
         public override void RemoveAllListeners() { listeners.Clear(); }
-        public override int ListenerCount { get { return listeners.Count; } }
         public void Invoke() { foreach (var l in listeners.ToArray()) l(); }
     }
 
@@ -28,9 +25,7 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
         public void AddListener(UnityAction<T0> call) { listeners.Add(call); }
-        public void RemoveListener(UnityAction<T0> call) { listeners.Remove(call); }
         public override void RemoveAllListeners() { listeners.Clear(); }
-        public override int ListenerCount { get { return listeners.Count; } }
         public void Invoke(T0 arg0) { foreach (var l in listeners.ToArray()) l(arg0); }
     }
 }

@@ -13,7 +13,6 @@ namespace UnityEngine
         static Touch[] touches = new Touch[0];
 
         public static Vector3 mousePosition { get; private set; }
-        public static bool GetKey(KeyCode key) { return keys.Contains(key); }
         public static bool GetKeyDown(KeyCode key) { return keys.Contains(key); }
         public static bool GetKeyUp(KeyCode key) { return keys.Contains(key); }
         public static bool GetMouseButton(int button) { return buttons.Contains(button); }
@@ -27,10 +26,6 @@ namespace UnityEngine
         /// <summary>The key is pressed and released during the next frame (GetKey, GetKeyDown and GetKeyUp are true).</summary>
         public static void SetKey(KeyCode key) { keys.Add(key); }
         /// <summary>The mouse button is pressed and released during the next frame, at the given position.</summary>
-        public static void SetMouseButton(int button, Vector2 position) { mousePosition = position; buttons.Add(button); }
-        public static void SetMousePosition(Vector2 position) { mousePosition = position; }
-        public static void SetAxis(string axisName, float value) { axes[axisName] = value; }
-        public static void SetTouches(params Touch[] value) { touches = value; }
         /// <summary>A one-finger drag by (dx, dy) pixels during the next frame: the mouse moves with button 0 held, the
         /// "Mouse X"/"Mouse Y" axes give the move, and one touch moves.</summary>
         public static void SetDrag(float dx, float dy)

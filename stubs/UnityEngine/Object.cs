@@ -17,7 +17,6 @@ namespace UnityEngine
         readonly int id = ++nextId;
 
         public string name { get { return this is Component c && !ReferenceEquals(c.gameObject, null) ? c.gameObject.name : objectName; } set { if (this is Component c && !ReferenceEquals(c.gameObject, null)) c.gameObject.name = value; else objectName = value; } }
-        public int GetInstanceID() { return id; }
         public override string ToString() { return name + " (" + GetType().Name + ")"; }
         public override bool Equals(object other) { return other is Object o ? this == o : other == null && destroyed; }
         public override int GetHashCode() { return id; }
@@ -29,7 +28,6 @@ namespace UnityEngine
 
         public static void Destroy(Object obj) { Destroy(obj, 0f); }
         public static void Destroy(Object obj, float t) { if (!IsNull(obj)) Engine.ScheduleDestroy(obj, Time.time + t); }
-        public static void DestroyImmediate(Object obj) { if (!IsNull(obj)) Engine.DestroyNow(obj); }
         public static void DontDestroyOnLoad(Object target)
         {
             var go = target as GameObject ?? (target as Component)?.gameObject;
@@ -147,7 +145,6 @@ namespace UnityEngine
             return Engine.objects.FirstOrDefault(g => !g.destroyed && g.activeInHierarchy && (g.name == name || g.transform.Path().EndsWith("/" + name) && name.Contains("/") || g.transform.Path() == name.TrimStart('/')));
         }
         public static GameObject[] FindGameObjectsWithTag(string tag) { return Engine.objects.Where(g => !g.destroyed && g.activeInHierarchy && g.tag == tag).ToArray(); }
-        public static GameObject FindWithTag(string tag) { return FindGameObjectsWithTag(tag).FirstOrDefault(); }
     }
 
     public partial class Component : Object
@@ -182,7 +179,6 @@ namespace UnityEngine
                 if (this is MonoBehaviour mb && gameObject != null && gameObject.activeInHierarchy && mb.awoken) Engine.Call(mb, value ? "OnEnable" : "OnDisable");
             }
         }
-        public bool isActiveAndEnabled { get { return enabledFlag && gameObject != null && gameObject.activeInHierarchy; } }
     }
 
     public partial class MonoBehaviour : Behaviour
@@ -190,7 +186,6 @@ namespace UnityEngine
         internal bool awoken, started;
         internal List<Coroutine> coroutines = new List<Coroutine>();
 
-        public bool useGUILayout;
         public Coroutine StartCoroutine(IEnumerator routine) { return Engine.StartCoroutine(this, routine); }
         public Coroutine StartCoroutine(string methodName)
         {

@@ -71,7 +71,6 @@ namespace UnityEngine
         {
             get { if (!states.TryGetValue(name, out var s)) states[name] = s = new AnimationState { name = name }; return s; }
         }
-        public bool isPlaying { get { return false; } }
         public bool Play() { return true; }
         public bool Play(string animation) { return this[animation] != null; }
 

@@ -52,7 +52,6 @@ namespace UnityEngine
                 t = t.children.FirstOrDefault(c => c.gameObject.name == part && !c.destroyed) ?? Engine.MakeChild(t, part);
             return t;
         }
-        public Transform FindChild(string n) { return Find(n); }
         public int GetSiblingIndex() { return parentT == null ? 0 : parentT.children.IndexOf(this); }
         public void SetSiblingIndex(int index)
         {
@@ -60,10 +59,6 @@ namespace UnityEngine
             parentT.children.Remove(this);
             parentT.children.Insert(System.Math.Max(0, System.Math.Min(index, parentT.children.Count)), this);
         }
-        public void SetAsFirstSibling() { SetSiblingIndex(0); }
-        public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
-        public bool IsChildOf(Transform p) { for (var t = this; t != null; t = t.parentT) if (t == p) return true; return false; }
-        public void DetachChildren() { foreach (var c in children.ToArray()) c.SetParent(null); }
 
         public void Rotate(Vector3 eulers) { eulerAngles = eulerAngles + eulers; }
         public void Rotate(Vector3 axis, float angle) { eulerAngles = eulerAngles + axis * angle; }
@@ -71,8 +66,6 @@ namespace UnityEngine
         public void Rotate(Vector3 eulers, Space relativeTo) { Rotate(eulers); }
         public void Rotate(float x, float y, float z, Space relativeTo) { Rotate(new Vector3(x, y, z)); }
         public void RotateAround(Vector3 point, Vector3 axis, float angle) { Rotate(axis, angle); }
-        public void Translate(Vector3 translation) { pos = pos + translation; }
-        public void LookAt(Transform target) { }
 
         public IEnumerator GetEnumerator() { return children.ToList().GetEnumerator(); }
 
@@ -91,7 +84,5 @@ namespace UnityEngine
         public Vector2 sizeDelta = new Vector2(100, 100);
         public Vector2 anchoredPosition, anchorMin, anchorMax, pivot = new Vector2(0.5f, 0.5f), offsetMin, offsetMax;
         public Rect rect { get { return new Rect(-sizeDelta.x * pivot.x, -sizeDelta.y * pivot.y, sizeDelta.x, sizeDelta.y); } }
-        public void SetSizeWithCurrentAnchors(Axis axis, float size) { if (axis == Axis.Horizontal) sizeDelta.x = size; else sizeDelta.y = size; }
-        public enum Axis { Horizontal, Vertical }
     }
 }
