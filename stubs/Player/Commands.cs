@@ -71,7 +71,7 @@ namespace Player
                         var d = Usable(go, go.GetComponents<Dropdown>().FirstOrDefault(), "dropdown");
                         if (!int.TryParse(Arg(args, 1, "choose <object> <index>"), out int index) || index < 0 || d.options.Count > 0 && index >= d.options.Count)
                             throw new CommandError("choose " + go.name + ": index 0.." + (d.options.Count - 1));
-                        Guard(() => d.value = index);
+                        Guard(() => { d.value = index; d.Hide(); });
                         break;
                     }
                 case "key": Key(Arg(args, 0, "key <KeyCode>")); break;
@@ -225,9 +225,9 @@ namespace Player
 
         void Drag(GameObject go, float dx, float dy)
         {
-            Input.SetDrag(dx, dy);
             Physics.Pointed = go.transform; // the object dragged (or tapped: drag 0 0) is under the pointer
-            go.SendMessage("OnMouseDown");
+            go.SendMessage("OnMouseDown"); // pressed where the pointer is, then moved
+            Input.SetDrag(dx, dy);
             go.SendMessage("OnMouseDrag");
             Engine.Frame();
         }
@@ -302,8 +302,8 @@ namespace Player
                         break;
                     case Button _: seen.Add("[button" + off + "]"); break;
                     case Text t: if (!string.IsNullOrEmpty(t.text)) seen.Add("\"" + Clip(t.text, full) + "\""); break;
-                    case Animation a when a is IEnumerable states:
-                        foreach (var st in states.OfType<AnimationState>()) seen.Add("[animation " + st.name + " speed " + st.speed.ToString(CultureInfo.InvariantCulture) + "]");
+                    case Animation a:
+                        foreach (var st in a.OfType<AnimationState>().Where(st => a.IsPlaying(st.name))) seen.Add("[animation " + st.name + (st.speed < 0 ? " backward" : " forward") + "]");
                         break;
                     default:
                         var page = WebPage(c, full);

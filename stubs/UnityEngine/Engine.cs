@@ -342,7 +342,8 @@ namespace UnityEngine
                     continue;
                 }
                 waitingFor = top.Current;
-                if (waitingFor is IEnumerator nested) { stack.Push(nested); waitingFor = null; continue; }
+                // a nested routine starts at once; a WWW or other CustomYieldInstruction is checked from the next frame on
+                if (waitingFor is IEnumerator nested && !(waitingFor is CustomYieldInstruction)) { stack.Push(nested); waitingFor = null; continue; }
                 if (waitingFor is WaitForSeconds w) resumeAt = Time.time + w.seconds;
                 return;
             }

@@ -1,7 +1,8 @@
 // Stand-in for the Unity engine: the 3D side (materials, renderers, cameras, colliders, physics, animations). Nothing
 // is drawn: a material keeps its colour, a renderer its material, a camera maps screen to world one to one, a raycast
-// hits only the collider the host put under the pointer (Physics.Pointed), and an Animation keeps named states (speed, time, length) that Play does not advance.
+// hits only the collider the host put under the pointer (Physics.Pointed), and an Animation keeps named states (speed, time, length) and the one that Play started, which it does not advance.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
@@ -63,21 +64,26 @@ namespace UnityEngine
         }
     }
 
-    public class Animation : Behaviour
+    public class Animation : Behaviour, IEnumerable
     {
         Dictionary<string, AnimationState> states = new Dictionary<string, AnimationState>();
+        AnimationState playing;
 
         public AnimationState this[string name]
         {
             get { if (!states.TryGetValue(name, out var s)) states[name] = s = new AnimationState { name = name }; return s; }
         }
-        public bool Play() { return true; }
-        public bool Play(string animation) { return this[animation] != null; }
+        /// <summary>Plays the default clip: the first state that the code named.</summary>
+        public bool Play() { playing = states.Values.FirstOrDefault(); return playing != null; }
+        public bool Play(string animation) { playing = this[animation]; return true; }
+        public bool IsPlaying(string name) { return playing != null && playing.name == name; }
+        public IEnumerator GetEnumerator() { return states.Values.GetEnumerator(); }
 
         internal override Object CloneShallow()
         {
             var copy = (Animation)base.CloneShallow();
             copy.states = states.ToDictionary(p => p.Key, p => new AnimationState { name = p.Value.name, speed = p.Value.speed, time = p.Value.time, length = p.Value.length });
+            copy.playing = null;
             return copy;
         }
     }

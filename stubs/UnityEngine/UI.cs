@@ -102,10 +102,14 @@ namespace UnityEngine.UI
         {
             if (transform.childCount > 0) transform.GetChild(0).GetComponent<Text>().text = options.Count > 0 ? options[Mathf.Clamp(current, 0, options.Count - 1)].text : "";
         }
-        public void Show() { }
+        GameObject list;
+        /// <summary>Opens the list of options: a "Dropdown List" child, as uGUI's Show adds; Hide (an option chosen) removes it.</summary>
+        public void Show() { if (list == null) { list = new GameObject("Dropdown List"); list.transform.SetParent(transform); } }
+        public void Hide() { if (list != null) Destroy(list); list = null; }
         internal override Object CloneShallow()
         {
             var copy = (Dropdown)base.CloneShallow();
+            copy.list = null;
             copy.options = options.Select(o => new OptionData(o.text)).ToList();
             return copy;
         }

@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine: WWW and WWWForm. A WWW sends real HTTP with HttpClient on a background task, so the
 // scripts that busy-wait on isDone see it end, and coroutines that yield it wait until it is done. file:// URLs (and
 // plain paths) read a file. Errors read like Unity's: "401 Unauthorized" for an error status, a message when the
-// host cannot be reached.
+// host cannot be reached or the device has no network (Application.internetReachability NotReachable).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -47,6 +47,7 @@ namespace UnityEngine
                 if (File.Exists(path)) data = File.ReadAllBytes(path); else errorText = "Cannot read file: " + path;
                 return;
             }
+            if (Application.internetReachability == NetworkReachability.NotReachable) { errorText = "Cannot resolve destination host"; return; }
             var request = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, url);
             if (postData != null) request.Content = new ByteArrayContent(postData);
             foreach (var h in headers ?? new Dictionary<string, string>())

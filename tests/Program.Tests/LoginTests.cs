@@ -133,6 +133,7 @@ public class LoginTests
             var http = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
             var redirect = http.GetAsync(host.ServerUrl + "/as/authorization.oauth2?state=S").Result.Headers.Location.OriginalString;
             UniWebView.AntiForgeryToken = "S";
+            Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork; // the network is back for the exchange
             var token = host.Get<Token>();
             token.cleanThCode(redirect.Replace("state=S", "state=X"));
             host.Wait(1);

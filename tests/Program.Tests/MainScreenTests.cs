@@ -102,6 +102,8 @@ public class MainScreenTests
             }
             host.Run("toggle DownloadPageHeader/3 on");
             host.Run("call MachinesManagerModule.FavoriteMachine @DownloadPageHeader/3");
+            host.Run("call DropDownModule.process");
+            Assert.True(host.Find("DropDownModule.AddGrouplButton").activeSelf); // shown while the groups list is open
             host.Run("type DropDownModule.GroupName Site A");
             host.Run("call MachinesManagerModule.SubmitGroupName @DropDownModule.GroupName");
             Assert.Equal("= True", host.Run("call MachinesManagerModule.CheckSerialNumber 77").Trim());

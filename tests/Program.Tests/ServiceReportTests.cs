@@ -41,6 +41,7 @@ public class ServiceReportTests
     /// <summary>Offline on GZB00123: a guided report of an excel machine (its steps are texts) and an unguided one with a photo.</summary>
     static ServiceReportsManager TwoLocalReports(PlayerHost host)
     {
+        host.Wait(3); // the main screen has its catalogue, then the network goes
         Application.internetReachability = NetworkReachability.NotReachable;
         MachineInfo.prefix = "GZB"; MachineInfo.sn = "00123";
         var reports = host.Get<ServiceReportsManager>();

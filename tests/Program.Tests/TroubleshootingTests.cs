@@ -212,6 +212,10 @@ public class TroubleshootingTests
             Assert.True(TestHost.UntilScene("RemoveAndInstall"));
             var demo = host.Get<RandIModule>();
             host.Run("call RandIModule.playAnimation");
+            var part = host.Find("RandIModule.Normalmodel").transform;
+            var at = part.position;
+            host.Run("drag RandIModule.Normalmodel 30 40");
+            Assert.Equal(at + new Vector3(30, 40, 0), part.position);
             host.Run("call RandIElement.changeColor");
             Assert.Same(demo.highlightingMaterial, host.Find("Starter").GetComponent<Renderer>().material);
             Assert.NotSame(demo.highlightingMaterial, host.Find("AR Alternator").GetComponent<Renderer>().material);
