@@ -177,6 +177,9 @@ public class PartsTests
             host.Run("call SystemParts.Reset");
             Assert.Equal(14, Assert.Single(ShownSystems()).Split(',').Length);
             Assert.DoesNotContain("Outline", ShownSystems()[0]);
+            host.Run("drag \"ModelsManager.PartSearchModel/d6t(Clone)(Clone)/D6T_Model/Air Conditioning/1070007--Air Conditioning Part\" 0 0");
+            Step(host, "call PartSearch3D.SimulateSearch @PartSearch3DText"); // a tapped part is in the machine's parts manual
+            Assert.Equal(new[] { "D6T Track-Type Tractor Parts Manual" }, Column(host, "ManualsRows", "ManualButton/MediaTitle"));
             host.Run("type PartSearch3D.field filter");
             Step(host, "call PartSearch3D.SimulateSearch @PartSearch3DText");
             Assert.Equal(2, Column(host, "ManualsRows", "ManualButton/MediaTitle").Length);
