@@ -123,6 +123,10 @@ public class ContactTorqueDsnTests
             host.Run("choose TorqueParser.drop2 3");
             parser.Caluclate();
             Assert.Equal("N/A", Text(host, "TorqueParser.result"));
+            host.Run("call TorqueParser.CheckTheInputs \"@Air Conditioning Fittings\"");
+            host.Run("choose TorqueParser.drop2 3"); // 5/8-18 quick connect: no torque in the sheet
+            parser.Caluclate();
+            Assert.Equal("N/A", Text(host, "TorqueParser.result"));
 
             host.Run("call TorqueParser.CheckTheInputs \"@Nuts and Bolts\"");
             host.Run("toggle English off");
