@@ -86,6 +86,7 @@ public class ServiceReportTests
             Assert.StartsWith("Engine Oil Level - Check (SEBU9010) OMM (i07100007)", host.Find(Item("title").Trim('"')).GetComponent<Text>().text);
             Assert.Equal("Oil topped up", host.Find(Item("notes").Trim('"')).GetComponent<InputField>().text);
             Assert.Single(JsonUtility.FromJson<ServiceReport>(Row(false).Report).UnGuidedSteps); // the restored photos saved no partial list
+            Assert.True(host.Find("ServiceReportsManager.SaveUnguidedReportButton").GetComponent<Button>().interactable);
             var photos = host.Find(Item("imagesList").Trim('"')).GetComponent<ImagesListManager>();
             host.Run("click \"ImagesListManager.ImagesList/ImagesListManager.ImageIcon(Clone)#2\"");
             Assert.True(host.Find("ImagesListManager.WebViewMobile(Clone)").GetComponent<UniWebView>().Visible);

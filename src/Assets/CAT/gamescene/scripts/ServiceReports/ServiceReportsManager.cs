@@ -97,6 +97,7 @@ public class ServiceReportsManager : MonoBehaviour {
                         AddNewItemToUnguiedList(unfinishedUnguidedReport.UnGuidedSteps[j].IETitle, unfinishedUnguidedReport.UnGuidedSteps[j].IE, unfinishedUnguidedReport.UnGuidedSteps[j].MediaNumber, unfinishedUnguidedReport.UnGuidedSteps[j].InfoType, unfinishedUnguidedReport.UnGuidedSteps[j].ActionNote, unfinishedUnguidedReport.UnGuidedSteps[j].FileReferences, unfinishedUnguidedReport.UnGuidedSteps[j].DateTime);
 
                     }
+                    SaveUnguidedReport(false);
                 }
             }
             else
