@@ -1,7 +1,7 @@
 // Replacement of the back end's SIS parts search (APIDomains.BackEndDomain /api/v1/sisdata/...) and of the SIS parts
 // illustrations. Data: data/parts/manuals.json, parts manuals by serial number range ("prefix", "from", "to"), each with
 // its groups; a group lists its parts, or its separate illustrations (views) that list theirs; "graphic" names a .gif
-// of data/parts/, served at /sisfiles/parts/graphics/<file>.
+// of data/parts/, served at /sisfiles/parts/graphics/<file> (for the sign-in's SSOCookie, as the SIS files are).
 // Links that the answers give (the app sends them back in the header "url"): /sisweb/parts/<media>?sn=..&keyword=..
 // (the manual's groups that match), /sisweb/parts/<media>/<group> (its parts or its views), .../<group>/<n> (view n).
 using System;
@@ -52,7 +52,7 @@ namespace StandIn
         {
             Map("GET", "/api/v1/sisdata/partsearch", PartSearch, bearer: true);
             foreach (string gif in Directory.GetFiles(Path.Combine(DataDir, "parts"), "*.gif"))
-                Map("GET", "/sisfiles/parts/graphics/" + Path.GetFileName(gif), call => call.Bytes(File.ReadAllBytes(gif), "image/gif"));
+                Map("GET", "/sisfiles/parts/graphics/" + Path.GetFileName(gif), SignedOn(call => call.Bytes(File.ReadAllBytes(gif), "image/gif")));
         }
 
         List<PartsManual> PartsManuals() =>

@@ -1,6 +1,7 @@
 // Plain stand-in for the sign-in service (the app's LoginDomain): the OAuth authorize page, the token endpoint
 // and userinfo. No password page: the authorize page signs in SignInUser at once. Users come from data/users.json.
-// Tokens are signed (HMAC-SHA256 with a secret kept in the state folder), so they stay valid across a restart.
+// Tokens and the session cookie (SSOCookie, for the SIS files) are signed (HMAC-SHA256 with a secret kept in the state
+// folder), so they stay valid across a restart.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -28,6 +29,7 @@ namespace StandIn
     {
         const string AccessKind = "at";
         const string RefreshKind = "rt";
+        const string SessionKind = "ss";
         static readonly TimeSpan CodeLifetime = TimeSpan.FromMinutes(5);
 
         Dictionary<string, User> users;
@@ -71,7 +73,8 @@ namespace StandIn
             }
             string code = NewId(24);
             codes[code] = (users[login].catloginid, DateTime.UtcNow + CodeLifetime);
-            call.Response.AppendCookie(new System.Net.Cookie("SSOCookie", NewId(24), "/")); // the single sign-on session (SIS files)
+            // the single sign-on session (SIS files): it lasts as long as the sign-in's refresh token
+            call.Response.AppendCookie(new System.Net.Cookie("SSOCookie", IssueToken(SessionKind, users[login].catloginid, RefreshTokenLifetime), "/"));
             call.Redirect("x-field-technician://oauth2/authorize?code=" + code + "&state=" + RawQueryValue(call, "state"));
         }
 

@@ -1,6 +1,7 @@
 // Replacement of the app's SIS files service (APIDomains.SISFilesDomain): /sisfiles/... paths.
-// The app sends "Cookie: SSOCookie=<Token.cookies>", but no server ever gives it a cookie (Token.cookies stays ""),
-// so the cookie is not checked: the app's CheckCookies only asks whether the warning gif loads.
+// The app sends "Cookie: SSOCookie=<Token.cookies>", the cookie that the sign-in's authorize page set: every path
+// answers only for a cookie that the sign-in gave and that has not expired, else 401 (the app's CheckCookies asks
+// whether the warning gif loads, and signs in again when it does not).
 // Pictures: /sisfiles/<g[0..2]>/<g[3..5]>/<g>.gif for the G-numbers that the data names (IE pictures of data/sis/,
 // G-numbers of data/cds/ procedures): a blank GIF. Schematics: /sisfiles/schematics/<name>.pdf from data/sis/<name>.pdf.
 using System.IO;
@@ -14,10 +15,17 @@ namespace StandIn
     {
         void MapSisFiles()
         {
-            Map("GET", "/sisfiles/sisweb/images/warn.gif", call => call.Bytes(BlankGif, "image/gif"));
-            Map("GET", "/sisfiles/schematics/*", Schematic);
-            Map("GET", "/sisfiles/*", Picture);
+            Map("GET", "/sisfiles/sisweb/images/warn.gif", SignedOn(call => call.Bytes(BlankGif, "image/gif")));
+            Map("GET", "/sisfiles/schematics/*", SignedOn(Schematic));
+            Map("GET", "/sisfiles/*", SignedOn(Picture));
         }
+
+        /// <summary>The handler, for a request whose SSOCookie the sign-in gave and has not expired; else 401.</summary>
+        Handler SignedOn(Handler handler) => call =>
+        {
+            if (ReadToken(SessionKind, call.Request.Cookies["SSOCookie"]?.Value ?? "") != null) handler(call);
+            else call.Error(401, "invalid_session", "missing, unknown or expired SSOCookie");
+        };
 
         void Schematic(Call call)
         {

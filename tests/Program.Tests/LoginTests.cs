@@ -69,6 +69,7 @@ public class LoginTests
         {
             Assert.Equal("main", Engine.ActiveScene);
             Assert.False(Login.KeysStillGood);
+            Assert.True(new Login().CheckCookies()); // the first sign-in's SIS session, after the server's restart
         }
         File.WriteAllText(Path.Combine(data, "lastlogin", "environment"), "QA");
         using (var host = TestHost.AtLogin(data))
@@ -140,6 +141,19 @@ public class LoginTests
             token.cleanThCode(redirect);
             host.Wait(1);
             Assert.NotEqual("", Token.UserToken);
+        }
+    }
+
+    [Fact]
+    public void ASisSessionThatTheSignInNeverGaveSignsInAgainBeforeADownload()
+    {
+        using (var host = TestHost.AtLogin())
+        {
+            Token.cookies = "ss.forged";
+            host.Run("call MachinesManagerModule.Download");
+            Assert.True(TestHost.UntilScene("Login"));
+            Assert.True(TestHost.UntilScene("main"));
+            Assert.True(new Login().CheckCookies());
         }
     }
 
