@@ -149,7 +149,7 @@ namespace StandIn
 
     // Troubleshooting (DraveLin) and serial number ranges: data/cds/<PREFIX>.json, {"ranges": [SNPDetails rows],
     // "SNBegin", "SNEnd", "modules": [{"mid", "description", "firstIe", "components": [[cid, text]], "failures":
-    // [[fmi, text]], "events": [[id, text]]}], "symptoms": [{"symptomID", "description", "ies": [[ie, title]]}],
+    // [[fmi, text]], "events": [[number, level, text]]}], "symptoms": [{"symptomID", "description", "ies": [[ie, title]]}],
     // "procedures": {"<codeID or symptomID>": {"systemResponse", "steps": [{"DescriptionID", "ValuesGnumbers",
     // "Results", "parts"}], "gnumbers": [[number, type]]}}, "paragraphs": {id: text}, "tables": {id: html}}.
     // A module's codes are each component with each failure; a code or event without a procedure is not covered
@@ -221,13 +221,13 @@ namespace StandIn
                     }
                 foreach (JsonNode e in m["events"]?.AsArray() ?? new JsonArray())
                 {
-                    string id = mid + "-" + e[0];
+                    string id = mid + "-E" + e[0];
                     bool covered = procedures.ContainsKey(id);
                     events.Add(new JsonObject
                     {
-                        ["eventid"] = (string)e[0], ["failure"] = (string)e[0], ["failureType"] = "Event", ["eventType"] = "E",
-                        ["isCovered"] = covered ? "true" : "false", ["Description"] = (string)e[1], ["codeID"] = id,
-                        ["SISLinks"] = covered ? Links() : Links(("i0" + ie++, (string)e[1])),
+                        ["eventid"] = (string)e[0], ["failure"] = (string)e[1], ["failureType"] = "Event", ["eventType"] = "E",
+                        ["isCovered"] = covered ? "true" : "false", ["Description"] = (string)e[2], ["codeID"] = id,
+                        ["SISLinks"] = covered ? Links() : Links(("i0" + ie++, (string)e[2])),
                     });
                 }
                 modules.Add(new JsonObject { ["mid"] = mid, ["description"] = (string)m["description"], ["codesList"] = codes, ["eventList"] = events });
@@ -290,13 +290,13 @@ namespace StandIn
             call.Text(Data(new Dictionary<string, object> { [kind] = details }), "application/json");
         }
 
-        // GET FetchParagraph?paragraphId= -> {"content":{"data":{paragraphId, paragraphDescription}}}
+        // GET FetchParagraph?paragraphId= -> {"content":{"data":{paragraphId, paragraphDescription: URL-escaped text}}}
         void Paragraph(Call call)
         {
             string id = call.Query["paragraphId"] ?? "";
             string text = AllCdsData().Select(d => (string)d["paragraphs"]?[id]).FirstOrDefault(t => t != null);
             if (text == null) call.Error(404, "not_found", "no paragraph " + id);
-            else call.Text(Data(new { paragraphId = id, paragraphDescription = text }), "application/json");
+            else call.Text(Data(new { paragraphId = id, paragraphDescription = Uri.EscapeDataString(text) }), "application/json");
         }
 
         // GET viewTable?tableid= -> {"content":{"data":{"HTML": URL-escaped table}}}

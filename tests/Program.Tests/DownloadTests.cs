@@ -41,7 +41,7 @@ public class DownloadTests
             Assert.Contains("\"symptomID\":\"S101\"", info.SymptomsList);
             Assert.True(Login.SQLiteManager.db.Table<IE>().Count() >= 101 + 15);
             Assert.NotNull(Row<IE>(x => x.ieNumber == "i07600004")); // the 101st IE: the second batch holds it alone
-            Assert.Equal("Disconnect the sensor. Measure the voltage at the harness connector.", Row<Steps>(x => x.ID == "1001").step);
+            Assert.Equal("Disconnect the sensor.\r\nMeasure the voltage at the harness connector.", WWW.UnEscapeURL(Row<Steps>(x => x.ID == "1001").step));
             Assert.NotNull(Row<Results>(x => x.ID == "5002"));
             Assert.Contains("<table", Row<Tables>(x => x.ID == "7001").table);
             Assert.NotNull(Row<Images>(x => x.ImgNum == "g06100003"));

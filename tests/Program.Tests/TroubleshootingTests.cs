@@ -62,6 +62,7 @@ public class TroubleshootingTests
         using (var host = Open(D6T))
         {
             Assert.Contains("36-110-3 | Engine Control-Engine Coolant Temperature Sensor - Voltage Above Normal", Rows(host, "ErrorsManager.ErrorsList"));
+            Assert.Contains("36-E360-(2) | Engine Control-Low Engine Oil Pressure", Rows(host, "ErrorsManager.ErrorsList"));
             host.Run("call ErrorsManager.GetActiveCodes");
             host.Wait(2);
             var rows = Rows(host, "ErrorsManager.ErrorsList");
@@ -70,6 +71,10 @@ public class TroubleshootingTests
             Assert.Equal(3, rows.Count(r => r.Split(" | ").Length == 3)); // 36-168-4, reported 20 days ago, is out of the last week
             Assert.Equal("SMU:2210", host.Find("ErrorsManager.SMUHoursText").GetComponent<Text>().text);
             Assert.StartsWith("Last Reported:" + System.DateTime.UtcNow.AddDays(-1.2).ToString("yyyy-MM-dd"), host.Find("ErrorsManager.LastReportedText").GetComponent<Text>().text);
+            Row(host, "36-110-3").onClick.Invoke();
+            host.Run("click \"show bottom bar\"");
+            var part = ModelsManager.NormalModelTroubleshooting.GetComponentsInChildren<Transform>().First(t => t.name == "1070001--Cooling Part");
+            Assert.Same(host.Get<ErrorsManager>().materialToHighlight, part.GetComponent<Renderer>().material); // the step's part 107-0001
             Assert.Null(Debug.LastException);
         }
     }
@@ -234,10 +239,11 @@ public class TroubleshootingTests
             host.Run("call ModelsManager.HideShowPVZViewer true");
             Assert.True(view.Visible);
             Row(host, "36-110-3").onClick.Invoke();
-            Assert.Contains("AssignSearchFieldAndSearch(\"1070001Cooling Part\")", host.Run("click \"show bottom bar\""));
-            Assert.Equal("Disconnect the sensor. Measure the voltage at the harness connector.", Text(host, "CDS Steps Panel/0/0/0"));
+            Assert.Contains("AssignSearchFieldAndSearch(\"1070001\")", host.Run("click \"show bottom bar\""));
+            Assert.Equal("Disconnect the sensor." + System.Environment.NewLine + "Measure the voltage at the harness connector.", Text(host, "CDS Steps Panel/0/0/0"));
             var results = host.Find("CDS Results Panel/0").transform.Cast<Transform>().Skip(1).ToArray();
             Assert.Equal("Not OK - Go to the next step.", results[0].GetChild(0).GetChild(0).GetChild(0).GetComponent<Text>().text);
+            Assert.Equal("OK - The voltage is 5 +/- 0.5 V. Replace the sensor.", results[1].GetChild(0).GetChild(0).GetChild(0).GetComponent<Text>().text);
             results[0].GetChild(1).GetComponent<Button>().onClick.Invoke();
             Assert.StartsWith("Check the harness", Text(host, "CDS Steps Panel/0/0/0"));
             host.Run("click ErrorsManager.BackButton");
