@@ -911,7 +911,7 @@ public class ServiceReportsOnlineViewer : MonoBehaviour
 
             var data = json["content"]["data"];
 
-             paragraphString = data["paragraphDescription"];
+             paragraphString = WWW.UnEscapeURL(data["paragraphDescription"]);
 
             paragraphString = paragraphString.Replace("\r", "").Replace("\n", " ");
         }
