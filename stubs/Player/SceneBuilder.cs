@@ -35,7 +35,8 @@ namespace Player
         public bool Content;
         /// <summary>The text of the object's Text (a label that the scene shows).</summary>
         public string Label;
-        /// <summary>Inspector values by "Component.field" (or "field" for the first component that has it).</summary>
+        /// <summary>Inspector values by "Component.field" (or "field" for the first component that has it); an engine
+        /// component's too ("Image.color").</summary>
         public readonly Dictionary<string, object> Values = new Dictionary<string, object>();
         public Obj(string name, params string[] components) { Name = name; Components = components; }
         public object this[string key] { set { Values[key] = value; } }
@@ -109,7 +110,7 @@ namespace Player
             {
                 var go = built[o];
                 foreach (var key in o.Values.Keys)
-                    if (FieldFor(go, key).field == null) Warn(o.Name + ": no field " + key);
+                    if (FieldFor(go, key).field == null && !SetEngineValue(go, key, o.Values[key])) Warn(o.Name + ": no field " + key);
                 foreach (var c in go.GetComponents<Component>().Where(c => Types.IsProject(c.GetType())))
                     Wire(c, o, new Dictionary<Type, Component>());
             }
@@ -135,6 +136,17 @@ namespace Player
                 if (f != null) return (c, f);
             }
             return (null, null);
+        }
+
+        /// <summary>An engine component's inspector value ("Image.color", "Renderer.enabled"); false when the key names none.</summary>
+        bool SetEngineValue(GameObject go, string key, object value)
+        {
+            int dot = key.IndexOf('.');
+            var t = dot > 0 ? Types.Find(key.Substring(0, dot)) : null;
+            var f = t == null || Types.IsProject(t) ? null : t.GetField(key.Substring(dot + 1));
+            if (f == null) return false;
+            f.SetValue(go.GetComponent(t), Convert(value, f.FieldType, key));
+            return true;
         }
 
         bool TryValue(Component c, Obj spec, FieldInfo f, out object value)

@@ -6,18 +6,20 @@
 // Values: plain strings, bools and numbers; V.Ref("name") = an object of the list, or "Component.field" = the object
 // that field of a scene component holds (one object shared by two scripts); V.Refs(...) for lists; V.Data("name") =
 // TextAsset src/Assets/Data/<name>.*; V.Shown = the object made for the field starts active; V.Disabled = its widget
-// starts not interactable; V.Options(...) = its Dropdown's options; V.Label("text") = its Text.
+// starts not interactable; V.Options(...) = its Dropdown's options; V.Label("text") = its Text. "Image.color",
+// "Renderer.enabled": a value of an engine component on the object.
 // An object named "<Component>.<field>" in a list is what that field gets (a prefab or panel the list describes).
 //
 // Components not placed in any scene: ErrorsParser, CreatePDF, TelepathyLabItem, SQLCipherManager (Login.SQLiteManager)
 // and XmlParser are made with `new` by the code; Error, result, TicketUI, DSNCategoryUI, ECMReportItem,
 // ComparedECMReportsItem, UnguidedServiceServiceReportItem are rows of prefabs (field wiring makes them); MachineInfo
-// holds statics only; RefreshTokeCookiesnModule is empty; dontDestroyTest belongs to no screen of these scenes;
+// holds statics only; RefreshTokeCookiesnModule is empty; dontDestroyTest keeps the Login's not-authorised message;
 // RandIModule/RandIElement, Rotate and Drag are in the Remove & Install demo; Rotation sits on the models' parents.
 // Obj.Content = what the code reaches under that object (GetChild, Find) is its active content, not templates;
 // Obj.Label = the object's Text.
 using System.Collections.Generic;
 using System.Linq;
+using Color = UnityEngine.Color;
 
 namespace Player
 {
@@ -50,6 +52,9 @@ namespace Player
                 ["Token.client_ID"] = ClientId,
                 ["Token.UniWeb"] = V.Shown,
             },
+            // the not-authorised message: Token shows it and reloads Login, over which its canvas (dontDestroyTest) stays
+            new Obj("NotAuthorizedUserCanvas", "dontDestroyTest"),
+            new Obj("Token.NotAuthorizedUserMsg", "Text") { Parent = "NotAuthorizedUserCanvas", Active = false, Label = "You are not authorized to use this application." },
             new Obj("UpdateApp", "UpdateApp"),
             new Obj("BlobsManager", "BlobsManager"),
         };
@@ -86,6 +91,10 @@ namespace Player
                 ["EditModel.PartsSearchCamera"] = V.Ref("PartsSearchCamera"),
                 ["EditModel.TroubleshootingCamera"] = V.Ref("TroubleshootingCamera"),
             },
+            // the download's failure pop-up: its message is child 0/0
+            new Obj("ManualsDownloader.PopUpErrorMsg") { Active = false },
+            new Obj("PopUpErrorPanel") { Parent = "ManualsDownloader.PopUpErrorMsg" },
+            new Obj("PopUpErrorText", "Text") { Parent = "PopUpErrorPanel" },
             // the home screen's pages (MachinesUIModule.ShowTheRightPage switches them): the downloaded machines, the
             // machines just added to the catalogue, and the catalogue (families, types, search results, download page)
             new Obj("DownloadedPage"),
@@ -162,6 +171,10 @@ namespace Player
             new Obj("Result Panel") { Parent = "ErrorsManager.procedureSubPrefab", Content = true },
             new Obj("CDS Results Panel") { Parent = "ErrorsManager.procedureSubPrefab", Active = false, Content = true },
             new Obj("CDS Steps Panel") { Parent = "ErrorsManager.procedureSubPrefab", Active = false, Content = true },
+            // the step's value (info steps): child 1 is its text
+            new Obj("ErrorsManager.valuesBox") { Active = false },
+            new Obj("ValuesIcon", "Image") { Parent = "ErrorsManager.valuesBox" },
+            new Obj("ValuesText", "Text") { Parent = "ErrorsManager.valuesBox" },
             new Obj("LoadingCanvas"),
             // the machine page's lists of schematic PDFs and wire-tracing files: rows are copied from the list's first child
             new Obj("SchematicsPanel") { Active = false },
@@ -219,7 +232,15 @@ namespace Player
                 ["PreferencesSNList"] = V.Shown,
             },
             new Obj("PreferencesPanel") { Parent = "UserPreferences", Content = true },
+            new Obj("UserPreferences.GeoColorList") { Parent = "UserPreferences" },
+            Swatches("UserPreferences.GeoColorList"),
+            new Obj("UserPreferences.HighlightColorList") { Parent = "UserPreferences" },
+            Swatches("UserPreferences.HighlightColorList"),
             new Obj("HTMLViewer", "HTMLViewer") { ["webview"] = V.Shown },
+            // the viewer's background, shown while a page is open, and its header: child 0 is the page's title
+            new Obj("HTMLViewer.HtmlBackground") { Active = false },
+            new Obj("HTMLViewer.Header", "Image") { Parent = "HTMLViewer.HtmlBackground" },
+            new Obj("HTMLViewer title", "Text") { Parent = "HTMLViewer.Header" },
             new Obj("GoogleAnalyticsManager", "GoogleAnalyticsManager"),
             new Obj("EBook2", "EBook2")
             {
@@ -345,6 +366,10 @@ namespace Player
             new Obj("RemoteTroubleshoot", "RemoteTroubleshoot") { ["document"] = V.Data("document") },
             new Obj("DeveloperMode", "DeveloperMode"),
             new Obj("ColorsPanel", "ColorsPanel"),
+            new Obj("ColorsPanel.GeoColorList") { Parent = "ColorsPanel" },
+            Swatches("ColorsPanel.GeoColorList"),
+            new Obj("ColorsPanel.HighlightColorList") { Parent = "ColorsPanel" },
+            Swatches("ColorsPanel.HighlightColorList"),
             // the download page's group list; a new group's name is typed into GroupNameField
             new Obj("DropDownModule", "Dropdown", "DropDownModule"),
             new Obj("GroupNameField", "InputField") { Parent = "DropDownModule" },
@@ -375,7 +400,8 @@ namespace Player
             new Obj("RandIModule.Normalmodel", "Animation", "Rotate", "Drag", "RandIElement") { Parent = "RandIModule", ["Rotate.horizental"] = true, ["manager"] = V.Ref("RandIModule") },
             new Obj("Starter") { Parent = "RandIModule.Normalmodel" },
             new Obj("Alternator") { Parent = "RandIModule.Normalmodel" },
-            new Obj("RandIModule.ARModel", "Animation") { Parent = "RandIModule" },
+            // the AR model's renderer is off until its image target is tracked, so the demo plays the normal model
+            new Obj("RandIModule.ARModel", "Animation", "Renderer") { Parent = "RandIModule", ["Renderer.enabled"] = false },
             new Obj("AR Starter") { Parent = "RandIModule.ARModel" },
             new Obj("AR Alternator") { Parent = "RandIModule.ARModel" },
             new Obj("OptionsBar", "Animation"),
@@ -388,6 +414,13 @@ namespace Player
         static Obj[] TorqueRows(params string[] labels)
         {
             return labels.SelectMany(l => new[] { new Obj("Torque row " + l) { Parent = "Calculator" }, new Obj(l, "Text") { Parent = "Torque row " + l, Label = l } }).ToArray();
+        }
+
+        /// <summary>A colour list's swatches, the colour id being the child index (the geometry's default 0, the highlight's 2).</summary>
+        static Obj[] Swatches(string list)
+        {
+            var colours = new[] { ("Yellow", Color.yellow), ("Grey", Color.gray), ("Red", Color.red), ("Blue", Color.blue) };
+            return colours.Select(c => new Obj(c.Item1, "Image") { Parent = list, ["Image.color"] = c.Item2 }).ToArray();
         }
 
         public static void Add(this Scene scene, Obj[] objects) { foreach (var o in objects) scene.Add(o); }

@@ -77,7 +77,7 @@ public class DownloadTests
             Token.UserToken = "expired"; // the server refuses what follows: the IEs' batch
             var popUp = host.Find("ManualsDownloader.PopUpErrorMsg");
             Assert.True(Engine.RunUntil(() => popUp.activeSelf, 30));
-            Assert.Equal("Downloading Failure Occurred 104", popUp.transform.GetChild(0).GetChild(0).GetComponent<Text>().text);
+            Assert.Contains("\"Downloading Failure Occurred 104\"", host.Run("show ManualsDownloader.PopUpErrorMsg"));
             host.Wait(5);
             Assert.False(Downloaded("GZB00123"));
         }
@@ -124,6 +124,7 @@ public class DownloadTests
             var page = host.Find("HTMLViewer.webview(Clone)").GetComponent<UniWebView>();
             Assert.NotNull(page);
             Assert.Contains("Burn Prevention", host.Run("show \"HTMLViewer.webview(Clone)\""));
+            Assert.Contains("\"Burn Prevention SEBU9010\"", host.Run("show HTMLViewer.Header"));
             host.Run("key Escape");
             Assert.True(page == null);
             host.Run("click EBook2.backButton2");

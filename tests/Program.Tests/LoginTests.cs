@@ -54,7 +54,7 @@ public class LoginTests
             var webView = host.Find("Token.UniWeb");
             host.TakeOutput();
             Assert.True(Engine.RunUntil(() => host.TakeOutput().Contains("scene loaded: Login"), 10));
-            Assert.True(message.activeSelf);
+            Assert.True(message.activeInHierarchy); // kept over the reloaded Login (dontDestroyTest)
             Assert.True(webView == null);
             Assert.False(File.Exists(Path.Combine(host.DataDir, "lastlogin", "user")));
         }

@@ -91,7 +91,7 @@ public class TroubleshootingTests
             slots[0].GetChild(0).GetComponent<Button>().onClick.Invoke();
             Assert.Contains("i08090001", host.Find("HTMLViewer.webview(Clone)").GetComponent<UniWebView>().PageText);
             slots[1].GetChild(0).GetComponent<Button>().onClick.Invoke();
-            Assert.Equal("24 - 28 V", errors.valuesBox.transform.GetChild(1).GetComponent<Text>().text);
+            Assert.Contains("\"24 - 28 V\"", host.Run("show ErrorsManager.valuesBox"));
             slots[0].GetChild(1).GetComponent<Button>().onClick.Invoke();
             Assert.Contains("openurl: https://sis2.cat.com/", host.Run("wait 1"));
             host.Run("click \"Result Panel/2\""); // OK: "Go to Step 2"
@@ -212,6 +212,7 @@ public class TroubleshootingTests
             Assert.True(TestHost.UntilScene("RemoveAndInstall"));
             var demo = host.Get<RandIModule>();
             host.Run("call RandIModule.playAnimation");
+            Assert.Contains("[animation Remove and Install forward]", host.Run("show RandIModule.Normalmodel")); // not the AR model, not tracked
             var part = host.Find("RandIModule.Normalmodel").transform;
             var at = part.position;
             host.Run("drag RandIModule.Normalmodel 30 40");
