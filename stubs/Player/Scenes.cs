@@ -71,6 +71,7 @@ namespace Player
                 ["MachinesManagerModule.ErrorMSG"] = V.Shown,
                 ["MachinesManagerModule.ErrorMSG2"] = V.Shown,
                 ["MachinesUIModule.Pages"] = V.Refs("DownloadedPage", "JustAddedPage", "AvailablePage"),
+                ["MachinesUIModule.yellowLine"] = V.Shown,
                 ["MachinesUIModule.ModelManager"] = V.Ref("ModelManager"),
                 ["MachinesUIModule.TroubleshootingManager"] = V.Ref("TroubleshootingManager"),
                 ["MachinesUIModule.TroubleshootingCamera"] = V.Ref("TroubleshootingCamera"),
@@ -298,7 +299,7 @@ namespace Player
             new Obj("OnlineStepAttachments") { Parent = "ServiceReportsOnlineViewer.StepObj" },
             new Obj("ServiceReportsOnlineViewer.MainImages", "Text") { Parent = "ServiceReportsOnlineViewer.ReportViewer" },
             new Obj("OnlineMainAttachments") { Parent = "ServiceReportsOnlineViewer.MainImages" },
-            new Obj("SidePanelManager", "SidePanelManager"),
+            new Obj("SidePanelManager", "SidePanelManager") { ["SidePanel"] = V.Shown }, // it slides in and out, always shown
             new Obj("ECMReportsManager", "ECMReportsManager")
             {
                 ["Key"] = ApiKey,

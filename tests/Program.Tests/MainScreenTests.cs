@@ -234,6 +234,7 @@ public class MainScreenTests
             Assert.Equal((false, true), (host.Find("DownloadedPage").activeSelf, host.Find("JustAddedPage").activeSelf));
             host.Run("call SidePanelManager.SidePanelAnimation");
             Assert.True(SidePanelManager.SidePanelFlag);
+            Assert.Contains("[animation SidePanelAnimation forward]", host.Run("show SidePanelManager.SidePanel")); // slides in
             host.Run("call SidePanelManager.SidePanelAnimation");
             Assert.False(SidePanelManager.SidePanelFlag);
             Assert.Contains("openurl: https://example.com", host.Run("call MachinesUIModule.OpenWebsite https://example.com"));
