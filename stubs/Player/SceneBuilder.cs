@@ -265,9 +265,9 @@ namespace Player
             switch (value)
             {
                 case RefValue r:
-                    var go = Resolve(r.Name);
-                    if (go == null) { Warn(what + ": no object " + r.Name); return null; }
-                    return As(go, t, what);
+                    var found = Resolve(r.Name);
+                    if (found == null) { Warn(what + ": no object " + r.Name); return null; }
+                    return found is GameObject go ? As(go, t, what) : found; // an asset that fields share (a material)
                 case RefList list:
                     var element = t.IsArray ? t.GetElementType() : t.GetGenericArguments()[0];
                     var items = list.Names.Select(n => Convert(new RefValue(n), element, what)).ToList();
@@ -304,8 +304,9 @@ namespace Player
             return null;
         }
 
-        /// <summary>An object of the list by name, or what field "Component.field" of a component in the scene holds.</summary>
-        GameObject Resolve(string name)
+        /// <summary>An object of the list by name, or what field "Component.field" of a component in the scene holds (its
+        /// object, or the asset itself).</summary>
+        Object Resolve(string name)
         {
             var o = scene.FirstOrDefault(x => x.Name == name);
             if (o != null) return built[o];
@@ -317,7 +318,7 @@ namespace Player
             var spec = scene.FirstOrDefault(x => built[x] == owner.gameObject);
             WireField(owner, f, spec, new Dictionary<Type, Component> { [owner.GetType()] = owner });
             var v = f.GetValue(owner);
-            return v as GameObject ?? (v as Component)?.gameObject;
+            return v as GameObject ?? (v as Component)?.gameObject ?? v as Object;
         }
     }
 

@@ -4,10 +4,10 @@
 // under the component's object (GameObjects start inactive, widgets active). A later issue extends a list here.
 //
 // Values: plain strings, bools and numbers; V.Ref("name") = an object of the list, or "Component.field" = the object
-// that field of a scene component holds (one object shared by two scripts); V.Refs(...) for lists; V.Data("name") =
-// TextAsset src/Assets/Data/<name>.*; V.Shown = the object made for the field starts active; V.Disabled = its widget
-// starts not interactable; V.Options(...) = its Dropdown's options; V.Label("text") = its Text. "Image.color",
-// "Renderer.enabled": a value of an engine component on the object.
+// (or asset, such as a material) that field of a scene component holds (one shared by two scripts); V.Refs(...) for
+// lists; V.Data("name") = TextAsset src/Assets/Data/<name>.*; V.Shown = the object made for the field starts active;
+// V.Disabled = its widget starts not interactable; V.Options(...) = its Dropdown's options; V.Label("text") = its Text.
+// "Image.color", "Renderer.enabled": a value of an engine component on the object.
 // An object named "<Component>.<field>" in a list is what that field gets (a prefab or panel the list describes).
 //
 // Components not placed in any scene: ErrorsParser, CreatePDF, TelepathyLabItem, SQLCipherManager (Login.SQLiteManager)
@@ -66,6 +66,7 @@ namespace Player
                 "ManualsDownloader", "ImagesDownloader", "MarkerLocations", "ArNormalSwitch", "SystemParts", "EditModel")
             {
                 ["MachinesManagerModule.Key"] = ApiKey,
+                ["SystemParts.normalMaterial"] = V.Ref("UserPreferences.GeoMaterial"),
                 ["MachinesManagerModule.UserPreferencesPage"] = V.Ref("UserPreferences"),
                 ["MachinesManagerModule.UserPrefrenceManager"] = V.Ref("UserPreferences"),
                 ["MachinesManagerModule.ErrorMSG"] = V.Shown,
@@ -142,6 +143,10 @@ namespace Player
                 ["ErrorsManager.partSearchPage"] = V.Ref("PartsSearch"),
                 ["ErrorsManager.UserPrefrenceManager"] = V.Ref("UserPreferences"),
                 ["ErrorsManager.ProcedureBack"] = V.Ref("ErrorsManager.BackButton"), // the step's back button
+                // the model's materials, which the preferences colour
+                ["ErrorsManager.normalMaterial"] = V.Ref("UserPreferences.GeoMaterial"),
+                ["ErrorsManager.materialToHighlight"] = V.Ref("UserPreferences.HighlightMaterial"),
+                ["ErrorsManager.transparentMaterial"] = V.Ref("UserPreferences.TransparentMaterial"),
             },
             new Obj("ErrorsManager.errorLine", "Error") { Parent = "TroubleshootingManager", Active = false, Content = true },
             new Obj("ErrorsManager.errorLineActive", "Error") { Parent = "TroubleshootingManager", Active = false, Content = true },
@@ -194,6 +199,9 @@ namespace Player
                 ["NormalCamera"] = V.Ref("PartsSearchCamera"),
                 ["Manager"] = V.Ref("Manager"),
                 ["textField"] = V.Ref("PartsSearch.searchKeyword"), // the text of the parts page's search field
+                ["normalMaterial"] = V.Ref("UserPreferences.GeoMaterial"),
+                ["highlightedMaterial"] = V.Ref("UserPreferences.HighlightMaterial"),
+                ["transparentMaterial"] = V.Ref("UserPreferences.TransparentMaterial"),
             },
             new Obj("PartSearch3D.field", "InputField") { Parent = "PartsSearchManager" },
             new Obj("PartSearch3DText", "Text") { Parent = "PartSearch3D.field" }, // the field's text (SimulateSearch's keyword)
@@ -366,7 +374,12 @@ namespace Player
             new Obj("Zipper", "Zipper"),
             new Obj("RemoteTroubleshoot", "RemoteTroubleshoot") { ["document"] = V.Data("document") },
             new Obj("DeveloperMode", "DeveloperMode"),
-            new Obj("ColorsPanel", "ColorsPanel"),
+            new Obj("ColorsPanel", "ColorsPanel")
+            {
+                ["geomatryColors"] = V.Ref("UserPreferences.GeoMaterial"),
+                ["highlightColor"] = V.Ref("UserPreferences.HighlightMaterial"),
+                ["transparetColor"] = V.Ref("UserPreferences.TransparentMaterial"),
+            },
             new Obj("ColorsPanel.GeoColorList") { Parent = "ColorsPanel" },
             Swatches("ColorsPanel.GeoColorList"),
             new Obj("ColorsPanel.HighlightColorList") { Parent = "ColorsPanel" },

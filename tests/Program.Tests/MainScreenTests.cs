@@ -188,7 +188,7 @@ public class MainScreenTests
             host.Run("call UserPreferences.SelectLanguage @UserPreferences.languagesList");
             host.Run("call UserPreferences.ChooseGeoColor 3");
             host.Run("call UserPreferences.Save");
-            Assert.Equal(Color.blue, host.Get<UserPreferences>().GeoMaterial.color); // the chosen swatch's
+            Assert.Equal(Color.blue, host.Get<ErrorsManager>().normalMaterial.color); // the model's, the chosen swatch's
             host.Run("call MachinesManagerModule.SaveSettings");
             Assert.Equal("حفارات هيدروليكية,جرارات مجنزرة,لوادر بعجلات", Rows(host, "MachinesManagerModule.FamliesGrid"));
         }
