@@ -145,6 +145,7 @@ public class DownloadTests
             host.Run("click \"EBook2.grids[0]/Content/0(Clone)#2\"");
             host.Run("click \"EBook2.grids[0]/Content/0(Clone)#1\"");
             Assert.Contains("Engine Oil Level - Check", host.Run("show \"HTMLViewer.webview(Clone)\""));
+            host.Wait(1);
             Assert.False(MachineInfo.connected); // its telematics cannot be reached
             Assert.Null(Debug.LastException);
         }
