@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine: the 3D side (materials, renderers, cameras, colliders, physics, animations). Nothing
 // is drawn: a material keeps its colour, a renderer its material, a camera maps screen to world one to one, a raycast
-// hits only the collider the host put under the pointer (Physics.Pointed), and an Animation keeps named states (speed, time, length) and the one that Play started, which it does not advance.
+// hits only the collider the host put under the pointer (Physics.Pointed), and an Animation keeps named states (speed,
+// time, length) and the one that Play started, which it does not advance.
 using System;
 using System.Collections;
 using System.Collections.Generic;
