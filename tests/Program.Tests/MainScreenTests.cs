@@ -152,6 +152,8 @@ public class MainScreenTests
             host.Run("call MachinesManagerModule.DeleteMachine");
             Assert.Equal("DKY00077", Rows(host, list, "0/3"));
             Assert.Null(Login.SQLiteManager.db.Table<InfoTypes>().Where(x => x.SN == "GZB01234").FirstOrDefault());
+            host.Run("click " + list + "/0(Clone)"); // DKY00077's page: it has no manuals stored
+            host.Wait(3);
             host.Run("call MachinesUIModule.ActiveSettingsButton");
             Assert.False(host.Find("MachinesUIModule.SettingsButton").GetComponent<Button>().interactable);
             host.Run("toggle " + list + "/0(Clone)/6 on");

@@ -1666,7 +1666,7 @@ public class MachinesManagerModule : MonoBehaviour
     {
         yield return new WaitForSeconds(.2f);
         string sn = MachineInfo.prefix + MachineInfo.sn;
-        infoTypes = Login.SQLiteManager.db.Table<InfoTypes>().Where(x => x.SN == sn).FirstOrDefault();
+        InfoTypes infoTypes = Login.SQLiteManager.db.Table<InfoTypes>().Where(x => x.SN == sn).FirstOrDefault();
         double sizeInformation = 0;
         double sizeSchematics = 0;
         if (infoTypes != null)
