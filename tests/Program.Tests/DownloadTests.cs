@@ -164,6 +164,12 @@ public class DownloadTests
             Assert.Contains("java.io.File(\"/pdfs/D8T Track-Type Tractor El.pdf\")), \"application/pdf\")", shown);
             Assert.Contains("startActivity", shown);
             Assert.StartsWith("%PDF", File.ReadAllText(Path.Combine(host.DataDir, "pdfs", "D8T Track-Type Tractor El.pdf")));
+            var info = Row<InfoTypes>(x => x.SN == "J8B00123"); // a title under 25 characters
+            info.Schematics = info.Schematics.Replace("D8T Track-Type Tractor Electrical System Schematic", "D8T Wiring Schematic");
+            Login.SQLiteManager.InsertUpdate(info);
+            host.Run("call MachinesUIModule.PrepareSchematicsList");
+            Assert.Contains("java.io.File(\"/pdfs/D8T Wiring Schematic.pdf\")", host.Run("click \"SchematicsPanel/Content/0(Clone)\""));
+            Assert.StartsWith("%PDF", File.ReadAllText(Path.Combine(host.DataDir, "pdfs", "D8T Wiring Schematic.pdf")));
             host.Run("call MachinesUIModule.ToggleObj @MachinesUIModule.WireTracingPanel");
             host.Run("call MachinesUIModule.PrepareWireTracingList");
             host.Run("click \"WireTracingPanel/Content/0(Clone)\"");

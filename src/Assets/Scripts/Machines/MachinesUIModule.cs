@@ -182,7 +182,7 @@ public class MachinesUIModule : MonoBehaviour {
 
     public void OpenPDF(string fileName, string pdfNumber) {
         string pdfNo = "";
-        for (int counterCharacter = 0; counterCharacter < 25; counterCharacter++) {
+        for (int counterCharacter = 0; counterCharacter < Math.Min(25, pdfNumber.Length); counterCharacter++) {
             if (counterCharacter == 0 || counterCharacter == pdfNumber.Length - 1) {
                 if (pdfNumber[counterCharacter] != ' ') {
                     pdfNo += pdfNumber[counterCharacter];
