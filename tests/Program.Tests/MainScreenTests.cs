@@ -146,6 +146,12 @@ public class MainScreenTests
             Assert.Equal("DKY00077", Rows(host, list, "0/3"));
             host.Run("call MachinesUIModule.ResetSerachField @MachinesManagerModule.MachinesSearchField");
             Assert.Equal("DKY00077,GZB01234", Rows(host, list, "0/3"));
+            MachinesManagerModule.MachinesCollection.DownloadedMachines.Single(m => m.sn == "00077").date = new DateTime(2020, 1, 1).ToString();
+            host.Run("call MachinesManagerModule.UpdateMainMenuUI");
+            host.Run("call MachinesManagerModule.Filtering 0"); // by date, the newest first
+            Assert.Equal("GZB01234,DKY00077", Rows(host, list, "0/3"));
+            host.Run("call MachinesManagerModule.Filtering 1");
+            Assert.Equal("DKY00077,GZB01234", Rows(host, list, "0/3"));
 
             host.Run("click " + list + "/0(Clone)#2");
             host.Wait(3);

@@ -1278,10 +1278,12 @@ public class MachinesManagerModule : MonoBehaviour
         #region date
         if (filterType == 1 || filterType == 0)
         {
+            int first = gamObjectToFilter == JustAddedLists ? 0 : 1; // the downloaded list keeps its template row first
+            int dateChild = gamObjectToFilter == JustAddedLists ? 3 : 1;
             List<DateTime> machinesDate = new List<DateTime>();
-            for (int i = 0; i < gamObjectToFilter.transform.childCount; i++)
+            for (int i = first; i < gamObjectToFilter.transform.childCount; i++)
             {
-                DateTime a = Convert.ToDateTime(gamObjectToFilter.transform.GetChild(i).GetChild(3).GetComponent<Text>().text);
+                DateTime a = Convert.ToDateTime(gamObjectToFilter.transform.GetChild(i).GetChild(dateChild).GetComponent<Text>().text);
                 machinesDate.Add(a);
             }
             machinesDate.Sort();
@@ -1291,12 +1293,12 @@ public class MachinesManagerModule : MonoBehaviour
             }
             for (int i = 0; i < machinesDate.Count; i++)
             {
-                for (int j = 0; j < gamObjectToFilter.transform.childCount; j++)
+                for (int j = first; j < gamObjectToFilter.transform.childCount; j++)
                 {
-                    DateTime a = Convert.ToDateTime(gamObjectToFilter.transform.GetChild(j).GetChild(3).GetComponent<Text>().text);
+                    DateTime a = Convert.ToDateTime(gamObjectToFilter.transform.GetChild(j).GetChild(dateChild).GetComponent<Text>().text);
                     if (machinesDate[i] == a)
                     {
-                        gamObjectToFilter.transform.GetChild(j).transform.SetSiblingIndex(i);
+                        gamObjectToFilter.transform.GetChild(j).transform.SetSiblingIndex(i + first);
                     }
                 }
             }
