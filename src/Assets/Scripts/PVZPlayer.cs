@@ -97,10 +97,10 @@ public class PVZPlayer : MonoBehaviour
         {
             var path = Paths.ReadPath + "/ptcplugin10/"+filename+".html";
             webView.ReferenceRectTransform = referenceRectTransform1;
-            if (LastLoadedModel != MachineInfo.prefix + MachineInfo.sn)
+            if (LastLoadedModel != MachineInfo.prefix + MachineInfo.sn + filename)
             {
                 webView.Load(path);
-                LastLoadedModel = MachineInfo.prefix + MachineInfo.sn;
+                LastLoadedModel = MachineInfo.prefix + MachineInfo.sn + filename;
             }
             webView.Show(false);
         }
