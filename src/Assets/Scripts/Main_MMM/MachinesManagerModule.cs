@@ -350,12 +350,12 @@ public class MachinesManagerModule : MonoBehaviour
         }
         for (int i = 0; i < machines2.Count; i++)
         {
-            for (int j = (machines1.Count + i); j < MachinesTypesGrid.transform.childCount; j++)
+            for (int j = (machines1.Count + i + 1); j < MachinesTypesGrid.transform.childCount; j++)
             {
                 string a = MachinesTypesGrid.transform.GetChild(j).GetChild(0).GetComponent<Text>().text;
                 if (machines2[i] == a)
                 {
-                    MachinesTypesGrid.transform.GetChild(j).transform.SetSiblingIndex(machines1.Count + i);
+                    MachinesTypesGrid.transform.GetChild(j).transform.SetSiblingIndex(machines1.Count + i + 1);
                     break;
                 }
             }
