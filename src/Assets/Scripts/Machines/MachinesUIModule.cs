@@ -103,11 +103,11 @@ public class MachinesUIModule : MonoBehaviour {
 
     public void YellowLineAnimation(GameObject btn) {
         SelectedButton = btn;
-        StopCoroutine(MovingYellowLine());
+        StopCoroutine("MovingYellowLine");
         startTime = Time.time;
         Length = Vector3.Distance(yellowLine.GetComponent<RectTransform>().anchoredPosition, SelectedButton.transform.GetComponent<RectTransform>().anchoredPosition);
 
-        StartCoroutine(MovingYellowLine());
+        StartCoroutine("MovingYellowLine");
     }
 
 
