@@ -29,6 +29,7 @@ public class DownloadTests
             Assert.Contains("data:image/gif;base64,", Row<IE>(x => x.ieNumber == "i08090006").ieContent); // a bundle sheet's IE
             Assert.StartsWith("%PDF", System.Text.Encoding.ASCII.GetString(Login.SQLiteManager.db.Table<PDFS>().First().PdfContent));
             Assert.NotNull(Row<Blob>(x => x.BlobType == "Wire Tracing" && x.SNprefix == "J8B"));
+            Assert.Null(Row<Blob>(x => x.BlobRefId == "WT-J8B-0002")); // the server fails to send it: not kept empty
             Assert.NotNull(Row<Range>(x => x.SN == "J8B00123" && x.SNType == "schematic"));
             Assert.NotNull(Row<AssetBundles>(x => x.name == "d8t_win.unity3d"));
             Assert.True(Downloaded("J8B00123"));

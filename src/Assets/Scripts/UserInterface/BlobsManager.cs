@@ -109,6 +109,10 @@ public class BlobsManager : MonoBehaviour
         {
             text = www.text;
         }
+        else
+        {
+            Debug.Log(www.error);
+        }
 
         return text;
     }
@@ -191,6 +195,8 @@ public class BlobsManager : MonoBehaviour
 
     public void SaveBlob(Blob blob)
     {
+        if (blob.bytes == "")
+            return;
         if (blob.BlobType == "Bundle")
         {
             BlobData data = JsonUtility.FromJson<BlobData>(blob.bytes);
@@ -242,6 +248,8 @@ public class BlobsManager : MonoBehaviour
             {
                 string BlobRefId = (string)N["content"]["data"]["schematicBlobs"][i]["BlobRefId"];
                 var bytes_1 = DownloadBlob(BlobRefId);
+                if (bytes_1 == "")
+                    continue;
                 BlobData data = JsonUtility.FromJson<BlobData>(bytes_1);
                 byte[] AppSettingsbytes = Convert.FromBase64String(data.Blob);
                 string appsettings = System.Text.Encoding.ASCII.GetString(AppSettingsbytes);
