@@ -146,6 +146,19 @@ public class LoginTests
     }
 
     [Fact]
+    public void ACodeThatTheSignInRefusesStartsTheSignInAgain()
+    {
+        using (var host = TestHost.Start(null, o => o.Offline = true, "Login")) // no sign-in of its own
+        {
+            Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork; // the network is back for the exchange
+            UniWebView.AntiForgeryToken = "S";
+            host.Get<Token>().cleanThCode("x-field-technician://oauth2/authorize?code=expired&state=S"); // a code the sign-in no longer knows
+            Assert.True(TestHost.UntilScene("main")); // Login again, which signs in
+            Assert.Null(Debug.LastException);
+        }
+    }
+
+    [Fact]
     public void ASisSessionThatTheSignInNeverGaveSignsInAgainBeforeADownload()
     {
         using (var host = TestHost.AtLogin())

@@ -34,12 +34,12 @@ public class WebRequestsHandler : MonoBehaviour
         if (www.error == null)
         {
             results = www.text;
-            onComplete();
         }
         else
         {
             Debug.Log(www.error);
         }
+        onComplete();
     }
 
 }
