@@ -26,7 +26,7 @@ public class DownloadTests
             Assert.Contains("<FullMedia> <mediaContent><document><mediaTitle>D8T Track-Type Tractor Operation", info.OMM);
             Assert.Contains("/sisfiles/schematics/UENR8040.pdf", info.Schematics);
             Assert.Contains("data:image/gif;base64,", Row<IE>(x => x.ieNumber == "i08100001").ieContent); // a manual's IE
-            Assert.Contains("data:image/gif;base64,", Row<IE>(x => x.ieNumber == "i08090006").ieContent); // a bundle sheet's IE
+            Assert.Contains("data:image/gif;base64,", Row<IE>(x => x.ieNumber == "i08090006").ieContent); // a bundle sheet's IE, after its Covered row
             Assert.StartsWith("%PDF", System.Text.Encoding.ASCII.GetString(Login.SQLiteManager.db.Table<PDFS>().First().PdfContent));
             Assert.NotNull(Row<Blob>(x => x.BlobType == "Wire Tracing" && x.SNprefix == "J8B"));
             Assert.Null(Row<Blob>(x => x.BlobRefId == "WT-J8B-0002")); // the server fails to send it: not kept empty

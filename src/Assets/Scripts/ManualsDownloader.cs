@@ -1759,7 +1759,7 @@ public class ManualsDownloader : MonoBehaviour
 				for (int i = 1; i < legendsData.Count; i++)
 				{
 					legendsData[i].TryGetValue("Col3", out string IE);
-					if (IE == null ||( IE.ToLower().Contains("i0")==false && IE.ToLower().Contains("covered") == false))
+					if (IE == null ||( IE.ToLower().Contains("i0")==false && IE.ToLower().Contains("covered") == false && IE != "EMPTY"))
 					{
 						ErrorPopUpMsg("Downloading Failure Occurred 102");
 						googleAnalytics.GoogleAnalyticsEvent("ExcelSheet Error:" + MachineInfo.type + "-" + MachineInfo.prefix + MachineInfo.sn + " (Error : 102)");
@@ -1781,7 +1781,7 @@ public class ManualsDownloader : MonoBehaviour
 				for (int i = 1; i < zebda.Count; i++)
 				{
 					zebda[i].TryGetValue("Col2", out string IE);
-					if (IE == null || IE.ToLower().Contains("i0")==false)
+					if (IE == null ||( IE.ToLower().Contains("i0")==false && IE.ToLower().Contains("covered") == false && IE != "EMPTY"))
 					{
 						ErrorPopUpMsg("Downloading Failure Occurred 103");
 						googleAnalytics.GoogleAnalyticsEvent("ExcelSheet Error:" + MachineInfo.type + "-" + MachineInfo.prefix + MachineInfo.sn + " (Error : 103)");
