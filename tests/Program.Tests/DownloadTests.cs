@@ -55,6 +55,19 @@ public class DownloadTests
     }
 
     [Fact]
+    public void ASerialInTwoModelRangesGetsItsPvzModelAndNoBundle()
+    {
+        using (var host = TestHost.AtLogin())
+        {
+            host.Wait(6);
+            Assert.True(TestHost.Download(host, D6T, "60123")); // in the 3D model ranges 50000-99999 (with the PVZ model) and 60000-99999
+            Assert.NotNull(Row<Blob>(x => x.BlobRefId == "PVZ-GZB-0001" && x.SnFrom == "50000"));
+            Assert.Null(Row<AssetBundles>(x => x.name == "d6t_win.unity3d"));
+            Assert.Null(Row<AssetBundles>(x => x.name == "d8t_win.unity3d"));
+        }
+    }
+
+    [Fact]
     public void StoppingPartWayLeavesNoMachineAndAServerErrorShowsItsNumber()
     {
         using (var host = TestHost.AtLogin())

@@ -29,9 +29,9 @@ public class BlobsManager : MonoBehaviour
         {
             if(theRightRanges[i].SNprefix != null)
             {
-                blobList = GetBlobID(BlobType, theRightRanges[i]);
-                int j;
-                for (j = 0; j < blobList.Count; j++)
+                int j = blobList.Count;
+                blobList.AddRange(GetBlobID(BlobType, theRightRanges[i]));
+                for (; j < blobList.Count; j++)
                 {
                     Debug.Log(blobList[j].FileName);
                     Debug.Log(blobList[j].BlobRefId);
