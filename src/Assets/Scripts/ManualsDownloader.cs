@@ -448,7 +448,7 @@ public class ManualsDownloader : MonoBehaviour
 				schTable.Titles.Add(title);
 			}
 			yield return new WaitForSeconds(0.01f);
-			percentageSum = ((counter*(i+1)) + percentageSum);
+			percentageSum = (counter + percentageSum);
 			GetComponent<MachinesUIModule>().UpdateLoadingBar(percentageSum);
 		}
 
@@ -1064,7 +1064,7 @@ public class ManualsDownloader : MonoBehaviour
 		}
 		if (www.error == null)
 		{
-			data = (string)SimpleJSON.JSON.Parse(www.text.Replace("\\\\\"", "\""))["content"]["data"]["HTML"];
+			data = (string)SimpleJSON.JSON.Parse(www.text.Replace("\\\\\"", "\""))["content"]["data"]["HTML"] ?? "";
 		}
 
 		data = data.Replace("''", "\"");
@@ -1572,7 +1572,7 @@ public class ManualsDownloader : MonoBehaviour
 		{
 			languageCode = "de";
 		}
-		percentageStep = 10 / sectionsToDownload.Count;
+		percentageStep = 10.0 / sectionsToDownload.Count;
 		for (int i = 0; i < sectionsToDownload.Count; i++)
 		{
 			string infoType = "";

@@ -24,6 +24,7 @@ public class Zipper : MonoBehaviour
         while (www1.isDone == false);
 
         File.WriteAllBytes(Paths.SavePath + "/" + "ptcplugin10.zip", www1.bytes);
+        www1.Dispose();
     }
 
     private static void DirectoryCopy(string sourceDirName, string destDirName, bool copySubDirs)

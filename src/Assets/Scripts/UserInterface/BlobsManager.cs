@@ -22,7 +22,7 @@ public class BlobsManager : MonoBehaviour
         {
             if(theRightRanges[i].SNprefix != null)
             {
-                DeleteBlobs(prefix, theRightRanges[i].SnFrom, theRightRanges[i].SnTo, BlobType);
+                DeleteBlobs(theRightRanges[i].SNprefix, theRightRanges[i].SnFrom, theRightRanges[i].SnTo, BlobType);
             }
         }
         for (i = 0; i < theRightRanges.Count; i++)
@@ -92,6 +92,7 @@ public class BlobsManager : MonoBehaviour
             Debug.Log(www.error);
         }
 
+        www.Dispose();
         return blobList;
     }
 
@@ -114,6 +115,7 @@ public class BlobsManager : MonoBehaviour
             Debug.Log(www.error);
         }
 
+        www.Dispose();
         return text;
     }
 
@@ -149,6 +151,7 @@ public class BlobsManager : MonoBehaviour
             Debug.Log(www.error);
         }
 
+        www.Dispose();
         return RangeList;
     }
 
@@ -165,7 +168,7 @@ public class BlobsManager : MonoBehaviour
                 Debug.Log(rangeList[i].SNType);
                 TheRightRange = rangeList[i];
                 TheRightRange.SN = prefix + sn;
-                if(Login.SQLiteManager.db.Table<Range>().Where(x => x.SN == TheRightRange.SN && x.SNType == "schematic" && x.SNprefix == TheRightRange.SNprefix && x.SnFrom == TheRightRange.SnFrom && x.SnTo == TheRightRange.SnTo).FirstOrDefault() == null)
+                if(Login.SQLiteManager.db.Table<Range>().Where(x => x.SN == TheRightRange.SN && x.SNType == TheRightRange.SNType && x.SNprefix == TheRightRange.SNprefix && x.SnFrom == TheRightRange.SnFrom && x.SnTo == TheRightRange.SnTo).FirstOrDefault() == null)
                 {
                     Login.SQLiteManager.InsertUpdate(TheRightRange);
                 }
@@ -263,6 +266,7 @@ public class BlobsManager : MonoBehaviour
             Debug.Log(www.error);
         }
 
+        www.Dispose();
         return apps;
     }
 
