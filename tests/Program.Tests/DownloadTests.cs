@@ -26,9 +26,10 @@ public class DownloadTests
             Assert.Contains("<FullMedia> <mediaContent><document><mediaTitle>D8T Track-Type Tractor Operation", info.OMM);
             Assert.Contains("/sisfiles/schematics/UENR8040.pdf", info.Schematics);
             Assert.Contains("data:image/gif;base64,", Row<IE>(x => x.ieNumber == "i08100001").ieContent); // a manual's IE
-            Assert.Contains("data:image/gif;base64,", Row<IE>(x => x.ieNumber == "i08090006").ieContent); // a bundle sheet's IE
+            Assert.Contains("data:image/gif;base64,", Row<IE>(x => x.ieNumber == "i08090006").ieContent); // a bundle sheet's IE, after its Covered row
             Assert.StartsWith("%PDF", System.Text.Encoding.ASCII.GetString(Login.SQLiteManager.db.Table<PDFS>().First().PdfContent));
             Assert.NotNull(Row<Blob>(x => x.BlobType == "Wire Tracing" && x.SNprefix == "J8B"));
+            Assert.Null(Row<Blob>(x => x.BlobRefId == "WT-J8B-0002")); // the server fails to send it: not kept empty
             Assert.NotNull(Row<Range>(x => x.SN == "J8B00123" && x.SNType == "schematic"));
             Assert.NotNull(Row<AssetBundles>(x => x.name == "d8t_win.unity3d"));
             Assert.True(Downloaded("J8B00123"));
@@ -50,6 +51,19 @@ public class DownloadTests
             Assert.NotNull(Row<AssetBundles>(x => x.name == "d6t_win.unity3d"));
             Assert.True(Downloaded("GZB00123"));
             Assert.Null(Debug.LastException);
+        }
+    }
+
+    [Fact]
+    public void ASerialInTwoModelRangesGetsItsPvzModelAndNoBundle()
+    {
+        using (var host = TestHost.AtLogin())
+        {
+            host.Wait(6);
+            Assert.True(TestHost.Download(host, D6T, "60123")); // in the 3D model ranges 50000-99999 (with the PVZ model) and 60000-99999
+            Assert.NotNull(Row<Blob>(x => x.BlobRefId == "PVZ-GZB-0001" && x.SnFrom == "50000"));
+            Assert.Null(Row<AssetBundles>(x => x.name == "d6t_win.unity3d"));
+            Assert.Null(Row<AssetBundles>(x => x.name == "d8t_win.unity3d"));
         }
     }
 

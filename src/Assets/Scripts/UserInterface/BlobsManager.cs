@@ -22,16 +22,16 @@ public class BlobsManager : MonoBehaviour
         {
             if(theRightRanges[i].SNprefix != null)
             {
-                DeleteBlobs(prefix, theRightRanges[i].SnFrom, theRightRanges[i].SnTo, BlobType);
+                DeleteBlobs(theRightRanges[i].SNprefix, theRightRanges[i].SnFrom, theRightRanges[i].SnTo, BlobType);
             }
         }
         for (i = 0; i < theRightRanges.Count; i++)
         {
             if(theRightRanges[i].SNprefix != null)
             {
-                blobList = GetBlobID(BlobType, theRightRanges[i]);
-                int j;
-                for (j = 0; j < blobList.Count; j++)
+                int j = blobList.Count;
+                blobList.AddRange(GetBlobID(BlobType, theRightRanges[i]));
+                for (; j < blobList.Count; j++)
                 {
                     Debug.Log(blobList[j].FileName);
                     Debug.Log(blobList[j].BlobRefId);
@@ -92,6 +92,7 @@ public class BlobsManager : MonoBehaviour
             Debug.Log(www.error);
         }
 
+        www.Dispose();
         return blobList;
     }
 
@@ -109,7 +110,12 @@ public class BlobsManager : MonoBehaviour
         {
             text = www.text;
         }
+        else
+        {
+            Debug.Log(www.error);
+        }
 
+        www.Dispose();
         return text;
     }
 
@@ -145,6 +151,7 @@ public class BlobsManager : MonoBehaviour
             Debug.Log(www.error);
         }
 
+        www.Dispose();
         return RangeList;
     }
 
@@ -161,7 +168,7 @@ public class BlobsManager : MonoBehaviour
                 Debug.Log(rangeList[i].SNType);
                 TheRightRange = rangeList[i];
                 TheRightRange.SN = prefix + sn;
-                if(Login.SQLiteManager.db.Table<Range>().Where(x => x.SN == TheRightRange.SN && x.SNType == "schematic" && x.SNprefix == TheRightRange.SNprefix && x.SnFrom == TheRightRange.SnFrom && x.SnTo == TheRightRange.SnTo).FirstOrDefault() == null)
+                if(Login.SQLiteManager.db.Table<Range>().Where(x => x.SN == TheRightRange.SN && x.SNType == TheRightRange.SNType && x.SNprefix == TheRightRange.SNprefix && x.SnFrom == TheRightRange.SnFrom && x.SnTo == TheRightRange.SnTo).FirstOrDefault() == null)
                 {
                     Login.SQLiteManager.InsertUpdate(TheRightRange);
                 }
@@ -191,6 +198,8 @@ public class BlobsManager : MonoBehaviour
 
     public void SaveBlob(Blob blob)
     {
+        if (blob.bytes == "")
+            return;
         if (blob.BlobType == "Bundle")
         {
             BlobData data = JsonUtility.FromJson<BlobData>(blob.bytes);
@@ -242,6 +251,8 @@ public class BlobsManager : MonoBehaviour
             {
                 string BlobRefId = (string)N["content"]["data"]["schematicBlobs"][i]["BlobRefId"];
                 var bytes_1 = DownloadBlob(BlobRefId);
+                if (bytes_1 == "")
+                    continue;
                 BlobData data = JsonUtility.FromJson<BlobData>(bytes_1);
                 byte[] AppSettingsbytes = Convert.FromBase64String(data.Blob);
                 string appsettings = System.Text.Encoding.ASCII.GetString(AppSettingsbytes);
@@ -255,6 +266,7 @@ public class BlobsManager : MonoBehaviour
             Debug.Log(www.error);
         }
 
+        www.Dispose();
         return apps;
     }
 
