@@ -11,13 +11,16 @@ public class CameraManager : MonoBehaviour
     {
         NativeCamera.TakePicture((path) =>
         {
-            byte[] newBytes = System.IO.File.ReadAllBytes(path);
-            Debug.Log("Image path: " + path);
-            byte[] bytes = newBytes;
-            File.WriteAllBytes(Application.persistentDataPath + "/Image1.jpg", bytes);
-            ImagePath = Application.persistentDataPath + "/Image1.jpg";
-            var image = new KeyValuePair<string, byte[]>(ImagePath, bytes);
-            loadImageModule.ReadImageFromCamera(image, obj);
+            if (path != null)
+            {
+                byte[] newBytes = System.IO.File.ReadAllBytes(path);
+                Debug.Log("Image path: " + path);
+                byte[] bytes = newBytes;
+                File.WriteAllBytes(Application.persistentDataPath + "/Image1.jpg", bytes);
+                ImagePath = Application.persistentDataPath + "/Image1.jpg";
+                var image = new KeyValuePair<string, byte[]>(ImagePath, bytes);
+                loadImageModule.ReadImageFromCamera(image, obj);
+            }
         }, maxSize);
     }
     public void PickImageFromGallery(int maxSize, GameObject obj)
@@ -28,7 +31,7 @@ public class CameraManager : MonoBehaviour
             if (path != null)
             {
                 byte[] newBytes = System.IO.File.ReadAllBytes(path);
-                var image = new KeyValuePair<string, byte[]>(ImagePath, newBytes);
+                var image = new KeyValuePair<string, byte[]>(path, newBytes);
                 loadImageModule.ReadImageFromGallery(image, obj);
             }
         }, "Select a PNG image", "image/png");
