@@ -28,6 +28,7 @@ public class CreatePDF : MonoBehaviour
         catch (Exception e)
         {
             Debug.Log(e.ToString());
+            return;
         }
 
         // creates a new file at the specified location
@@ -62,10 +63,10 @@ public class CreatePDF : MonoBehaviour
 
                 if (IsSourceCDS)
                 {
-                    step = Login.SQLiteManager.db.Table<Steps>().Where(x => x.ID == step).FirstOrDefault().step;
+                    step = Login.SQLiteManager.db.Table<Steps>().Where(x => x.ID == step).FirstOrDefault()?.step ?? step;
                     step = WWW.UnEscapeURL(step);
 
-                    result = Login.SQLiteManager.db.Table<Results>().Where(x => x.ID == result).FirstOrDefault().Result;
+                    result = Login.SQLiteManager.db.Table<Results>().Where(x => x.ID == result).FirstOrDefault()?.Result ?? result;
                     result = WWW.UnEscapeURL(result);
                 }
 
@@ -132,7 +133,7 @@ public class CreatePDF : MonoBehaviour
                 
 
                 body += newline + "\n\nStep " + (i+1).ToString() + ": " + title ;
-                body += newline + "Notes: " + report.UnGuidedSteps[i].ActionNote;
+                body += newline + "\nNotes: " + report.UnGuidedSteps[i].ActionNote;
                 body += newline + "\n\n";
 
 
@@ -199,6 +200,7 @@ public class CreatePDF : MonoBehaviour
         catch (Exception e)
         {
             Debug.Log(e.ToString());
+            return;
         }
 
         // creates a new file at the specified location
