@@ -313,8 +313,8 @@ public class ServiceReportsOnlineViewer : MonoBehaviour
 
                 if (IsSourceCDS)
                 {
-                    stepString = WWW.UnEscapeURL(Login.SQLiteManager.db.Table<Steps>().Where(x => x.ID == stepString).FirstOrDefault().step);
-                    resultString = WWW.UnEscapeURL(Login.SQLiteManager.db.Table<Results>().Where(x => x.ID == resultString).FirstOrDefault().Result);
+                    stepString = WWW.UnEscapeURL(Login.SQLiteManager.db.Table<Steps>().Where(x => x.ID == stepString).FirstOrDefault()?.step ?? stepString);
+                    resultString = WWW.UnEscapeURL(Login.SQLiteManager.db.Table<Results>().Where(x => x.ID == resultString).FirstOrDefault()?.Result ?? resultString);
                 }
 
                 try
@@ -527,6 +527,10 @@ public class ServiceReportsOnlineViewer : MonoBehaviour
 
             LoadingPage.SetActive(false);
         }
+        else
+        {
+            LoadingPage.SetActive(false);
+        }
     }
 
 
@@ -639,6 +643,8 @@ public class ServiceReportsOnlineViewer : MonoBehaviour
             yield return new WaitForSeconds(0.5f);
 
             ServiceReport sr = GetReport(NewSearch[i].ID, false);
+            if (sr == null)
+                continue;
 
             string reportType = "UnGuided";
             string ResolvedString = "NO";
@@ -717,7 +723,7 @@ public class ServiceReportsOnlineViewer : MonoBehaviour
                 }
             }
 
-            ExcelString += string.Format("{0},{1},{2},{3},{4},{5},{6},{7},{8},{9},{10}", sr.ServiceReportID, "\"" + sr.CreatedTime + "\"", "\"" + reportType + "\"", "\"" + sr.SerialNumber + "\"", "\"" + NewSearch[i].CreatedBy + "\"", "\"" + sr.DiagnosticCode.MID + "-" + sr.DiagnosticCode.ComponentId + "-" + sr.DiagnosticCode.Failure + "\"", "\"" + sr.DiagnosticDescription + "\"", "\"" + stepsString + "\"", "\"" + sr.RepairNotes + "\"", "\"" + PartsResolution + "\"", "\"" + ResolvedString + "\"");
+            ExcelString += string.Format("{0},{1},{2},{3},{4},{5},{6},{7},{8},{9},{10}", sr.ServiceReportID, "\"" + sr.CreatedTime + "\"", "\"" + reportType + "\"", "\"" + sr.SerialNumber + "\"", "\"" + NewSearch[i].CreatedBy + "\"", "\"" + sr.DiagnosticCode.MID + "-" + sr.DiagnosticCode.ComponentId + "-" + sr.DiagnosticCode.Failure + "\"", "\"" + sr.DiagnosticDescription?.Replace("\"", "\"\"") + "\"", "\"" + stepsString.Replace("\"", "\"\"") + "\"", "\"" + sr.RepairNotes?.Replace("\"", "\"\"") + "\"", "\"" + PartsResolution.Replace("\"", "\"\"") + "\"", "\"" + ResolvedString + "\"");
             ExcelString += "\n";
         }
 
@@ -813,8 +819,9 @@ public class ServiceReportsOnlineViewer : MonoBehaviour
             {
                 if (WithImages)
                 {
-                    string FileBytes = Convert.ToBase64String(DownloadAttachment((string)data["FileReferences"][i]["FileRefId"]));
-                    serviceReport.FileReferences.Add(new ServiceReport.FileReferencesClass(FileBytes));
+                    string FileBytes = Convert.ToBase64String(DownloadAttachment((string)data["FileReferences"][i]["FileRefId"]) ?? new byte[0]);
+                    if (FileBytes != "")
+                        serviceReport.FileReferences.Add(new ServiceReport.FileReferencesClass(FileBytes));
                 }
                 else
                 {
@@ -836,9 +843,10 @@ public class ServiceReportsOnlineViewer : MonoBehaviour
                     {
                         if (WithImages)
                         {
-                            string FileBytes = Convert.ToBase64String(DownloadAttachment((string)data["GuidedSteps"][i]["FileReferences"][j]["FileRefId"]));
+                            string FileBytes = Convert.ToBase64String(DownloadAttachment((string)data["GuidedSteps"][i]["FileReferences"][j]["FileRefId"]) ?? new byte[0]);
 
-                            guidedSteps.FileReferences.Add(new ServiceReport.FileReferencesClass(FileBytes));
+                            if (FileBytes != "")
+                                guidedSteps.FileReferences.Add(new ServiceReport.FileReferencesClass(FileBytes));
                         }
                         else
                         {
@@ -864,9 +872,10 @@ public class ServiceReportsOnlineViewer : MonoBehaviour
                         if (WithImages)
                         {
 
-                            string FileBytes = Convert.ToBase64String(DownloadAttachment((string)data["UnGuidedSteps"][i]["FileReferences"][j]["FileRefId"]));
+                            string FileBytes = Convert.ToBase64String(DownloadAttachment((string)data["UnGuidedSteps"][i]["FileReferences"][j]["FileRefId"]) ?? new byte[0]);
 
-                            unGuidedSteps.FileReferences.Add(new ServiceReport.FileReferencesClass(FileBytes));
+                            if (FileBytes != "")
+                                unGuidedSteps.FileReferences.Add(new ServiceReport.FileReferencesClass(FileBytes));
                         }
                         else
                         {
@@ -975,6 +984,10 @@ public class ServiceReportsOnlineViewer : MonoBehaviour
                 SessionMsg.SetActive(true);
             }
 
+        }
+        else
+        {
+            LoadingPage.SetActive(false);
         }
     }
 
