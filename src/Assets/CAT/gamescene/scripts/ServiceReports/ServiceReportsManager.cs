@@ -366,10 +366,10 @@ public class ServiceReportsManager : MonoBehaviour {
 
                 if (IsSourceCDS)
                 {
-                    stepString = Login.SQLiteManager.db.Table<Steps>().Where(x => x.ID == stepString).FirstOrDefault().step;
+                    stepString = Login.SQLiteManager.db.Table<Steps>().Where(x => x.ID == stepString).FirstOrDefault()?.step ?? stepString;
                     stepString = WWW.UnEscapeURL(stepString);
 
-                    resultString = Login.SQLiteManager.db.Table<Results>().Where(x => x.ID == resultString).FirstOrDefault().Result;
+                    resultString = Login.SQLiteManager.db.Table<Results>().Where(x => x.ID == resultString).FirstOrDefault()?.Result ?? resultString;
                     resultString = WWW.UnEscapeURL(resultString);
 
                 }
@@ -537,10 +537,10 @@ public class ServiceReportsManager : MonoBehaviour {
 
                 if (IsSourceCDS)
                 {
-                    stepString = Login.SQLiteManager.db.Table<Steps>().Where(x => x.ID == stepString).FirstOrDefault().step;
+                    stepString = Login.SQLiteManager.db.Table<Steps>().Where(x => x.ID == stepString).FirstOrDefault()?.step ?? stepString;
                     stepString = WWW.UnEscapeURL(stepString);
 
-                    resultString = Login.SQLiteManager.db.Table<Results>().Where(x => x.ID == resultString).FirstOrDefault().Result;
+                    resultString = Login.SQLiteManager.db.Table<Results>().Where(x => x.ID == resultString).FirstOrDefault()?.Result ?? resultString;
                     resultString = WWW.UnEscapeURL(resultString);
 
                 }
@@ -926,7 +926,7 @@ public class ServiceReportsManager : MonoBehaviour {
                     ServiceReport ReportObj = JsonUtility.FromJson<ServiceReport>(unsavedReport.Report);
                     string id = PushReportToCDS(ReportObj, ReportObj.Guided, unsavedReport.ShowLocally);
 
-                    unsavedReport.UploadedToCDS = true;
+                    unsavedReport.UploadedToCDS = !string.IsNullOrEmpty(id);
                     unsavedReport.IDInCDS = id;
                     Login.SQLiteManager.InsertUpdate(unsavedReport);
                 }
@@ -958,7 +958,7 @@ public class ServiceReportsManager : MonoBehaviour {
                     (CDSSource && (MachinesManager.RefreshToken() && MachinesManager.CheckCookies())))
                 {
                     IDInCDS = PushReportToCDS(reportObj, guided, showLocally);
-                    UploadedToCDS = true;
+                    UploadedToCDS = !string.IsNullOrEmpty(IDInCDS);
                 }
             }
         }
@@ -997,7 +997,12 @@ public class ServiceReportsManager : MonoBehaviour {
     public string PushReportToCDS(ServiceReport reportObj, bool guided, bool showLocally)
     {
         string Json = JsonUtility.ToJson(reportObj);
-        SimpleJSON.JSONNode ResponseObj = SimpleJSON.JSON.Parse(AddServiceReport(Json, guided));
+        string Response = AddServiceReport(Json, guided);
+        if (Response == "")
+        {
+            return "";
+        }
+        SimpleJSON.JSONNode ResponseObj = SimpleJSON.JSON.Parse(Response);
 
         string reportIDInCDS = (string)ResponseObj["content"]["data"]["ServiceReportId"];
 
@@ -1014,6 +1019,7 @@ public class ServiceReportsManager : MonoBehaviour {
         }
 
 
+        List<int> StepsWithImagesAdded = new List<int>();
         for (int i = 0; i < ResponseObj["content"]["data"]["Steps"].Count; i++)
         {
             SimpleJSON.JSONNode TheJSONObj = ResponseObj["content"]["data"]["Steps"][i];
@@ -1047,8 +1053,9 @@ public class ServiceReportsManager : MonoBehaviour {
 
                 for (int k = 0; k < reportObj.UnGuidedSteps.Count; k++)
                 {
-                    if (reportObj.UnGuidedSteps[k].IETitle == InformationText)
+                    if (reportObj.UnGuidedSteps[k].IETitle == InformationText && !StepsWithImagesAdded.Contains(k))
                     {
+                        StepsWithImagesAdded.Add(k);
 
                         for (int j = 0; j < reportObj.UnGuidedSteps[k].FileReferences.Count; j++)
                         {
@@ -1057,6 +1064,7 @@ public class ServiceReportsManager : MonoBehaviour {
                             string StepImageRef = AddAttachmentToStep(reportIDInCDS, cdsStepID, "---", "Image", bytes);
                             reportObj.UnGuidedSteps[k].FileReferences[j].FileRefId = StepImageRef;
                         }
+                        break;
                     }
                 }
             }
