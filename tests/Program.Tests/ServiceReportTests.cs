@@ -68,6 +68,10 @@ public class ServiceReportTests
             host.Run("call ServiceReportsManager.ShowHideServiceReportPanel");
             host.Run("type " + Item("notes") + " Oil topped up");
             host.Run("call ServiceReportsManager.SaveUnguidedReport false");
+            host.Run("call " + Item("imagesList").TrimEnd('"') + ":ImagesListManager.LoadImage\"");
+            host.Run("click LoadImageModule.FromCamera");
+            host.Run("pick cancel"); // the camera is closed without a picture: no photo, no fault
+            Assert.Null(Debug.LastException);
             for (int i = 0; i < 2; i++)
             {
                 host.Run("call " + Item("imagesList").TrimEnd('"') + ":ImagesListManager.LoadImage\"");
@@ -206,15 +210,30 @@ public class ServiceReportTests
             string stepImage = (string)kept["GuidedSteps"][0]["FileReferences"][0]["FileRefId"];
             Assert.Contains(PhotoBase64, File.ReadAllText(Path.Combine(host.Server.StateDir, "servicereports", "attachments", stepImage + ".json")));
 
+            // an unguided report whose two steps are the same IE read twice, each with its photo
+            for (int i = 0; i < 2; i++)
+                reports.AddNewItemToUnguiedList("Engine Oil Level - Check", "i07100007", "SEBU9010", "OMM", "Check " + i,
+                    new System.Collections.Generic.List<ServiceReport.FileReferencesClass> { new ServiceReport.FileReferencesClass(PhotoBase64) }, "12/01/2026 10:0" + i + ":00");
+            host.Run("type ServiceReportsManager.UnguidedTitle Oil checks");
+            host.Run("call ServiceReportsManager.CheckTitleForUnguided @ServiceReportsManager.UnguidedTitle");
+            var unguided = Directory.GetFiles(Path.Combine(host.Server.StateDir, "servicereports"), "*.json")
+                .Select(f => System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(f))).Single(r => (string)r["ReportType"] == "ActionReport");
+            Assert.All(unguided["UnGuidedSteps"].AsArray(), s => Assert.Contains(PhotoBase64, File.ReadAllText(Path.Combine(host.Server.StateDir, "servicereports", "attachments",
+                (string)s["FileReferences"].AsArray().Single()["FileRefId"] + ".json"))));
+
+            string cds = APIDomains.CDSDomain;
+            APIDomains.CDSDomain = "http://127.0.0.1:9"; // the reports service does not answer
+            reports.SaveReport(Guided("1002", "5002"), true, true, true, true);
+            APIDomains.CDSDomain = cds;
             Application.internetReachability = NetworkReachability.NotReachable;
             reports.SaveReport(Guided("1002", "5003"), true, true, true, true);
-            Assert.Single(Login.SQLiteManager.db.Table<ServiceReportLibrary2>().Where(x => !x.UploadedToCDS));
+            Assert.Equal(2, Login.SQLiteManager.db.Table<ServiceReportLibrary2>().Where(x => !x.UploadedToCDS).Count());
         }
         using (var host = TestHost.AtLogin(data))
         {
             host.Wait(2); // the reports manager's Start
             Assert.Empty(Login.SQLiteManager.db.Table<ServiceReportLibrary2>().Where(x => !x.UploadedToCDS));
-            Assert.Equal(2, Directory.GetFiles(Path.Combine(host.Server.StateDir, "servicereports"), "*.json").Length);
+            Assert.Equal(4, Directory.GetFiles(Path.Combine(host.Server.StateDir, "servicereports"), "*.json").Length);
         }
     }
 
@@ -267,6 +286,77 @@ public class ServiceReportTests
             host.Run("call ServiceReportsOnlineViewer.SearchInCDS");
             host.Wait(2);
             Assert.True(host.Find("ServiceReportsOnlineViewer.SessionMsg").activeSelf);
+        }
+    }
+
+    [Fact]
+    public void AGuidedReportWhoseStepsAreNotInTheLocalDatabaseIsShownMailedAndPrintedWithTheirIds()
+    {
+        using (var host = TestHost.AtLogin()) // no machine downloaded: no CDS step or result is in the local database
+        {
+            MachineInfo.prefix = "GZB"; MachineInfo.sn = "00123";
+            host.Get<ServiceReportsManager>().SaveReport(Guided("1001", "5001"), true, true, true, true);
+            host.Run("call ServiceReportsManager.ListAllReports");
+            host.Wait(2);
+            host.Run("click \"ServiceReportsManager.AllReportsScrollList/0(Clone)\"");
+            Assert.StartsWith("<b>Step: </b>1001\n<b>Result: </b>5001", host.Find("ReportSteps/ServiceReportsManager.StepObj(Clone)").GetComponent<Text>().text);
+            host.TakeOutput();
+            Assert.Contains("Step: 1001 \n\nResult: 5001 \n\nObserved: 5.1 V", host.Run("click ServiceReportsManager.EmailButton"));
+            host.Run("click ServiceReportsManager.PdfDownloadButton");
+            Assert.StartsWith("%PDF", File.ReadAllText(Path.Combine(host.DataDir, "pdfs", "GZB00123_36_110_3.pdf")));
+
+            host.Run("type ServiceReportsOnlineViewer.fromDate 2026-11-01");
+            host.Run("type ServiceReportsOnlineViewer.toDate 2026-11-30");
+            host.Run("call ServiceReportsOnlineViewer.SearchInCDS");
+            host.Wait(2);
+            host.Run("click \"ServiceReportsOnlineViewer.AllReportsScrollList/0(Clone)#3\""); // GZB01234, guided
+            host.Wait(2);
+            host.TakeOutput();
+            Assert.Contains("Step: 1001 \n\nResult: 5001 \n\nObserved: 5.1 V", host.Run("click ServiceReportsOnlineViewer.EmailButton"));
+            host.Run("click ServiceReportsOnlineViewer.PdfDownloadButton");
+            Assert.StartsWith("%PDF", File.ReadAllText(Path.Combine(host.DataDir, "pdfs", "GZB01234_36_110_3.pdf")));
+            Assert.Null(Debug.LastException);
+        }
+    }
+
+    [Fact]
+    public void AnOnlineReportWhoseFetchOrAttachmentFailsLeavesNoLoadingPageAndTheExportGoesOn()
+    {
+        using (var host = TestHost.AtLogin())
+        {
+            MachineInfo.prefix = "GZB"; MachineInfo.sn = "00123";
+            host.Get<ServiceReportsManager>().SaveReport(Guided("1001", "5001"), true, true, true, true);
+            string dir = Path.Combine(host.Server.StateDir, "servicereports"), id = Row(true).IDInCDS;
+            var kept = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(Path.Combine(dir, id + ".json")));
+            File.Delete(Path.Combine(dir, "attachments", (string)kept["GuidedSteps"][0]["FileReferences"][0]["FileRefId"] + ".json")); // the step's photo is gone
+            host.Run("type ServiceReportsOnlineViewer.fromDate 2026-11-01");
+            host.Run("type ServiceReportsOnlineViewer.toDate " + DateTime.Now.AddDays(1).ToString("yyyy-MM-dd"));
+            host.Run("call ServiceReportsOnlineViewer.SearchInCDS");
+            host.Wait(2);
+            var loading = host.Find("ServiceReportsOnlineViewer.LoadingPage");
+            host.Run("click \"ServiceReportsOnlineViewer.AllReportsScrollList/0(Clone)\""); // the newest: this one
+            host.Wait(2);
+            Assert.Equal("GZB00123 (36-110-3)", host.Find("ServiceReportsOnlineViewer.ReportTitle").GetComponent<Text>().text);
+            Assert.Null(host.Find("ServiceReportsOnlineViewer.StepObj(Clone)/OnlineStepAttachments/0(Clone)")); // the main photo, not the step's
+            Assert.NotNull(host.Find("OnlineMainAttachments/0(Clone)"));
+            Assert.False(loading.activeSelf);
+
+            File.Delete(Path.Combine(dir, id + ".json")); // the report is gone
+            host.Run("click \"ServiceReportsOnlineViewer.AllReportsScrollList/0(Clone)\"");
+            host.Wait(2);
+            Assert.False(loading.activeSelf);
+            host.Run("call ServiceReportsOnlineViewer.ExportToExcel");
+            host.Wait(5);
+            string csv = File.ReadAllText(Directory.GetFiles(host.DataDir, "Report_*.csv").Single());
+            Assert.Equal(3, System.Text.RegularExpressions.Regex.Matches(csv, "^sr-d140-000", System.Text.RegularExpressions.RegexOptions.Multiline).Count);
+            Assert.DoesNotContain(id, csv);
+            Assert.False(loading.activeSelf || host.Find("ServiceReportsOnlineViewer.ExportingStatusPanel").activeSelf);
+
+            Application.internetReachability = NetworkReachability.NotReachable;
+            host.Run("call ServiceReportsOnlineViewer.SearchInCDS");
+            host.Wait(2);
+            Assert.False(loading.activeSelf);
+            Assert.Null(Debug.LastException);
         }
     }
 }
