@@ -152,7 +152,7 @@ public class EBook2 : MonoBehaviour
 
             choosed.Clear();
 
-            StartProcess(infoTypes.GetValue(serialToDownload, sectionName));
+            StartProcess(infoTypes != null ? infoTypes.GetValue(serialToDownload, sectionName) : null);
         }
     }
 
@@ -162,7 +162,7 @@ public class EBook2 : MonoBehaviour
         path = Paths.ReadPath;
         string resultsData = data;
                 
-        if (resultsData.Contains("&lt;SUP&gt;&amp;reg;&lt;/SUP&gt;"))
+        if (resultsData != null && resultsData.Contains("&lt;SUP&gt;&amp;reg;&lt;/SUP&gt;"))
         {
             resultsData = resultsData.Replace("&lt;SUP&gt;&amp;reg;&lt;/SUP&gt;", "®");
         }
@@ -431,10 +431,6 @@ public class EBook2 : MonoBehaviour
                                                 obj.Add("link", child2.InnerText);
                                                 okkk = true;
                                             }
-                                            else
-                                            {
-                                                okkk = false;
-                                            }
                                         }
 
                                         string tempTtitle = "";
@@ -472,7 +468,7 @@ public class EBook2 : MonoBehaviour
         {
             MediaOpenedFunc(ebook);
 
-            string data = Login.SQLiteManager.db.Table<IE>().Where(x => x.ieNumber == ebook).FirstOrDefault().ieContent;
+            string data = Convert.ToString(Login.SQLiteManager.db.Table<IE>().Where(x => x.ieNumber == ebook).FirstOrDefault());
 
             htmlViewer.ShowTheHTMLContent(data, title, ebook, "", SectionName);
 
@@ -667,6 +663,7 @@ public class EBook2 : MonoBehaviour
             {
                 if (EbookList[i].title == mediaitem.title)
                 {
+                    found = true;
                     for (int j = 0; j < mediaitem.childs.Count; j++)
                     {                        
                         bool isSection = false;
@@ -677,7 +674,6 @@ public class EBook2 : MonoBehaviour
                                 for (int z = 0; z < mediaitem.childs[j].childs.Count; z++)
                                 {
                                     EbookList[i].childs[k].childs.Add(mediaitem.childs[j].childs[z]);
-                                    found = true;
                                 }
                             }
                             if (mediaitem.childs[j].sectionName == EbookList[i].childs[k].sectionName)
@@ -784,7 +780,7 @@ public class EBook2 : MonoBehaviour
             string ieNumber = EbookList[MediaIndex].childs[SectionIndex].childs[InfoElementIndex].ieNumber;
             string mediaNumber = EbookList[MediaIndex].mediaNumber;
 
-            string data = Login.SQLiteManager.db.Table<IE>().Where(x => x.ieNumber == ieNumber).FirstOrDefault().ieContent;
+            string data = Convert.ToString(Login.SQLiteManager.db.Table<IE>().Where(x => x.ieNumber == ieNumber).FirstOrDefault());
 
             htmlViewer.ShowTheHTMLContent(data, ieName, ieNumber, mediaNumber, SectionName);
         }
