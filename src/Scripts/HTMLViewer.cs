@@ -66,7 +66,7 @@ public class HTMLViewer : MonoBehaviour
             Header.transform.GetChild(0).GetComponent<Text>().text += " " + mediaNumber;
         }
 
-        if (IeNumber != IeNumber)
+        if (IeNumber.Replace(" ", "") != string.Empty)
         {
             Header.transform.GetChild(0).GetComponent<Text>().text += " (" + IeNumber + ")";
         }
