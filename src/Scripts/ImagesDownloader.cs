@@ -46,12 +46,17 @@ public class ImagesDownloader : MonoBehaviour
             }
             else if (url.Contains(".jpg"))
             {
-                urlData = String.Format("data:image/jepg;base64,{0}", Convert.ToBase64String(bytes));
+                urlData = String.Format("data:image/jpeg;base64,{0}", Convert.ToBase64String(bytes));
+            }
+            else
+            {
+                urlData = String.Format("data:image;base64,{0}", Convert.ToBase64String(bytes));
             }
 
             ImagesData.Add(urlData);
         }
 
+        www.Dispose();
         ImagesCounter--;
     }
 
