@@ -1687,7 +1687,8 @@ public class ErrorsManager : MonoBehaviour
 			ObservedServiceReport.text = ObservedList[ObservedList.Count - 1];
 			ImagesFromStepsForServiceReports.ReadImagesAndAddToList(tempImageObjList);
 			StepsToAddToReport.RemoveAt(StepsToAddToReport.Count - 1);
-			PartsToAddToReport.RemoveAt(PartsToAddToReport.Count - 1);
+			if (PartsToAddToReport.Count > 0)
+				PartsToAddToReport.RemoveAt(PartsToAddToReport.Count - 1);
 			ImagesToAddToReport.RemoveAt(ImagesToAddToReport.Count - 1);
 			ImagesObjForAllSteps.RemoveAt(ImagesObjForAllSteps.Count - 1);
 			ObservedList.RemoveAt(ObservedList.Count - 1);
@@ -1710,7 +1711,7 @@ public class ErrorsManager : MonoBehaviour
 	//reset the model
 	public void resetTheModel()
 	{
-		NormalMachine.transform.rotation = new Quaternion(0, 0, 0, 0);
+		NormalMachine.transform.rotation = Quaternion.identity;
 		CodeSearchField.transform.parent.GetComponent<InputField>().text = "";
 		SymptomsSearchField.transform.parent.GetComponent<InputField>().text = "";
 	}
@@ -1794,7 +1795,7 @@ public class ErrorsManager : MonoBehaviour
 
 		try
 		{
-            string str = Login.SQLiteManager.db.Table<IE>().Where(x => x.ieNumber.ToLower() == pdfNumber.ToLower()).FirstOrDefault().ToString(); ;
+            string str = System.Convert.ToString(Login.SQLiteManager.db.Table<IE>().Where(x => x.ieNumber.ToLower() == pdfNumber.ToLower()).FirstOrDefault()); ;
             string newPdfNumber = "";
             for (int i=0;i< pdfNumber.Length;i++) {
                 if (pdfNumber[i] != ' ')
@@ -2083,7 +2084,7 @@ public class ErrorsManager : MonoBehaviour
 				}
 				if ((cidCode != "") && (cidCode != null))
 				{
-					if (cid != "")
+					if ((cid != "") && (cid != null))
 					{
 						CombinedError = CombinedError + "-" + cidCode;
 					}
