@@ -26,7 +26,7 @@ public class Rotation : MonoBehaviour {
 
     void Start()
     {
-        transform.rotation = new Quaternion(0,0,0, 0);
+        transform.rotation = Quaternion.identity;
 
         OldPosX = touchZero.position.x;
         OldPosY = touchZero.position.y;

@@ -28,12 +28,12 @@ public class Drag : MonoBehaviour {
 		//Only horizontal
 		else if(horizontal)
 		{
-			transform.position = new Vector3(cursorPosition.x, transform.position.y, 0);
+			transform.position = new Vector3(cursorPosition.x, transform.position.y, transform.position.z);
 		}
 		//only vertical
 		else if(vertical)
 		{
-			transform.position = new Vector3(transform.position.x, cursorPosition.y, 0);
+			transform.position = new Vector3(transform.position.x, cursorPosition.y, transform.position.z);
 		}
  
        
