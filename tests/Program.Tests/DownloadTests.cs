@@ -54,6 +54,21 @@ public class DownloadTests
     }
 
     [Fact]
+    public void AnIEPictureThatIsNeitherGifNorJpgIsEmbeddedToo()
+    {
+        using (var host = TestHost.AtLogin())
+        {
+            string picture = "file://" + host.DataDir + "/plate.png";
+            File.WriteAllBytes(host.DataDir + "/plate.png", new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' });
+            var images = host.Get<ImagesDownloader>();
+            images.StartCoroutine(images.DownloadImages(new System.Collections.Generic.List<string> { picture }));
+            Assert.True(Engine.RunUntil(() => ImagesDownloader.ImagesCounter == 0, 10));
+            string html = "<IMG SRC=\"" + picture + "\">";
+            Assert.Equal("<IMG SRC=\"data:image;base64,iVBORw==\">", images.CleantheHTML(html, images.GetImagesList(html)).ToString());
+        }
+    }
+
+    [Fact]
     public void StoppingPartWayLeavesNoMachineAndAServerErrorShowsItsNumber()
     {
         using (var host = TestHost.AtLogin())
@@ -124,7 +139,7 @@ public class DownloadTests
             var page = host.Find("HTMLViewer.webview(Clone)").GetComponent<UniWebView>();
             Assert.NotNull(page);
             Assert.Contains("Burn Prevention", host.Run("show \"HTMLViewer.webview(Clone)\""));
-            Assert.Contains("\"Burn Prevention SEBU9010\"", host.Run("show HTMLViewer.Header"));
+            Assert.Contains("\"Burn Prevention SEBU9010 (i07100003)\"", host.Run("show HTMLViewer.Header"));
             host.Run("key Escape");
             Assert.True(page == null);
             host.Run("click EBook2.backButton2");
@@ -148,6 +163,63 @@ public class DownloadTests
             host.Wait(1);
             Assert.False(MachineInfo.connected); // its telematics cannot be reached
             Assert.Null(Debug.LastException);
+        }
+    }
+
+    [Fact]
+    public void AManualOpensEmptyWithoutItsRowOrSectionListsAMediaSplitOnPagesOnceAndOpensAnIEThatIsNotStored()
+    {
+        using (var host = TestHost.AtLogin())
+        {
+            host.Wait(6);
+            TestHost.Download(host, D6T, "123", 3);
+            string Rows(int grid)
+            {
+                var rows = host.Find("EBook2.grids[" + grid + "]/Content").transform.Cast<Transform>().Skip(1);
+                return string.Join("|", rows.Where(r => r.gameObject.activeSelf).Select(r => r.GetChild(0).GetComponent<Text>().text));
+            }
+            void Open(string manual)
+            {
+                var info = Row<InfoTypes>(x => x.SN == "GZB00123");
+                info.OMM = manual;
+                Login.SQLiteManager.db.InsertOrReplace(info);
+                host.Run("call EBook2.Reset");
+                host.Run("call EBook2.ChooseTheSection OMM");
+                Assert.Null(Debug.LastException);
+            }
+            var stored = Row<InfoTypes>(x => x.SN == "GZB00123");
+            Login.SQLiteManager.db.Delete(stored); // no row for the machine
+            host.Run("call EBook2.ChooseTheSection OMM");
+            Assert.Null(Debug.LastException);
+            Assert.Equal("", Rows(0));
+            Login.SQLiteManager.db.Insert(stored);
+            Open(null); // no value for the section
+            Assert.Equal("", Rows(0));
+
+            string ie = "<informationElement><title>{0}</title><ieControlNo>{1}</ieControlNo><publishedDate>2024-03-18</publishedDate></informationElement>";
+            string page = "<mediaContent><document><mediaTitle>OMM</mediaTitle><mediaNumber>SEBU9010</mediaNumber><sections><section><sectionName>{0}</sectionName><informationElements>{1}</informationElements></section></sections></document></mediaContent>";
+            Open(JsonUtility.ToJson(new ManualsDB { mainContent = { "<FullMedia> " + string.Format(page, "Safety Section", string.Format(ie, "Burn Prevention", "i07100003"))
+                + string.Format(page, "Maintenance Section", string.Format(ie, "Oil Level", "i07999999")) + " </FullMedia>" } }));
+            Assert.Equal("OMM", Rows(0)); // the second page's section joins the first page's media
+            host.Run("click \"EBook2.grids[0]/Content/0(Clone)\"");
+            Assert.Equal("Safety Section|Maintenance Section", Rows(0));
+            host.Run("click \"EBook2.grids[0]/Content/0(Clone)#2\"");
+            host.Run("click \"EBook2.grids[0]/Content/0(Clone)\""); // an IE that the download did not store
+            Assert.Null(Debug.LastException);
+            Assert.Contains("(i07999999)", host.Run("show HTMLViewer.Header"));
+            host.Run("key Escape");
+
+            ie = "<informationElement><title>{0}</title><link>/ie/{1}/</link><publishedDate>2024-03-18</publishedDate></informationElement>";
+            Open(JsonUtility.ToJson(new ManualsDB { mainContent = { "<manuals><partManual><link>/media/SEBU9010</link><mediaNumber>SEBU9010</mediaNumber><mediaTitle>OMM</mediaTitle></partManual></manuals>",
+                "<documents><document><title>Safety</title><sections><section><sectionName>General</sectionName><informationElements>" + string.Format(ie, "Burn Prevention", "i07100003")
+                + string.Format(ie, "Oil Level", "i07999999") + "</informationElements></section></sections></document></documents>" } }));
+            host.Run("click \"EBook2.grids[0]/Content/0(Clone)\"");
+            host.Run("click \"EBook2.grids[1]/Content/0(Clone)\"");
+            host.Run("click \"EBook2.grids[2]/Content/0(Clone)\"");
+            Assert.Equal("Burn Prevention|Oil Level", Rows(3)); // each link is followed by the published date
+            host.Run("click \"EBook2.grids[3]/Content/0(Clone)#2\"");
+            Assert.Null(Debug.LastException);
+            Assert.Contains("(i07999999)", host.Run("show HTMLViewer.Header"));
         }
     }
 

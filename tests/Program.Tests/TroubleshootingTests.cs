@@ -107,6 +107,16 @@ public class TroubleshootingTests
             host.Run("click \"Result Panel/3\""); // Not OK: "Charge the battery" names no step
             Assert.True(host.Find("ProcedureFeedBack.FeedbackScreen").activeSelf);
             Assert.Null(Debug.LastException);
+
+            Row(host, "36-168-4").GetComponent<Error>().parts[0].Clear(); // steps with values and no parts
+            Row(host, "36-168-4").onClick.Invoke();
+            host.Run("click \"show bottom bar\"");
+            host.Run("type ErrorsManager.ObservedServiceReport 12.1 V");
+            host.Find("Result Panel").transform.GetChild(2).GetComponent<Button>().onClick.Invoke(); // the bar is hidden since the finish
+            Assert.Equal("Check the alternator output", Text(host, "Steps Panel/0/0/0"));
+            host.Find("ErrorsManager.BackButton").GetComponent<Button>().onClick.Invoke();
+            Assert.Equal("Measure the battery voltage", Text(host, "Steps Panel/0/0/0"));
+            Assert.Equal("12.1 V", host.Find("ErrorsManager.ObservedServiceReport").GetComponent<InputField>().text);
         }
     }
 
