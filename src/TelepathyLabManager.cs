@@ -5,6 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using SimpleJSON;
 using System.Net;
+using System.Text.RegularExpressions;
 
 
 
@@ -60,7 +61,8 @@ public class TelepathyLabManager : MonoBehaviour
 
             string jsonData = GetDataFromAPI(SearchField.text);
 
-            ParseData(jsonData);
+            if (jsonData != null)
+                ParseData(jsonData);
             Searchwords = SearchField.text.Split();
 
             ShowCategories();
@@ -76,7 +78,7 @@ public class TelepathyLabManager : MonoBehaviour
     {
 
         Dictionary<string, string> headers = new Dictionary<string, string>();
-        string url = DSNDomain + "/search?q=" + keyword;
+        string url = DSNDomain + "/search?q=" + WWW.EscapeURL(keyword);
         var usernamepassword = username + ":" + pass;
         string authorizationHeaderValue = System.Convert.ToBase64String(System.Text.Encoding.ASCII.GetBytes(usernamepassword));
         headers["Authorization"] = "Basic " + authorizationHeaderValue;
@@ -88,7 +90,10 @@ public class TelepathyLabManager : MonoBehaviour
         do {} while (www.isDone == false); //Waiting for the request to end (get and API)
 
         if (www.error != null)
+        {
             Debug.Log(www.error);
+            return null;
+        }
 
         return www.text; //Our string Json
 
@@ -114,14 +119,6 @@ public class TelepathyLabManager : MonoBehaviour
             List<DSNCategory> item = new List<DSNCategory>();
             DSNCategory New = new DSNCategory(x, item, ticketsNum);
             Parent.SubCategories.Add(New);
-
-            for (int sub = 0; sub < Iternal["sub_categories"].Count; sub++)
-            {
-
-                String nextIternal = Iternal["sub_categories"][sub].ToString();
-                ParseCategories(nextIternal, New);
-
-            }
 
             ParseCategories(Iternal.ToString(), New);
 
@@ -378,7 +375,7 @@ public class TelepathyLabManager : MonoBehaviour
     public void CloseCategoriesPage()
     {
         CleanSubCategories();
-        selectedCategories.Clear();
+        selectedCategories.RemoveAll(c => c.SubCategories.Count > 0); // the main list's rows stay until the next search
 
     }
 
@@ -439,6 +436,7 @@ public class TelepathyLabManager : MonoBehaviour
     void CleanMainCategories()
     {
         DSNCategories.Clear();
+        Tickets.Clear();
         Array.Clear(Searchwords, 0, Searchwords.Length);
 
         for (int x = 0; x < selectedCategories.Count; x++)
@@ -539,7 +537,7 @@ public class TelepathyLabManager : MonoBehaviour
                 continue;
             }
 
-            TicketDetailsDesc.text = TicketDetailsDesc.text.Replace(FinalKw[z], "<color=blue>" + FinalKw[z] + "</color>");
+            TicketDetailsDesc.text = Regex.Replace(TicketDetailsDesc.text, "(?<!<[^>]*)" + Regex.Escape(FinalKw[z]), "<color=blue>$0</color>");
 
 
         }

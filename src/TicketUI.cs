@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -23,7 +24,7 @@ public class TicketUI : MonoBehaviour
                 continue;
             }
 
-            Desc.text = Desc.text.Replace(KeyWordsToHighlight[c], "<color=blue>" + KeyWordsToHighlight[c] + "</color>");
+            Desc.text = Regex.Replace(Desc.text, "(?<!<[^>]*)" + Regex.Escape(KeyWordsToHighlight[c]), "<color=blue>$0</color>");
 
 
         }

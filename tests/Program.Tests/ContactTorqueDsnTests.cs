@@ -89,6 +89,13 @@ public class ContactTorqueDsnTests
             host.Wait(1);
             host.Run("call TelepathyLabManager.GoBack");
             Assert.False(host.Find("TelepathyLabManager.GoBackButton").activeSelf);
+            host.Run("call TelepathyLabManager.CloseCategoriesPage");
+            host.Run("type TelepathyLabManager.SearchField seal & bearing"); // a category four levels deep
+            host.Run("call TelepathyLabManager.Search");
+            host.Wait(1);
+            var list = host.Find("TelepathyLabManager.CategoriesListObj").transform;
+            Assert.Equal(new[] { "Seals (1)" }, Enumerable.Range(1, list.childCount - 1).Select(i => list.GetChild(i).GetComponent<DSNCategoryUI>())
+                .Select(r => r.Name.text + " " + r.NumberOfTickets.text));
             host.Get<TelepathyLabManager>().pass = "wrong";
             host.Run("call TelepathyLabManager.Search");
             host.Wait(1);
