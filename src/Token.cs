@@ -62,6 +62,8 @@ public class Token : MonoBehaviour
 
         int i1 = urlToUse.IndexOf("code=") + "code=".Length;
         int i2 = urlToUse.LastIndexOf("&");
+        if (i2 < i1)
+            return;
         code = urlToUse.Substring(i1, i2 - i1);
 
 
@@ -207,7 +209,7 @@ public class Token : MonoBehaviour
         WWW www = new WWW(ValidateUserUrl, null, headers);
         yield return www;
         Debug.Log(www.text);
-        if (www.error == null)
+        if (www.error == null && www.text.ToLower() == "true")
         {
             if (www.text.ToLower() == "true")
             {

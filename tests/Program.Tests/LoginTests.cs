@@ -136,6 +136,7 @@ public class LoginTests
             UniWebView.AntiForgeryToken = "S";
             Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork; // the network is back for the exchange
             var token = host.Get<Token>();
+            token.cleanThCode(host.ServerUrl + "/as/authorization.oauth2"); // a sign-in page, no code in it
             token.cleanThCode(redirect.Replace("state=S", "state=X"));
             host.Wait(1);
             Assert.Equal("", Token.UserToken);
