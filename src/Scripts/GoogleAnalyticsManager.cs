@@ -190,25 +190,28 @@ public class GoogleAnalyticsManager : MonoBehaviour
     {
         LoadingPage.SetActive(true);
 
-        if (googleDataToSave.Screens.Count > 0)
+        GoogleDataToSave saved = googleDataToSave; // what is logged offline while these are sent is kept in a new list
+        googleDataToSave = new GoogleDataToSave();
+
+        if (saved.Screens.Count > 0)
         {
-            for (int i = 0; i < googleDataToSave.Screens.Count; i++)
+            for (int i = 0; i < saved.Screens.Count; i++)
             {
                 yield return new WaitForSeconds(1);
-                GoogleAnalyticsScreen(googleDataToSave.Screens[i]);
+                GoogleAnalyticsScreen(saved.Screens[i]);
             }
         }
-        if (googleDataToSave.Events.Count > 0)
+        if (saved.Events.Count > 0)
         {
-            for (int i = 0; i < googleDataToSave.Events.Count; i++)
+            for (int i = 0; i < saved.Events.Count; i++)
             {
                 yield return new WaitForSeconds(1);
-                GoogleAnalyticsEvent(googleDataToSave.Events[i]);
+                GoogleAnalyticsEvent(saved.Events[i]);
             }
         }
 
-        googleDataToSave.Screens.Clear();
-        googleDataToSave.Events.Clear();
+        saved.Screens.Clear();
+        saved.Events.Clear();
         SaveData();
 
         LoadingPage.SetActive(false);

@@ -239,5 +239,24 @@ public class ContactTorqueDsnTests
             host.Run("call GoogleAnalyticsManager.StartSession");
             Assert.DoesNotContain("analytics:", host.TakeOutput());
         }
+        using (var host = AtMain(TestHost.NewDataDir(), true))
+        {
+            var analytics = host.Get<GoogleAnalyticsManager>();
+            Application.internetReachability = NetworkReachability.NotReachable;
+            for (int i = 1; i <= 4; i++) analytics.GoogleAnalyticsEvent("KEPT:" + i);
+            Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+            string sent = "";
+            Assert.True(UnityEngine.Engine.RunUntil(() => (sent += host.TakeOutput()).Contains("analytics: event KEPT / 1"), 10));
+            Application.internetReachability = NetworkReachability.NotReachable; // the connection drops while they are sent
+            analytics.GoogleAnalyticsScreen("CART");
+            host.Wait(6);
+            Assert.False(host.Find("GoogleAnalyticsManager.LoadingPage").activeSelf);
+            Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+            host.Wait(10);
+            sent += host.TakeOutput();
+            Assert.Contains("analytics: screen CART", sent);
+            for (int i = 1; i <= 4; i++)
+                Assert.Single(sent.Split('\n'), l => l.Trim() == "analytics: event KEPT / " + i);
+        }
     }
 }
