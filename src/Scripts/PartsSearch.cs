@@ -299,7 +299,7 @@ public class PartsSearch : MonoBehaviour
 										partnum += partNumber[i];
 										if (i == 2)
 										{
-											if (partNumber[3] != '-')
+											if (partNumber.Length > 3 && partNumber[3] != '-')
 											{
 												partnum += '-';
 											}
@@ -345,7 +345,7 @@ public class PartsSearch : MonoBehaviour
 						partnum += partNumber[j];
 						if (j == 2)
 						{
-							if (partNumber[3] != '-')
+							if (partNumber.Length > 3 && partNumber[3] != '-')
 							{
 								partnum += '-';
 							}
@@ -366,6 +366,12 @@ public class PartsSearch : MonoBehaviour
 
 	public void SubSearch(List<List<Dictionary<string, string>>> tempList, string Data)
 	{
+		for (int r = 0; r < subOldList.Count; r++)
+		{
+			Destroy(subOldList[r]);
+		}
+		subOldList.Clear();
+
 		for (int i = 0; i < tempList[0].Count; i++)
 		{
 			string partName = "";
@@ -388,7 +394,7 @@ public class PartsSearch : MonoBehaviour
 
 			string serviceability = "";
 			tempList[0][i].TryGetValue("serviceabilityIndicator", out serviceability);
-			if (partNumber != "COMMENT")
+			if (partNumber != "COMMENT" && partNumber != null)
 			{
 				GameObject indexTemp = Instantiate(subPartPrefab);
 
@@ -515,6 +521,7 @@ public class PartsSearch : MonoBehaviour
 		}
 		else
 		{
+			levelsList.RemoveAt(levelsList.Count - 1); // the page shown again adds its level again
 			ShowOnScreen(SubSearches[SubSearches.Count - 1]);
 		}
 

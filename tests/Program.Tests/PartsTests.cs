@@ -63,6 +63,18 @@ public class PartsTests
             Step(host, "call PartsSearch.OneStepBack");
             Assert.Equal(2, Column(host, "ManualsRows", "ManualButton/MediaTitle").Length);
             Assert.False(host.Find("PartsSearch.BackButton").activeSelf);
+            Step(host, "click \"ManualButton#2\""); // the engine's water pump group lists its parts at once
+            Step(host, "call result.showSubSearch");
+            var waterPump = new[] { "352-0180", "133-4961", "107-0001" };
+            Assert.Equal(waterPump, Column(host, "SubPartsRows", "SubPartNumber"));
+            host.Get<PartsSearch>().subSearchFunction("/sisweb/parts/SEBP6512/2959676/1", "PUMP GP-PISTON", "295-9677"); // a part with its own parts
+            host.Wait(1);
+            Assert.Equal(2, Column(host, "SubPartsRows", "SubPartNumber").Length);
+            Step(host, "call PartsSearch.OneStepBack");
+            Assert.Equal(waterPump, Column(host, "SubPartsRows", "SubPartNumber"));
+            Step(host, "call PartsSearch.OneStepBack");
+            Assert.True(host.Find("PartsList").activeSelf);
+            Assert.Equal(new[] { "WATER PUMP GP" }, Column(host, "PartsRows", "PartRow/PartName"));
             host.Run("call PartsSearch.ClosePartsSearchPage");
             Assert.False(host.Find("PartsSearch").activeSelf);
             Assert.True(ModelsManager.NormalModelPartSearch.activeSelf);
