@@ -90,6 +90,15 @@ public class LanguagesManager : MonoBehaviour
                     PolicyData[i]["Col2"] = ArabicFixer.Fix(s, false, false);
             }
 
+            for (int i = 1; i < EULAData.Count; i++)
+            {
+                string s = null;
+                EULAData[i].TryGetValue("Col2", out s);
+
+                if (s != " ")
+                    EULAData[i]["Col2"] = ArabicFixer.Fix(s, false, false);
+            }
+
             GeneratePolicyEULA();
 
         }
