@@ -97,6 +97,7 @@ public class ContactUs : MonoBehaviour
         else
         {
             Debug.Log(www.error);
+            status.text = "Not sent, please try again";
         }
     }
 
