@@ -431,6 +431,10 @@ public class EBook2 : MonoBehaviour
                                                 obj.Add("link", child2.InnerText);
                                                 okkk = true;
                                             }
+                                            else if (child2.Name == "link")
+                                            {
+                                                okkk = false;
+                                            }
                                         }
 
                                         string tempTtitle = "";

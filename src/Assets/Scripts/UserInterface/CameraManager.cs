@@ -11,16 +11,15 @@ public class CameraManager : MonoBehaviour
     {
         NativeCamera.TakePicture((path) =>
         {
-            if (path != null)
-            {
-                byte[] newBytes = System.IO.File.ReadAllBytes(path);
-                Debug.Log("Image path: " + path);
-                byte[] bytes = newBytes;
-                File.WriteAllBytes(Application.persistentDataPath + "/Image1.jpg", bytes);
-                ImagePath = Application.persistentDataPath + "/Image1.jpg";
-                var image = new KeyValuePair<string, byte[]>(ImagePath, bytes);
-                loadImageModule.ReadImageFromCamera(image, obj);
-            }
+            if (path == null)
+                return;
+            byte[] newBytes = System.IO.File.ReadAllBytes(path);
+            Debug.Log("Image path: " + path);
+            byte[] bytes = newBytes;
+            File.WriteAllBytes(Application.persistentDataPath + "/Image1.jpg", bytes);
+            ImagePath = Application.persistentDataPath + "/Image1.jpg";
+            var image = new KeyValuePair<string, byte[]>(ImagePath, bytes);
+            loadImageModule.ReadImageFromCamera(image, obj);
         }, maxSize);
     }
     public void PickImageFromGallery(int maxSize, GameObject obj)
