@@ -1,7 +1,7 @@
 // The host's part that the Unity scenes would be: each scene as a short list of objects, their components and the
 // inspector values that matter. Whatever a list leaves out is wired by SceneBuilder as DESIGN.md says: a field of a
 // project component type gets the scene's instance, any other engine field gets a new object "<Component>.<field>"
-// under the component's object (GameObjects start inactive, widgets active). A later issue extends a list here.
+// under the component's object (GameObjects start inactive, widgets active).
 //
 // Values: plain strings, bools and numbers; V.Ref("name") = an object of the list, or "Component.field" = the object
 // (or asset, such as a material) that field of a scene component holds (one shared by two scripts); V.Refs(...) for
