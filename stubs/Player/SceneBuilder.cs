@@ -77,8 +77,7 @@ namespace Player
 
         public static void Build(Scene scene, string dataFolder)
         {
-            var b = new SceneBuilder(scene, dataFolder);
-            b.Run();
+            new SceneBuilder(scene, dataFolder).Run();
         }
 
         void Run()
