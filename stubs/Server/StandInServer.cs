@@ -1,7 +1,7 @@
 // Replacement of the app's six web services (sign-in, back end, CDS, SIS files, SIS APIs, "services"):
 // one HttpListener on 127.0.0.1, all paths on one port (the app is given the same base URL for every domain).
 // This file: starting and stopping, the route table, the Bearer check, the request/response helper.
-// Each service's paths are in its own file (SignIn.cs, BackEnd.cs, Cds.cs, SisFiles.cs, Services.cs).
+// Each service's paths are in its own file (SignIn.cs, BackEnd.cs, Cds.cs, SisFiles.cs, Sis.cs, Services.cs).
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
