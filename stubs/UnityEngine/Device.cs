@@ -13,12 +13,12 @@ namespace UnityEngine
         static Dictionary<string, string> values;
         static string loadedFrom;
 
-        static string File_ { get { return Path.Combine(Application.persistentDataPath, "playerprefs.json"); } }
+        static string FilePath { get { return Path.Combine(Application.persistentDataPath, "playerprefs.json"); } }
         static Dictionary<string, string> Values()
         {
-            if (values == null || loadedFrom != File_)
+            if (values == null || loadedFrom != FilePath)
             {
-                loadedFrom = File_;
+                loadedFrom = FilePath;
                 values = File.Exists(loadedFrom) ? JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(loadedFrom)) : new Dictionary<string, string>();
             }
             return values;
