@@ -25,7 +25,6 @@ namespace UnityEngine
         // ---- the host's side: input for the next frame ----
         /// <summary>The key is pressed and released during the next frame (GetKey, GetKeyDown and GetKeyUp are true).</summary>
         public static void SetKey(KeyCode key) { keys.Add(key); }
-        /// <summary>The mouse button is pressed and released during the next frame, at the given position.</summary>
         /// <summary>A one-finger drag by (dx, dy) pixels during the next frame: the mouse moves with button 0 held, the
         /// "Mouse X"/"Mouse Y" axes give the move, and one touch moves.</summary>
         public static void SetDrag(float dx, float dy)
