@@ -13,9 +13,8 @@ public class CameraManager : MonoBehaviour
         {
             if (path == null)
                 return;
-            byte[] newBytes = System.IO.File.ReadAllBytes(path);
+            byte[] bytes = System.IO.File.ReadAllBytes(path);
             Debug.Log("Image path: " + path);
-            byte[] bytes = newBytes;
             File.WriteAllBytes(Application.persistentDataPath + "/Image1.jpg", bytes);
             ImagePath = Application.persistentDataPath + "/Image1.jpg";
             var image = new KeyValuePair<string, byte[]>(ImagePath, bytes);
