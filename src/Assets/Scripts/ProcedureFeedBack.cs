@@ -15,9 +15,9 @@ public class ProcedureFeedBack : MonoBehaviour
 	public GameObject LoadingPage;
 	public GameObject PartTextField;
 	public bool includePartsNotes;
-	public void IncludePartsNotes(bool flag)
+	public void IncludePartsNotes(bool include)
     {
-		includePartsNotes = flag;
+		includePartsNotes = include;
     }
 	public void ShowHideFeedback(bool show)
     {
