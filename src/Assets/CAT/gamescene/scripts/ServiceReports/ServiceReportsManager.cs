@@ -661,11 +661,11 @@ public class ServiceReportsManager : MonoBehaviour {
 
         string localImage = string.Format("data:image;base64,{0}", image);
 
-        string stepString = "<IMG SRC=" + localImage + " " + "width=\"100%\" height=\"100%\" " + ">";
+        string html = "<IMG SRC=" + localImage + " " + "width=\"100%\" height=\"100%\" " + ">";
 
         MobileWebviewObj = Instantiate(MobileBrowser);
         MobileWebviewObj.SetActive(true);
-        MobileWebviewObj.GetComponent<UniWebView>().LoadHTMLString(stepString, "", false);
+        MobileWebviewObj.GetComponent<UniWebView>().LoadHTMLString(html, "", false);
         MobileWebviewObj.GetComponent<UniWebView>().Show();
         ImagesViewer.SetActive(true);
 
@@ -692,17 +692,15 @@ public class ServiceReportsManager : MonoBehaviour {
 
     public string AddServiceReport(string JsonString, bool Guided)
     {
-        string api = "";
+        string url = "";
         if (Guided)
         {
-            api = APIDomains.CDSDomain + "/CatDiagnosticServices/ServiceReport/AddGuidedServiceReport";
+            url = APIDomains.CDSDomain + "/CatDiagnosticServices/ServiceReport/AddGuidedServiceReport";
         }
         else
         {
-            api = APIDomains.CDSDomain + "/CatDiagnosticServices/ServiceReport/AddUnGuidedServiceReport";
+            url = APIDomains.CDSDomain + "/CatDiagnosticServices/ServiceReport/AddUnGuidedServiceReport";
         }
-
-        string url = api;
 
         Debug.Log(JsonString);
         byte[] body = Encoding.UTF8.GetBytes(JsonString);
@@ -970,8 +968,7 @@ public class ServiceReportsManager : MonoBehaviour {
         string ID = "";
         if (guided)
         {
-            System.Guid Id = System.Guid.NewGuid();
-            ID = Id.ToString();
+            ID = System.Guid.NewGuid().ToString();
         }
         else
         {
@@ -1094,11 +1091,11 @@ public class ServiceReportsManager : MonoBehaviour {
         return reportsReveresed;
     }
 
-    public void DeleteReportLocally(string index)
+    public void DeleteReportLocally(string id)
     {
         ServiceReportLibrary2 report = new ServiceReportLibrary2();
 
-        report.ID = index;
+        report.ID = id;
 
         Login.SQLiteManager.db.Delete(report);
     }
