@@ -418,8 +418,7 @@ public class ServiceReportsOnlineViewer : MonoBehaviour
         if (www.error == null)
         {
             Debug.Log(www.text);
-            string result = www.text;
-            return result;
+            return www.text;
 
         }
         else
@@ -432,14 +431,14 @@ public class ServiceReportsOnlineViewer : MonoBehaviour
     {
         Debug.Log("here");
 
-        var html = String.Format("data:image;base64,{0}", image);
-            string html1 = "<IMG SRC=" + html + " width=\"100%\" height=\"100%\" >";
+        var urlData = String.Format("data:image;base64,{0}", image);
+            string html = "<IMG SRC=" + urlData + " width=\"100%\" height=\"100%\" >";
      
 
         MobileWebviewObj = Instantiate(MobileBrowser);
         MobileWebviewObj.SetActive(true);
 
-        MobileWebviewObj.GetComponent<UniWebView>().LoadHTMLString(html1, "");
+        MobileWebviewObj.GetComponent<UniWebView>().LoadHTMLString(html, "");
         MobileWebviewObj.GetComponent<UniWebView>().Show();
 
         ImagesViewer.SetActive(true);
