@@ -178,8 +178,7 @@ public class ECMReportsManager : MonoBehaviour
         }
         for (int i = 0; i < comparedECMReports.Count; i++)
         {
-            ComparedECMReports comparedReportsItem = new ComparedECMReports();
-            comparedReportsItem = comparedECMReports[i];
+            ComparedECMReports comparedReportsItem = comparedECMReports[i];
             ComparedECMReportsItem item = Instantiate(ComparedECMReportsUIItem, ComparedReportsListUI.transform);
             try
             {
@@ -1804,24 +1803,24 @@ public class ECMReportsManager : MonoBehaviour
         }
         urlGetEcmReports += "&startTime=" + from + "T00:00:00.000Z&endTime=" + to + "T23:59:00.000Z&sortBy=generatedTime&orderBy=DESC&offset=0";
         Debug.Log(urlGetEcmReports);
-        WWW getSources = new WWW(urlGetEcmReports, null, headers);
+        WWW request = new WWW(urlGetEcmReports, null, headers);
        
         // wait until the request is done
-        while (!getSources.isDone) { }
-        if (getSources.error == null)
+        while (!request.isDone) { }
+        if (request.error == null)
         {
             ErrorMsg.gameObject.SetActive(false);
 
-            return getSources.text;
+            return request.text;
         }
         else
         {
-            if (getSources.error.ToLower().Contains("not found") || getSources.error.ToLower().Contains("404 not found") ){
+            if (request.error.ToLower().Contains("not found") || request.error.ToLower().Contains("404 not found") ){
                 ErrorMsg.text = "Not Found";
             }
             ErrorMsg.gameObject.SetActive(true);
 
-            Debug.Log(getSources.error);
+            Debug.Log(request.error);
             return "error";
         }
     }
@@ -1836,26 +1835,26 @@ public class ECMReportsManager : MonoBehaviour
         var sn = SNField.text;
 
         String urlGetEcmReportsContent = APIDomains.DevcatcomDomain + "/assetManagement/ecmReports/" + id + "/recreation";
-        WWW getSources = new WWW(urlGetEcmReportsContent, null, headers);
+        WWW request = new WWW(urlGetEcmReportsContent, null, headers);
 
         // wait until the request is done
-        while (!getSources.isDone) { }
-        if (getSources.error == null)
+        while (!request.isDone) { }
+        if (request.error == null)
         {
             ErrorMsg.gameObject.SetActive(false);
 
-            return getSources.text;
+            return request.text;
         }
         else
         {
-            if (getSources.error.ToLower().Contains("not found") )
+            if (request.error.ToLower().Contains("not found") )
             {
                 ErrorMsg.text = "Report is Not Found";
             }
             ErrorMsg.gameObject.SetActive(true);
 
-            Debug.Log(getSources.error);
-            return getSources.error;
+            Debug.Log(request.error);
+            return request.error;
         }
 
 
@@ -1868,12 +1867,12 @@ public class ECMReportsManager : MonoBehaviour
         headers["Authorization"] = "Bearer " + Token.UserToken;
         
         // Call the web service
-        WWW getSources = new WWW(url, null, headers);
-        while (!getSources.isDone) { }
-        Debug.Log(getSources.text);
-        if (getSources.error == null)
+        WWW request = new WWW(url, null, headers);
+        while (!request.isDone) { }
+        Debug.Log(request.text);
+        if (request.error == null)
         {
-            if (getSources.text.ToLower()=="true")
+            if (request.text.ToLower()=="true")
             {
                 return true;
             }
@@ -1923,11 +1922,11 @@ public class ECMReportsManager : MonoBehaviour
         string url = Login.LoginDomain + "/as/token.oauth2";
         byte[] formData = System.Text.Encoding.UTF8.GetBytes("grant_type=refresh_token" + "&refresh_token=" + Token.RefreshUserToken + "&scope=openid%20profile");
         // Call the web service
-        WWW getSources = new WWW(url, formData, headers);
-        while (!getSources.isDone) { }
-        if (getSources.error == null)
+        WWW request = new WWW(url, formData, headers);
+        while (!request.isDone) { }
+        if (request.error == null)
         {
-            var jsonObj = JSON.Parse(getSources.text);
+            var jsonObj = JSON.Parse(request.text);
             Token.UserToken = (string)jsonObj["access_token"];
             Token.RefreshUserToken = (string)jsonObj["refresh_token"];
             
@@ -1941,7 +1940,7 @@ public class ECMReportsManager : MonoBehaviour
         }
         else
         {
-            Debug.Log("error " + getSources.error);
+            Debug.Log("error " + request.error);
 
             return false;
         }
@@ -1962,12 +1961,12 @@ public class ECMReportsManager : MonoBehaviour
         LoadingScreen.SetActive(true);
 
         yield return new WaitForSeconds(0.1f);
-        UploadToServer2Async(FileToUpload);
+        UploadToServerAsync(FileToUpload);
         yield return new WaitForSeconds(0.1f);
 
     }
 
-    async Task<System.Collections.IEnumerator> UploadToServer2Async(String path)
+    async Task<System.Collections.IEnumerator> UploadToServerAsync(String path)
     {
         using (var formContent = new MultipartFormDataContent())
         {
@@ -1975,8 +1974,8 @@ public class ECMReportsManager : MonoBehaviour
 
             formContent.Headers.Add("metadata", "{\"type\":\"psr\"}");
             int slashIndex = path.LastIndexOfAny(new[] { '\\', '/' }) + 1;
-            int dotIndex = path.Length;
-            string fileName = path.Substring(slashIndex, dotIndex - slashIndex);
+            int endIndex = path.Length;
+            string fileName = path.Substring(slashIndex, endIndex - slashIndex);
             Debug.Log(fileName);
 
             Stream fileStream =File.OpenRead(path);
