@@ -90,57 +90,57 @@ public class EditModel : MonoBehaviour
     public void Rotate(string direction)
     {
         DeterminTheModel();
-        Vector3 _TempPos;
+        Vector3 _TempAngles;
         if (MarkersPage.active)
         {
-            _TempPos = GetComponent<MarkerLocations>().Outline.transform.localEulerAngles;
+            _TempAngles = GetComponent<MarkerLocations>().Outline.transform.localEulerAngles;
         }
         else
         {
-            _TempPos = CurrentMachine.transform.localEulerAngles;
+            _TempAngles = CurrentMachine.transform.localEulerAngles;
         }
         if (direction == "up")
         {
             if (MarkersPage.active)
             {
-                GetComponent<MarkerLocations>().Outline.transform.localEulerAngles = new Vector3(_TempPos.x - 3f, _TempPos.y, _TempPos.z);
+                GetComponent<MarkerLocations>().Outline.transform.localEulerAngles = new Vector3(_TempAngles.x - 3f, _TempAngles.y, _TempAngles.z);
             }
             else
             {
-                CurrentMachine.transform.localEulerAngles = new Vector3(_TempPos.x - 3f, _TempPos.y, _TempPos.z);
+                CurrentMachine.transform.localEulerAngles = new Vector3(_TempAngles.x - 3f, _TempAngles.y, _TempAngles.z);
             }
         }
         else if (direction == "down")
         {
             if (MarkersPage.active)
             {
-                GetComponent<MarkerLocations>().Outline.transform.localEulerAngles = new Vector3(_TempPos.x + 3f, _TempPos.y, _TempPos.z);
+                GetComponent<MarkerLocations>().Outline.transform.localEulerAngles = new Vector3(_TempAngles.x + 3f, _TempAngles.y, _TempAngles.z);
             }
             else
             {
-                CurrentMachine.transform.localEulerAngles = new Vector3(_TempPos.x + 3f, _TempPos.y, _TempPos.z);
+                CurrentMachine.transform.localEulerAngles = new Vector3(_TempAngles.x + 3f, _TempAngles.y, _TempAngles.z);
             }
         }
         else if (direction == "left")
         {
             if (MarkersPage.active)
             {
-                GetComponent<MarkerLocations>().Outline.transform.localEulerAngles = new Vector3(_TempPos.x, _TempPos.y + 3f, _TempPos.z);
+                GetComponent<MarkerLocations>().Outline.transform.localEulerAngles = new Vector3(_TempAngles.x, _TempAngles.y + 3f, _TempAngles.z);
             }
             else
             {
-                CurrentMachine.transform.localEulerAngles = new Vector3(_TempPos.x, _TempPos.y + 3f, _TempPos.z);
+                CurrentMachine.transform.localEulerAngles = new Vector3(_TempAngles.x, _TempAngles.y + 3f, _TempAngles.z);
             }
         }
         else if (direction == "right")
         {
             if (MarkersPage.active)
             {
-                GetComponent<MarkerLocations>().Outline.transform.localEulerAngles = new Vector3(_TempPos.x, _TempPos.y - 3f, _TempPos.z);
+                GetComponent<MarkerLocations>().Outline.transform.localEulerAngles = new Vector3(_TempAngles.x, _TempAngles.y - 3f, _TempAngles.z);
             }
             else
             {
-                CurrentMachine.transform.localEulerAngles = new Vector3(_TempPos.x, _TempPos.y - 3f, _TempPos.z);
+                CurrentMachine.transform.localEulerAngles = new Vector3(_TempAngles.x, _TempAngles.y - 3f, _TempAngles.z);
             }
         }
     }
