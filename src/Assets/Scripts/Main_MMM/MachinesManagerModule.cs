@@ -234,23 +234,23 @@ public class MachinesManagerModule : MonoBehaviour
             }
         }
         List<string> machinesFmaily = new List<string>();
-        List<string> machines1 = new List<string>();
-        List<string> machines2 = new List<string>();
-        List<Dictionary<string, string>> MachinesdataSource = new ErrorsParser().GetLevel(data, 6);
-        for (int i = 1; i < MachinesdataSource.Count; i++)
+        List<string> letterTypes = new List<string>();
+        List<string> digitTypes = new List<string>();
+        List<Dictionary<string, string>> prefixesRows = new ErrorsParser().GetLevel(data, 6);
+        for (int i = 1; i < prefixesRows.Count; i++)
         {
             string MachineType;
             string prefix;
             string machineFmaily;
-            MachinesdataSource[i].TryGetValue("Col1", out MachineType);
-            MachinesdataSource[i].TryGetValue("Col2", out prefix);
+            prefixesRows[i].TryGetValue("Col1", out MachineType);
+            prefixesRows[i].TryGetValue("Col2", out prefix);
             string snFrom;
-            MachinesdataSource[i].TryGetValue("Col3", out snFrom);
+            prefixesRows[i].TryGetValue("Col3", out snFrom);
             string snTo;
-            MachinesdataSource[i].TryGetValue("Col4", out snTo);
-            MachinesdataSource[i].TryGetValue("Col5", out machineFmaily);
+            prefixesRows[i].TryGetValue("Col4", out snTo);
+            prefixesRows[i].TryGetValue("Col5", out machineFmaily);
             string date;
-            MachinesdataSource[i].TryGetValue("Col6", out date);
+            prefixesRows[i].TryGetValue("Col6", out date);
             AvailableMachines.Add(new AvailableMachine(prefix, Convert.ToInt32(snFrom), Convert.ToInt32(snTo), Convert.ToDateTime(date)));
             GameObject machine = Instantiate(MachinesTypesGrid.transform.GetChild(0).gameObject);
             machine.transform.localScale = MachinesTypesGrid.transform.GetChild(0).localScale;
@@ -260,10 +260,10 @@ public class MachinesManagerModule : MonoBehaviour
             machine.transform.GetChild(2).GetComponent<Text>().text = machineFmaily.ToUpper();
             machine.transform.SetParent(MachinesTypesGrid.transform);
             machine.transform.localScale = MachinesTypesGrid.transform.GetChild(0).localScale;
-            ((UnityEngine.Events.UnityEvent)machine.transform.GetComponent<Button>().onClick).AddListener(delegate { AssignInfo(MachineType, prefix, machineFmaily); });
-            ((UnityEngine.Events.UnityEvent)machine.transform.GetComponent<Button>().onClick).AddListener(delegate { ResetDownloadPage(); });
-            ((UnityEngine.Events.UnityEvent)machine.transform.GetComponent<Button>().onClick).AddListener(delegate { UpdateMachineDownloadUI(); });
-            ((UnityEngine.Events.UnityEvent)machine.transform.GetComponent<Button>().onClick).AddListener(delegate { MachineDownloadPage.SetActive(true); });
+            machine.transform.GetComponent<Button>().onClick.AddListener(delegate { AssignInfo(MachineType, prefix, machineFmaily); });
+            machine.transform.GetComponent<Button>().onClick.AddListener(delegate { ResetDownloadPage(); });
+            machine.transform.GetComponent<Button>().onClick.AddListener(delegate { UpdateMachineDownloadUI(); });
+            machine.transform.GetComponent<Button>().onClick.AddListener(delegate { MachineDownloadPage.SetActive(true); });
             if (MachineType.ToUpper()[0] == '1'
                 ||
                 MachineType.ToUpper()[0] == '2'
@@ -282,30 +282,30 @@ public class MachinesManagerModule : MonoBehaviour
                 ||
                 MachineType.ToUpper()[0] == '9')
             {
-                machines2.Add(MachineType.ToUpper());
+                digitTypes.Add(MachineType.ToUpper());
             }
             else
             {
-                machines1.Add(MachineType.ToUpper());
+                letterTypes.Add(MachineType.ToUpper());
             }
             DateTime dateInDateMemory = Convert.ToDateTime(date);
             if ((DateTime.Now - dateInDateMemory).TotalDays < 30)
             {
-                GameObject machine2 = Instantiate(MachinesTypesGrid.transform.GetChild(0).gameObject);
-                machine2.transform.localScale = MachinesTypesGrid.transform.GetChild(0).localScale;
-                machine2.transform.position = MachinesTypesGrid.transform.GetChild(0).position;
-                machine2.transform.GetChild(0).GetComponent<Text>().text = MachineType.ToUpper();
-                machine2.transform.GetChild(1).GetComponent<Text>().text = prefix.ToUpper();
-                machine2.transform.GetChild(2).GetComponent<Text>().text = machineFmaily.ToUpper();
-                machine2.transform.GetChild(3).GetComponent<Text>().text = date;
-                machine2.transform.SetParent(JustAddedLists.transform);
-                machine2.transform.localScale = MachinesTypesGrid.transform.GetChild(0).localScale;
-                ((UnityEngine.Events.UnityEvent)machine2.transform.GetComponent<Button>().onClick).AddListener(delegate { AssignInfo(MachineType, prefix, machineFmaily); });
-                ((UnityEngine.Events.UnityEvent)machine2.transform.GetComponent<Button>().onClick).AddListener(delegate { ResetDownloadPage(); });
-                ((UnityEngine.Events.UnityEvent)machine2.transform.GetComponent<Button>().onClick).AddListener(delegate { UpdateMachineDownloadUI(); });
-                ((UnityEngine.Events.UnityEvent)machine2.transform.GetComponent<Button>().onClick).AddListener(delegate { MachineDownloadPage.SetActive(true); });
-                ((UnityEngine.Events.UnityEvent)machine2.transform.GetComponent<Button>().onClick).AddListener(delegate { MachineDownloadPage.transform.parent.parent.gameObject.SetActive(true); });
-                machine2.SetActive(true);
+                GameObject justAddedMachine = Instantiate(MachinesTypesGrid.transform.GetChild(0).gameObject);
+                justAddedMachine.transform.localScale = MachinesTypesGrid.transform.GetChild(0).localScale;
+                justAddedMachine.transform.position = MachinesTypesGrid.transform.GetChild(0).position;
+                justAddedMachine.transform.GetChild(0).GetComponent<Text>().text = MachineType.ToUpper();
+                justAddedMachine.transform.GetChild(1).GetComponent<Text>().text = prefix.ToUpper();
+                justAddedMachine.transform.GetChild(2).GetComponent<Text>().text = machineFmaily.ToUpper();
+                justAddedMachine.transform.GetChild(3).GetComponent<Text>().text = date;
+                justAddedMachine.transform.SetParent(JustAddedLists.transform);
+                justAddedMachine.transform.localScale = MachinesTypesGrid.transform.GetChild(0).localScale;
+                justAddedMachine.transform.GetComponent<Button>().onClick.AddListener(delegate { AssignInfo(MachineType, prefix, machineFmaily); });
+                justAddedMachine.transform.GetComponent<Button>().onClick.AddListener(delegate { ResetDownloadPage(); });
+                justAddedMachine.transform.GetComponent<Button>().onClick.AddListener(delegate { UpdateMachineDownloadUI(); });
+                justAddedMachine.transform.GetComponent<Button>().onClick.AddListener(delegate { MachineDownloadPage.SetActive(true); });
+                justAddedMachine.transform.GetComponent<Button>().onClick.AddListener(delegate { MachineDownloadPage.transform.parent.parent.gameObject.SetActive(true); });
+                justAddedMachine.SetActive(true);
             }
             if (!machinesFmaily.Contains(machineFmaily))
             {
@@ -315,7 +315,7 @@ public class MachinesManagerModule : MonoBehaviour
                 family.transform.GetChild(0).GetComponent<Text>().text = machineFmaily.ToUpper();
                 family.transform.SetParent(FamliesGrid.transform);
                 family.transform.localScale = FamliesGrid.transform.GetChild(0).localScale;
-                ((UnityEngine.Events.UnityEvent)family.transform.GetComponent<Button>().onClick).AddListener(delegate { ShowMachinesTypes(machineFmaily); });
+                family.transform.GetComponent<Button>().onClick.AddListener(delegate { ShowMachinesTypes(machineFmaily); });
                 family.SetActive(true);
                 machinesFmaily.Add(machineFmaily);
             }
@@ -334,28 +334,28 @@ public class MachinesManagerModule : MonoBehaviour
             }
         }
 
-        machines1.Sort();
-        machines2.Sort();
-        for (int i = 0; i < machines1.Count; i++)
+        letterTypes.Sort();
+        digitTypes.Sort();
+        for (int i = 0; i < letterTypes.Count; i++)
         {
             for (int j = (i + 1); j < MachinesTypesGrid.transform.childCount; j++)
             {
                 string a = MachinesTypesGrid.transform.GetChild(j).GetChild(0).GetComponent<Text>().text;
-                if (machines1[i] == a)
+                if (letterTypes[i] == a)
                 {
                     MachinesTypesGrid.transform.GetChild(j).transform.SetSiblingIndex(i + 1);
                     break;
                 }
             }
         }
-        for (int i = 0; i < machines2.Count; i++)
+        for (int i = 0; i < digitTypes.Count; i++)
         {
-            for (int j = (machines1.Count + i + 1); j < MachinesTypesGrid.transform.childCount; j++)
+            for (int j = (letterTypes.Count + i + 1); j < MachinesTypesGrid.transform.childCount; j++)
             {
                 string a = MachinesTypesGrid.transform.GetChild(j).GetChild(0).GetComponent<Text>().text;
-                if (machines2[i] == a)
+                if (digitTypes[i] == a)
                 {
-                    MachinesTypesGrid.transform.GetChild(j).transform.SetSiblingIndex(machines1.Count + i + 1);
+                    MachinesTypesGrid.transform.GetChild(j).transform.SetSiblingIndex(letterTypes.Count + i + 1);
                     break;
                 }
             }
@@ -776,19 +776,19 @@ public class MachinesManagerModule : MonoBehaviour
         Dictionary<string, string> tempHeaders = new Dictionary<string, string>();
         tempHeaders["Ocp-Apim-Subscription-Key"] = Key;
         tempHeaders["Authorization"] = "Bearer " + Token.UserToken;
-        int underScoreIndex = MachineInfo.prefix.IndexOf("-");
-        string prefix = "";
-        if (underScoreIndex > 0)
+        int dashIndex = MachineInfo.prefix.IndexOf("-");
+        string serialNumber = "";
+        if (dashIndex > 0)
         {
-            prefix = MachineInfo.prefix.Substring(0, underScoreIndex);
-            prefix += MachineInfo.sn;
+            serialNumber = MachineInfo.prefix.Substring(0, dashIndex);
+            serialNumber += MachineInfo.sn;
         }
         else
         {
-            prefix = MachineInfo.prefix + MachineInfo.sn;
+            serialNumber = MachineInfo.prefix + MachineInfo.sn;
         }
 
-        string url = APIDomains.DevcatcomDomain + "/telematics/faultCodes/?make=CAT&serialNumber=" + prefix + "&uomSystem=Metric&limit=25";
+        string url = APIDomains.DevcatcomDomain + "/telematics/faultCodes/?make=CAT&serialNumber=" + serialNumber + "&uomSystem=Metric&limit=25";
         WWW www = new WWW(url, null, tempHeaders);
         yield return www;
         if (www.error == null)
@@ -865,8 +865,7 @@ public class MachinesManagerModule : MonoBehaviour
     {
         if (machineName != string.Empty)
         {
-            Sprite _image = Instantiate(MainBundle.LoadAsset(machineName + ".png", typeof(Sprite)) as Sprite);
-            return _image;
+            return Instantiate(MainBundle.LoadAsset(machineName + ".png", typeof(Sprite)) as Sprite);
         }
         else
         {
@@ -1034,7 +1033,7 @@ public class MachinesManagerModule : MonoBehaviour
         UpdateFromMain = false;
         MachineDownloadPage.transform.parent.parent.gameObject.SetActive(false);
         loadingPage.transform.GetChild(2).gameObject.SetActive(false);
-        Screen.sleepTimeout = (int)SleepTimeout.SystemSetting;
+        Screen.sleepTimeout = SleepTimeout.SystemSetting;
     }
 
     public bool CheckSerialNumber(string sn)
@@ -1307,8 +1306,8 @@ public class MachinesManagerModule : MonoBehaviour
         #region alphabetical
         else if (filterType == 2 || filterType == 3)
         {
-            List<string> machines1 = new List<string>();
-            List<string> machines2 = new List<string>();
+            List<string> letterTypes = new List<string>();
+            List<string> digitTypes = new List<string>();
             if (gamObjectToFilter == JustAddedLists)
             {
                 for (int i = 0; i < gamObjectToFilter.transform.childCount; i++)
@@ -1332,37 +1331,37 @@ public class MachinesManagerModule : MonoBehaviour
                         ||
                         a[0] == '9')
                     {
-                        machines2.Add(a);
+                        digitTypes.Add(a);
                     }
                     else
                     {
-                        machines1.Add(a);
+                        letterTypes.Add(a);
                     }
                 }
-                machines1.Sort();
-                machines2.Sort();
+                letterTypes.Sort();
+                digitTypes.Sort();
                 if (filterType == 2)
                 {
-                    for (int i = 0; i < machines1.Count; i++)
+                    for (int i = 0; i < letterTypes.Count; i++)
                     {
                         for (int j = i; j < gamObjectToFilter.transform.childCount; j++)
                         {
                             string a = gamObjectToFilter.transform.GetChild(j).GetChild(0).GetComponent<Text>().text;
-                            if (machines1[i] == a)
+                            if (letterTypes[i] == a)
                             {
                                 gamObjectToFilter.transform.GetChild(j).transform.SetSiblingIndex(i);
                                 break;
                             }
                         }
                     }
-                    for (int i = 0; i < machines2.Count; i++)
+                    for (int i = 0; i < digitTypes.Count; i++)
                     {
-                        for (int j = (machines1.Count + i); j < gamObjectToFilter.transform.childCount; j++)
+                        for (int j = (letterTypes.Count + i); j < gamObjectToFilter.transform.childCount; j++)
                         {
                             string a = gamObjectToFilter.transform.GetChild(j).GetChild(0).GetComponent<Text>().text;
-                            if (machines2[i] == a)
+                            if (digitTypes[i] == a)
                             {
-                                gamObjectToFilter.transform.GetChild(j).transform.SetSiblingIndex(machines1.Count + i);
+                                gamObjectToFilter.transform.GetChild(j).transform.SetSiblingIndex(letterTypes.Count + i);
                                 break;
                             }
                         }
@@ -1370,28 +1369,28 @@ public class MachinesManagerModule : MonoBehaviour
                 }
                 else
                 {
-                    machines1.Reverse();
-                    machines2.Reverse();
-                    for (int i = 0; i < machines2.Count; i++)
+                    letterTypes.Reverse();
+                    digitTypes.Reverse();
+                    for (int i = 0; i < digitTypes.Count; i++)
                     {
                         for (int j = i; j < gamObjectToFilter.transform.childCount; j++)
                         {
                             string a = gamObjectToFilter.transform.GetChild(j).GetChild(0).GetComponent<Text>().text;
-                            if (machines2[i] == a)
+                            if (digitTypes[i] == a)
                             {
                                 gamObjectToFilter.transform.GetChild(j).transform.SetSiblingIndex(i);
                                 break;
                             }
                         }
                     }
-                    for (int i = 0; i < machines1.Count; i++)
+                    for (int i = 0; i < letterTypes.Count; i++)
                     {
-                        for (int j = (machines2.Count + i); j < gamObjectToFilter.transform.childCount; j++)
+                        for (int j = (digitTypes.Count + i); j < gamObjectToFilter.transform.childCount; j++)
                         {
                             string a = gamObjectToFilter.transform.GetChild(j).GetChild(0).GetComponent<Text>().text;
-                            if (machines1[i] == a)
+                            if (letterTypes[i] == a)
                             {
-                                gamObjectToFilter.transform.GetChild(j).transform.SetSiblingIndex(machines2.Count + i);
+                                gamObjectToFilter.transform.GetChild(j).transform.SetSiblingIndex(digitTypes.Count + i);
                                 break;
                             }
                         }
@@ -1422,39 +1421,39 @@ public class MachinesManagerModule : MonoBehaviour
                         ||
                         a[0] == '9')
                     {
-                        machines2.Add(a);
+                        digitTypes.Add(a);
                     }
                     else
                     {
-                        machines1.Add(a);
+                        letterTypes.Add(a);
                     }
                 }
-                machines1.Sort();
-                machines2.Sort();
+                letterTypes.Sort();
+                digitTypes.Sort();
                 if (filterType == 2)
                 {
-                    for (int i = 0; i < machines1.Count; i++)
+                    for (int i = 0; i < letterTypes.Count; i++)
                     {
                         for (int j = (i + 1); j < gamObjectToFilter.transform.childCount; j++)
                         {
                             string a = gamObjectToFilter.transform.GetChild(j).GetChild(0).GetChild(0).GetComponent<Text>().text;
                             a = a.Replace(" ", "");
-                            if (machines1[i].Replace(" ", "") == a)
+                            if (letterTypes[i].Replace(" ", "") == a)
                             {
                                 gamObjectToFilter.transform.GetChild(j).transform.SetSiblingIndex(i + 1);
                                 break;
                             }
                         }
                     }
-                    for (int i = 0; i < machines2.Count; i++)
+                    for (int i = 0; i < digitTypes.Count; i++)
                     {
-                        for (int j = (machines1.Count + i); j < gamObjectToFilter.transform.childCount; j++)
+                        for (int j = (letterTypes.Count + i); j < gamObjectToFilter.transform.childCount; j++)
                         {
                             string a = gamObjectToFilter.transform.GetChild(j).GetChild(0).GetChild(0).GetComponent<Text>().text;
                             a = a.Replace(" ", "");
-                            if (machines2[i] == a)
+                            if (digitTypes[i] == a)
                             {
-                                gamObjectToFilter.transform.GetChild(j).transform.SetSiblingIndex(machines1.Count + 1 + i);
+                                gamObjectToFilter.transform.GetChild(j).transform.SetSiblingIndex(letterTypes.Count + 1 + i);
                                 break;
                             }
                         }
@@ -1462,30 +1461,30 @@ public class MachinesManagerModule : MonoBehaviour
                 }
                 else
                 {
-                    machines1.Reverse();
-                    machines2.Reverse();
-                    for (int i = 0; i < machines2.Count; i++)
+                    letterTypes.Reverse();
+                    digitTypes.Reverse();
+                    for (int i = 0; i < digitTypes.Count; i++)
                     {
                         for (int j = (i + 1); j < gamObjectToFilter.transform.childCount; j++)
                         {
                             string a = gamObjectToFilter.transform.GetChild(j).GetChild(0).GetChild(0).GetComponent<Text>().text;
                             a = a.Replace(" ", "");
-                            if (machines2[i] == a)
+                            if (digitTypes[i] == a)
                             {
                                 gamObjectToFilter.transform.GetChild(j).transform.SetSiblingIndex((i + 1));
                                 break;
                             }
                         }
                     }
-                    for (int i = 0; i < machines1.Count; i++)
+                    for (int i = 0; i < letterTypes.Count; i++)
                     {
-                        for (int j = (machines2.Count + i + 1); j < gamObjectToFilter.transform.childCount; j++)
+                        for (int j = (digitTypes.Count + i + 1); j < gamObjectToFilter.transform.childCount; j++)
                         {
                             string a = gamObjectToFilter.transform.GetChild(j).GetChild(0).GetChild(0).GetComponent<Text>().text;
                             a = a.Replace(" ", "");
-                            if (machines1[i] == a)
+                            if (letterTypes[i] == a)
                             {
-                                gamObjectToFilter.transform.GetChild(j).transform.SetSiblingIndex(machines2.Count + i + 1);
+                                gamObjectToFilter.transform.GetChild(j).transform.SetSiblingIndex(digitTypes.Count + i + 1);
                                 break;
                             }
                         }
@@ -1693,22 +1692,22 @@ public class MachinesManagerModule : MonoBehaviour
         }
         double total = sizeInformation + sizeSchematics;
         string size = "";
-        double FinalSize = total / 1024;
-        if (FinalSize > 1024)
+        double sizeKB = total / 1024;
+        if (sizeKB > 1024)
         {
-            double kiloSize = FinalSize / 1024;
-            if (kiloSize <= 1024)
+            double sizeMB = sizeKB / 1024;
+            if (sizeMB <= 1024)
             {
-                size = (kiloSize).ToString("#.##") + " MB";
+                size = (sizeMB).ToString("#.##") + " MB";
             }
             else
             {
-                size = ((kiloSize / 1024)).ToString("#.##") + " GB";
+                size = ((sizeMB / 1024)).ToString("#.##") + " GB";
             }
         }
         else
         {
-            size = FinalSize.ToString("#.##") + " KB";
+            size = sizeKB.ToString("#.##") + " KB";
         }
         MachinePage.transform.GetChild(1).GetChild(1).GetComponent<Text>().text = size;
     }
