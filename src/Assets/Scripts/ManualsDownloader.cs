@@ -179,9 +179,9 @@ public class ManualsDownloader : MonoBehaviour
 
 		AllMedias = "<FullMedia>" + AllMedias + " </FullMedia>";
 		percentageStep = (90- percentageSum)/ HTMLsDownloaded.Count;
-		for (int x1 = 0; x1 < HTMLsDownloaded.Count; x1++)
+		for (int ieIndex = 0; ieIndex < HTMLsDownloaded.Count; ieIndex++)
 		{
-			List<string> links = GetComponent<ImagesDownloader>().GetImagesList(HTMLsDownloaded[x1].Value);
+			List<string> links = GetComponent<ImagesDownloader>().GetImagesList(HTMLsDownloaded[ieIndex].Value);
 			for (int i = 0; i < links.Count; i++)
 			{
 				if (ImagesDownloader.ImagesLinks.Contains(links[i]) == false)
@@ -229,22 +229,22 @@ public class ManualsDownloader : MonoBehaviour
 		english = "<FullMedia>" + english + " </FullMedia>";
 		notEnglish = "<FullMedia>" + notEnglish + " </FullMedia>";
 
-		XmlDocument Temp = new XmlDocument();
-		Temp.XmlResolver = null;
+		XmlDocument englishDoc = new XmlDocument();
+		englishDoc.XmlResolver = null;
 		List<string> EnglishMedias = new List<string>();
-		Temp.LoadXml(english);
-		XmlNodeList nodeList = Temp.GetElementsByTagName("mediaNumber");
+		englishDoc.LoadXml(english);
+		XmlNodeList nodeList = englishDoc.GetElementsByTagName("mediaNumber");
 		for (int j = 0; j < nodeList.Count; j++)
 		{
 			if (EnglishMedias.Contains(nodeList[j].InnerText) == false)
 				EnglishMedias.Add(nodeList[j].InnerText);
 		}
 
-		XmlDocument Temp2 = new XmlDocument();
-		Temp2.XmlResolver = null;
+		XmlDocument diffLanguageDoc = new XmlDocument();
+		diffLanguageDoc.XmlResolver = null;
 		List<string> DiffLanguageMedias = new List<string>();
-		Temp2.LoadXml(notEnglish);
-		XmlNodeList nodeList2 = Temp2.GetElementsByTagName("mediaNumber");
+		diffLanguageDoc.LoadXml(notEnglish);
+		XmlNodeList nodeList2 = diffLanguageDoc.GetElementsByTagName("mediaNumber");
 		for (int j = 0; j < nodeList2.Count; j++)
 		{
 			if (DiffLanguageMedias.Contains(nodeList2[j].InnerText) == false)
@@ -329,12 +329,12 @@ public class ManualsDownloader : MonoBehaviour
 			}
 		}
 
-		bool continuePro = false;
+		bool bundleStillUsed = false;
 		for (int i = 0; i < MachinesManagerModule.MachinesCollection.DownloadedMachines.Count; i++)
 		{
 			if (MachineInfo.bundleName != "" && MachinesManagerModule.MachinesCollection.DownloadedMachines[i].BundleName == MachineInfo.bundleName)
 			{
-				continuePro = true;
+				bundleStillUsed = true;
 				break;
 
 			}
@@ -342,7 +342,7 @@ public class ManualsDownloader : MonoBehaviour
 		schematicsLinks.Clear();
 		IEsToGetSchematics.Clear();
 		//delete the Bundle
-		if (MachineInfo.bundleName != "" && continuePro == false)
+		if (MachineInfo.bundleName != "" && bundleStillUsed == false)
 		{
 			File.Delete(Paths.SavePath + "/" + MachineInfo.bundleName);
 		}
@@ -373,11 +373,11 @@ public class ManualsDownloader : MonoBehaviour
 	{
 		Dictionary<string, string> headers = new Dictionary<string, string>();
 		headers["Cookie"] = "SSOCookie=" + Token.cookies;
-		WWW Wwww = new WWW(url, null, headers);
-		yield return Wwww;
-		if (Wwww.error == null)
+		WWW www = new WWW(url, null, headers);
+		yield return www;
+		if (www.error == null)
 		{
-			byte[] bytes = Wwww.bytes;
+			byte[] bytes = www.bytes;
 
 			PDFS pdftosave = new PDFS();
 			pdftosave.PdfNum = url;
@@ -386,7 +386,7 @@ public class ManualsDownloader : MonoBehaviour
 		}
 		else
 		{
-			Debug.Log(Wwww.error);
+			Debug.Log(www.error);
 		}
 	}
 
@@ -419,7 +419,7 @@ public class ManualsDownloader : MonoBehaviour
 	IEnumerator GetSchematicsFiles()
 	{
 		SchematicTable schTable = new SchematicTable();
-		float counter = (float)2 / IEsToGetSchematics.Count;
+		float step = (float)2 / IEsToGetSchematics.Count;
 		for (int i = 0; i < IEsToGetSchematics.Count; i++)
 		{
 			string ieToProccess = IEsToGetSchematics[i];
@@ -448,7 +448,7 @@ public class ManualsDownloader : MonoBehaviour
 				schTable.Titles.Add(title);
 			}
 			yield return new WaitForSeconds(0.01f);
-			percentageSum = (counter + percentageSum);
+			percentageSum = (step + percentageSum);
 			GetComponent<MachinesUIModule>().UpdateLoadingBar(percentageSum);
 		}
 
@@ -939,19 +939,19 @@ public class ManualsDownloader : MonoBehaviour
 	{
 		Dictionary<string, string> headers = new Dictionary<string, string>();
 		headers["Cookie"] = "SSOCookie=" + Token.cookies;
-		WWW Wwww = new WWW(APIDomains.SISFilesDomain + "/sisfiles/" + gnumber[0] + "" + gnumber[1] + "" + gnumber[2] + "/" + gnumber[3] + "" + gnumber[4] + "" + gnumber[5] + "/" + gnumber + ".gif", null, headers);
-		while (!Wwww.isDone)
+		WWW www = new WWW(APIDomains.SISFilesDomain + "/sisfiles/" + gnumber[0] + "" + gnumber[1] + "" + gnumber[2] + "/" + gnumber[3] + "" + gnumber[4] + "" + gnumber[5] + "/" + gnumber + ".gif", null, headers);
+		while (!www.isDone)
 		{
 		}
-		if (Wwww.error == null)
+		if (www.error == null)
 		{
 
-			byte[] bytes = Wwww.bytes;
+			byte[] bytes = www.bytes;
 
-			Images pdftosave = new Images();
-			pdftosave.ImgNum = gnumber.ToLower();
-			pdftosave.ImgContent = bytes;
-			Login.SQLiteManager.InsertUpdate(pdftosave);
+			Images imageToSave = new Images();
+			imageToSave.ImgNum = gnumber.ToLower();
+			imageToSave.ImgContent = bytes;
+			Login.SQLiteManager.InsertUpdate(imageToSave);
 		}
 	}
 
@@ -1095,14 +1095,12 @@ public class ManualsDownloader : MonoBehaviour
 			string ieContent = "";
 
 			rawHtml = rawHtml.ToString();
-			string rr;
 			try
 			{
 				int index, endIndex;
 				index = rawHtml.IndexOf("<ieContent>") + "<ieContent>".Length;
 				endIndex = rawHtml.LastIndexOf("</ieContent>");
-				rr = rawHtml.Substring(index, endIndex - index);
-				ieContent = rr;
+				ieContent = rawHtml.Substring(index, endIndex - index);
 			}
 			catch
 			{
@@ -1164,9 +1162,9 @@ public class ManualsDownloader : MonoBehaviour
 	int ImagesConversionCounter = 0;
 	IEnumerator AddToTheList(string SectionName, string xml, string lang)
 	{
-		int f1 = xml.IndexOf("<mediaContent>") + "<mediaContent>".Length;
-		int f2 = xml.LastIndexOf("</mediaContent>");
-		string xmlClean = xml.Substring(f1, f2 - f1);
+		int startIndex = xml.IndexOf("<mediaContent>") + "<mediaContent>".Length;
+		int endIndex = xml.LastIndexOf("</mediaContent>");
+		string xmlClean = xml.Substring(startIndex, endIndex - startIndex);
 
 		xmlClean = "<mediaContent>" + xmlClean;
 		xmlClean = xmlClean + "</mediaContent>";
@@ -1207,16 +1205,16 @@ public class ManualsDownloader : MonoBehaviour
 		}
 
 		yield return null;
-		string japtoria = contentNode.OuterXml;
+		string mediaXml = contentNode.OuterXml;
 		
 		if (lang == "en")
 		{
-			AllContent = AllContent + japtoria;
+			AllContent = AllContent + mediaXml;
 		}
 
 		else
 		{
-			DiffLanguageAllContent = DiffLanguageAllContent + japtoria;
+			DiffLanguageAllContent = DiffLanguageAllContent + mediaXml;
 		}
 
 		if (lang == "en")
@@ -1224,34 +1222,34 @@ public class ManualsDownloader : MonoBehaviour
 			//OMM
 			if (SectionName == "13")
 			{
-				manuals_db_OMM.mainContent[0] = manuals_db_OMM.mainContent[0] + japtoria;
+				manuals_db_OMM.mainContent[0] = manuals_db_OMM.mainContent[0] + mediaXml;
 			}
 			//TestAdJust
 			else if (SectionName == "6")
 			{
-				manuals_db_TestAndAdjust.mainContent[0] = manuals_db_TestAndAdjust.mainContent[0] + japtoria;
+				manuals_db_TestAndAdjust.mainContent[0] = manuals_db_TestAndAdjust.mainContent[0] + mediaXml;
 			}
 			//Specs
 			else if (SectionName == "3")
 			{
-				manuals_db_Specifications.mainContent[0] = manuals_db_Specifications.mainContent[0] + japtoria;
+				manuals_db_Specifications.mainContent[0] = manuals_db_Specifications.mainContent[0] + mediaXml;
 			}
 			//System
 			else if (SectionName == "4")
 			{
-				manuals_db_SystemOperations.mainContent[0] = manuals_db_SystemOperations.mainContent[0] + japtoria;
+				manuals_db_SystemOperations.mainContent[0] = manuals_db_SystemOperations.mainContent[0] + mediaXml;
 			}
 
 			//DandA
 			else if (SectionName == "8")
 			{
-				manuals_db_DandA.mainContent[0] = manuals_db_DandA.mainContent[0] + japtoria;
+				manuals_db_DandA.mainContent[0] = manuals_db_DandA.mainContent[0] + mediaXml;
 
 			}
 
 			else if(SectionName =="2")
 			{
-				manuals_db_Schematics.mainContent[0] = manuals_db_Schematics.mainContent[0] + japtoria;
+				manuals_db_Schematics.mainContent[0] = manuals_db_Schematics.mainContent[0] + mediaXml;
 			}
 
 
@@ -1261,34 +1259,34 @@ public class ManualsDownloader : MonoBehaviour
 			// OMM
 			if (SectionName == "13")
 			{
-				DiffLanguageOMM = DiffLanguageOMM + japtoria;
+				DiffLanguageOMM = DiffLanguageOMM + mediaXml;
 			}
 			//TestAdJust
 			else if (SectionName == "6")
 			{
-				DiffLanguageTestAndAdjust = DiffLanguageTestAndAdjust + japtoria;
+				DiffLanguageTestAndAdjust = DiffLanguageTestAndAdjust + mediaXml;
 			}
 			//Specs
 			else if (SectionName == "3")
 			{
-				DiffLanguageSpecs = DiffLanguageSpecs + japtoria;
+				DiffLanguageSpecs = DiffLanguageSpecs + mediaXml;
 			}
 			//System
 			else if (SectionName == "4")
 			{
-				DiffLanguageSysOperation = DiffLanguageSysOperation + japtoria;
+				DiffLanguageSysOperation = DiffLanguageSysOperation + mediaXml;
 			}
 
 			//DandA
 			else if (SectionName == "8")
 			{
-				DiffLanguageDandA = DiffLanguageDandA + japtoria;
+				DiffLanguageDandA = DiffLanguageDandA + mediaXml;
 
 			}
 
 			else if(SectionName=="2")
 			{
-				DiffLanguageSchematic = DiffLanguageSchematic + japtoria;
+				DiffLanguageSchematic = DiffLanguageSchematic + mediaXml;
 			}
 		}
 
@@ -1404,9 +1402,9 @@ public class ManualsDownloader : MonoBehaviour
 	IEnumerator SaveInfoTypeEnum(ManualsDB ManualToSave, string sectionName)
 	{
 		InfoTypesSavingCounter += 1;
-		int f1 = ManualToSave.mainContent[0].IndexOf("<mediaContent>") + "<mediaContent>".Length;
-		int f2 = ManualToSave.mainContent[0].LastIndexOf("</mediaContent>");
-		string xmlClean = ManualToSave.mainContent[0].Substring(f1, f2 - f1);
+		int startIndex = ManualToSave.mainContent[0].IndexOf("<mediaContent>") + "<mediaContent>".Length;
+		int endIndex = ManualToSave.mainContent[0].LastIndexOf("</mediaContent>");
+		string xmlClean = ManualToSave.mainContent[0].Substring(startIndex, endIndex - startIndex);
 
 		ManualToSave.mainContent[0] = "<FullMedia> <mediaContent>" + xmlClean;
 		ManualToSave.mainContent[0] = ManualToSave.mainContent[0] + "</mediaContent> </FullMedia>";
@@ -1687,9 +1685,9 @@ public class ManualsDownloader : MonoBehaviour
 
 	IEnumerator GetManualsNamesFromTheProceduresXML()
 	{
+		List<Dictionary<string, string>> proceduresData = null;
 		List<Dictionary<string, string>> gnumbersData = null;
-		List<Dictionary<string, string>> legendsData = null;
-		List<Dictionary<string, string>> zebda = null;
+		List<Dictionary<string, string>> legendData = null;
 
 		ErrorsParser procedures = new ErrorsParser();
 		ErrorsParser gnumbers = new ErrorsParser();
@@ -1731,12 +1729,12 @@ public class ManualsDownloader : MonoBehaviour
 			}
 
 			//get the IEs/URLS from Procedures
-			if (ProceduresXML != null && gnumbersData == null)
+			if (ProceduresXML != null && proceduresData == null)
 			{
-				gnumbersData = procedures.GetLevel(ProceduresXML, 11);//this ProceduresXML is the one coming from the bundle (info. from the IEs).
-				for (int i = 1; i < gnumbersData.Count; i++)
+				proceduresData = procedures.GetLevel(ProceduresXML, 11);//this ProceduresXML is the one coming from the bundle (info. from the IEs).
+				for (int i = 1; i < proceduresData.Count; i++)
 				{
-					gnumbersData[i].TryGetValue("Col7", out string IE);
+					proceduresData[i].TryGetValue("Col7", out string IE);
 					if (IE == null)
 					{
 						ErrorPopUpMsg("Downloading Failure Occurred 101");
@@ -1753,12 +1751,12 @@ public class ManualsDownloader : MonoBehaviour
 			}
 
 			//get the gnumbers from procedures
-			if (gnumbersXML != null && legendsData == null)
+			if (gnumbersXML != null && gnumbersData == null)
 			{
-				legendsData = gnumbers.GetLevel(gnumbersXML, 3);//this ProceduresXML is the one coming from the bundle (info. from the gnumbers).
-				for (int i = 1; i < legendsData.Count; i++)
+				gnumbersData = gnumbers.GetLevel(gnumbersXML, 3);//this ProceduresXML is the one coming from the bundle (info. from the gnumbers).
+				for (int i = 1; i < gnumbersData.Count; i++)
 				{
-					legendsData[i].TryGetValue("Col3", out string IE);
+					gnumbersData[i].TryGetValue("Col3", out string IE);
 					if (IE == null ||( IE.ToLower().Contains("i0")==false && IE.ToLower().Contains("covered") == false && IE != "EMPTY"))
 					{
 						ErrorPopUpMsg("Downloading Failure Occurred 102");
@@ -1775,12 +1773,12 @@ public class ManualsDownloader : MonoBehaviour
 			}
 
 			//get IEs from the legend
-			if (legendXML != null && zebda == null)
+			if (legendXML != null && legendData == null)
 			{
-				zebda = legend.GetLevel(legendXML, 2);
-				for (int i = 1; i < zebda.Count; i++)
+				legendData = legend.GetLevel(legendXML, 2);
+				for (int i = 1; i < legendData.Count; i++)
 				{
-					zebda[i].TryGetValue("Col2", out string IE);
+					legendData[i].TryGetValue("Col2", out string IE);
 					if (IE == null ||( IE.ToLower().Contains("i0")==false && IE.ToLower().Contains("covered") == false && IE != "EMPTY"))
 					{
 						ErrorPopUpMsg("Downloading Failure Occurred 103");
