@@ -80,11 +80,11 @@ class LoadAssetFromAssetBundle : MonoBehaviour
         var name = MachineInfo.bundleName;
 
 
-        AssetBundles Bundle = SQLiteManager.db.Table<AssetBundles>().Where(x => x.name == name).FirstOrDefault();
+        AssetBundles storedBundle = SQLiteManager.db.Table<AssetBundles>().Where(x => x.name == name).FirstOrDefault();
         Debug.Log("here------1");
 
 
-		bundle = AssetBundle.LoadFromMemory(Bundle.bundle);
+		bundle = AssetBundle.LoadFromMemory(storedBundle.bundle);
 
 
         

@@ -201,18 +201,18 @@ public class UIManager : MonoBehaviour {
             ErrorsParser Titles = new ErrorsParser();
             ErrorsParser Strings = new ErrorsParser();
             
-            List<Dictionary<string, string>> level_0 = Titles.GetLevel(TitlesString, 11);
+            List<Dictionary<string, string>> titleRows = Titles.GetLevel(TitlesString, 11);
 
-            List<Dictionary<string, string>> level_1 = Strings.GetLevel(StringsString, 11);
-            for (int i = 1; i < level_0.Count; i++)
+            List<Dictionary<string, string>> contentRows = Strings.GetLevel(StringsString, 11);
+            for (int i = 1; i < titleRows.Count; i++)
             {
                 string title;
                 string content;
 
                 int languageNumber = MachinesManagerModule.settings.Language + 1;
 
-                level_0[i].TryGetValue("Col" + languageNumber, out title);
-                level_1[i].TryGetValue("Col" + languageNumber, out content);
+                titleRows[i].TryGetValue("Col" + languageNumber, out title);
+                contentRows[i].TryGetValue("Col" + languageNumber, out content);
 
 
                 GameObject group = Instantiate(WarningGrid.transform.GetChild(1).GetChild(0).GetChild(0).gameObject) as GameObject;

@@ -16,15 +16,15 @@ public class Zipper : MonoBehaviour
 
     private void CopyZipFile()
     {
-        WWW www1 = new WWW(Application.streamingAssetsPath + "/" + "ptcplugin10.zip");
+        WWW www = new WWW(Application.streamingAssetsPath + "/" + "ptcplugin10.zip");
 
         do
         {
         }
-        while (www1.isDone == false);
+        while (www.isDone == false);
 
-        File.WriteAllBytes(Paths.SavePath + "/" + "ptcplugin10.zip", www1.bytes);
-        www1.Dispose();
+        File.WriteAllBytes(Paths.SavePath + "/" + "ptcplugin10.zip", www.bytes);
+        www.Dispose();
     }
 
     private static void DirectoryCopy(string sourceDirName, string destDirName, bool copySubDirs)

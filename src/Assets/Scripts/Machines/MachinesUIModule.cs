@@ -288,10 +288,10 @@ public class MachinesUIModule : MonoBehaviour {
         try {
             string sn = MachineInfo.prefix + MachineInfo.sn;
 
-            var range = Login.SQLiteManager.db.Table<Range>().Where(x => x.SN == sn && x.SNType == "schematic");
+            var ranges = Login.SQLiteManager.db.Table<Range>().Where(x => x.SN == sn && x.SNType == "schematic");
             List<string> nameList = new List<string>();
-            foreach (Range range1 in range) {
-                var blobs = Login.SQLiteManager.db.Table<Blob>().Where(x => x.SNprefix == range1.SNprefix && x.SnFrom == range1.SnFrom && x.SnTo == range1.SnTo && x.BlobType == "Wire Tracing" && x.SNPType == "schematic");
+            foreach (Range range in ranges) {
+                var blobs = Login.SQLiteManager.db.Table<Blob>().Where(x => x.SNprefix == range.SNprefix && x.SnFrom == range.SnFrom && x.SnTo == range.SnTo && x.BlobType == "Wire Tracing" && x.SNPType == "schematic");
 
                 foreach (Blob wireTracing in blobs) {
                     if (!nameList.Contains(wireTracing.FileName)) {

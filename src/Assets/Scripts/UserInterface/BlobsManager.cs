@@ -250,10 +250,10 @@ public class BlobsManager : MonoBehaviour
             for (int i = 0; i < N["content"]["data"]["schematicBlobs"].Count; i++)
             {
                 string BlobRefId = (string)N["content"]["data"]["schematicBlobs"][i]["BlobRefId"];
-                var bytes_1 = DownloadBlob(BlobRefId);
-                if (bytes_1 == "")
+                var blobText = DownloadBlob(BlobRefId);
+                if (blobText == "")
                     continue;
-                BlobData data = JsonUtility.FromJson<BlobData>(bytes_1);
+                BlobData data = JsonUtility.FromJson<BlobData>(blobText);
                 byte[] AppSettingsbytes = Convert.FromBase64String(data.Blob);
                 string appsettings = System.Text.Encoding.ASCII.GetString(AppSettingsbytes);
                 apps = JsonUtility.FromJson<AppSettings>(appsettings);
