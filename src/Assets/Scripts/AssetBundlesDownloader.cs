@@ -1,7 +1,7 @@
 using System.Collections;
 using UnityEngine;
 
-// Downloads the main bundle and a machine's bundle into the AssetBundles table. Written from its callers.
+// Downloads the main bundle and a machine's bundle into the AssetBundles table.
 public class AssetBundlesDownloader : MonoBehaviour
 {
     public static bool stop;

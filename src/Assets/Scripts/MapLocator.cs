@@ -1,7 +1,7 @@
 using UnityEngine;
 
-// Tells whether the current machine has location information for the map. Written from its caller: nothing in the
-// project gives a machine's location (no server call for it, no location on Machine or MachineInfo), so none has.
+// Tells whether the current machine has location information for the map. Nothing in the project gives a
+// machine's location (no server call for it, no location on Machine or MachineInfo), so none has.
 public class MapLocator : MonoBehaviour
 {
     public bool DoesTheMachineHasLocationInfo()

@@ -2,8 +2,7 @@ using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
 
-// Shows a short message in the notification bar (the Text of its first child) for a few seconds. Written from its
-// caller (ECMReportsManager.SaveComparedReports).
+// Shows a short message in the notification bar (the Text of its first child) for a few seconds.
 public class NotificationBarManager : MonoBehaviour
 {
     public void ShowNotification(string message)
