@@ -1,7 +1,7 @@
 using UnityEngine;
 
 // Switches the model views between 3D (1) and AR (2): the normal model under its camera, or the AR copy on the
-// image target. Written from its callers (MachinesUIModule.CheckPlatFormForAr, EditModel, PartSearch3D).
+// image target.
 public class ArNormalSwitch : MonoBehaviour
 {
     public int Ar3DMode = 1;

@@ -1,7 +1,7 @@
 using UnityEngine;
 
 // The marker outline that locates a part on the model (EditModel pans, turns and scales it while the markers page
-// is open). Written from its callers.
+// is open).
 public class MarkerLocations : MonoBehaviour
 {
     public GameObject Outline;

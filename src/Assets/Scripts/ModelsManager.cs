@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 
 // Keeps the machine's loaded 3D models (normal and AR copies, for troubleshooting and for parts search) and how they
-// are shown. Written from its callers. ModelMode: 0 no model, 1 the PVZ web viewer (a Model3D_PVZ blob), 3 the
+// are shown. ModelMode: 0 no model, 1 the PVZ web viewer (a Model3D_PVZ blob), 3 the
 // machine's bundle (its model and troubleshooting sheets; ErrorsManager reads the sheets from Bundle).
 public class ModelsManager : MonoBehaviour
 {

@@ -1,7 +1,6 @@
 using UnityEngine;
 
-// Slides the page it holds into view: the panel is shown at x = 0. Written from its caller (PartSearch3D.SimulateSearch,
-// which moves the parts search page's parent after starting a search).
+// Slides the page it holds into view: the panel is shown at x = 0.
 public class Move : MonoBehaviour
 {
     public void move()

@@ -1,7 +1,6 @@
 using UnityEngine;
 
-// Zooms a model camera in and out (its field of view). Written from its callers (MachinesUIModule, EditModel,
-// PartSearch3D.ResetMachine, which resets the view to 60 and the camera to cameraOriginalPos).
+// Zooms a model camera in and out (its field of view).
 public class Zoom : MonoBehaviour
 {
     public GameObject normalModel;
