@@ -382,58 +382,58 @@ public class EBook2 : MonoBehaviour
                     {
                         foreach (XmlNode conta in child.ChildNodes)
                         {
-                            bool okk = false;
+                            bool sectionChosen = false;
                             foreach (XmlNode conta2 in conta.ChildNodes)
                             {
                                 if (conta2.Name == "sectionName")
                                 {
                                     if (conta2.InnerText == choosed[2])
                                     {
-                                        okk = true;
+                                        sectionChosen = true;
                                     }
                                     else
                                     {
-                                        okk = false;
+                                        sectionChosen = false;
                                     }
                                 }
-                                else if (conta2.Name == "informationElements" && okk == true)
+                                else if (conta2.Name == "informationElements" && sectionChosen == true)
                                 {
                                     foreach (XmlNode conta3 in conta2.ChildNodes)
                                     {
                                         XmlNodeList subChild2 = conta3.ChildNodes;
                                         obj = new Dictionary<string, string>();
-                                        bool okkk = false;
-                                        bool okkkk = false;
+                                        bool hasLink = false;
+                                        bool otherLevel = false;
                                         foreach (XmlNode child2 in subChild2)
                                         {
                                             if (child2.Name == "title")
                                             {
                                                 obj.Add("title", child2.InnerText);
                                             }
-                                            else if (child2.Name == "levelDescription" && okk == true)
+                                            else if (child2.Name == "levelDescription" && sectionChosen == true)
                                             {
                                                 obj.Add("levelDescription", child2.InnerText);
                                             }
-                                            else if (child2.Name == "publishedDate" && okk == true)
+                                            else if (child2.Name == "publishedDate" && sectionChosen == true)
                                             {
                                                 obj.Add("publishedDate", child2.InnerText);
                                             }
-                                            else if (child2.Name == "levelId" && okk == true)
+                                            else if (child2.Name == "levelId" && sectionChosen == true)
                                             {
                                                 obj.Add("levelId", child2.InnerText);
                                                 if (child2.InnerText != "1" && child2.InnerText != "-1")
                                                 {
-                                                    okkkk = true;
+                                                    otherLevel = true;
                                                 }
                                             }
-                                            if (child2.Name == "link" && okk == true)
+                                            if (child2.Name == "link" && sectionChosen == true)
                                             {
                                                 obj.Add("link", child2.InnerText);
-                                                okkk = true;
+                                                hasLink = true;
                                             }
                                             else if (child2.Name == "link")
                                             {
-                                                okkk = false;
+                                                hasLink = false;
                                             }
                                         }
 
@@ -454,7 +454,7 @@ public class EBook2 : MonoBehaviour
                                             }
                                         }
 
-                                        if (obj.Count != 0 & okkk == true && okkkk == false && foundIt == false)
+                                        if (obj.Count != 0 & hasLink == true && otherLevel == false && foundIt == false)
                                         {                                            
                                             levels.Add(obj);
                                         }
