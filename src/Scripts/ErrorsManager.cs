@@ -982,9 +982,9 @@ public class ErrorsManager : MonoBehaviour
 
 			if (newCode2.Contains("/")&&newCode2.LastIndexOf("/") != newCode2.Length)
 			{
-				int startOfService = newCode2.ToString().LastIndexOf("/") + 1;
-				int endOfService = newCode2.ToString().Length;
-				newCode2 = newCode2.ToString().Substring(startOfService, endOfService - startOfService);
+				int startOfService = newCode2.LastIndexOf("/") + 1;
+				int endOfService = newCode2.Length;
+				newCode2 = newCode2.Substring(startOfService, endOfService - startOfService);
 			}
 			tempLine.transform.GetComponent<Text>().text = newCode2;
 			tempLine.transform.SetParent(BriefDescPanel.transform.GetChild(1).GetChild(0).GetChild(2).GetChild(1));
@@ -1461,15 +1461,15 @@ public class ErrorsManager : MonoBehaviour
 				int endOfCodePart = newPartName.LastIndexOf("--");
 				partTosearch = newPartName.Substring(startOfCodePart, endOfCodePart - startOfCodePart);
 			}
-			int endOfService = (StepsListObj.StepsList[stepNumber].Parts[i]).ToString().Length;
+			int endOfService = StepsListObj.StepsList[stepNumber].Parts[i].Length;
 			string partNum = StepsListObj.StepsList[stepNumber].Parts[i].Substring(endOfCode2, endOfService - endOfCode2);
 
 
 			if (newPartName.Contains("/") && newPartName.LastIndexOf("/") != newPartName.Length)
 			{
-				int startOfService = (newPartName).ToString().LastIndexOf("/") + 1;
-				int endOfServicelol = (newPartName).ToString().Length;
-				newPartName = newPartName.ToString().Substring(startOfService, endOfServicelol - startOfService);
+				int startOfService = newPartName.LastIndexOf("/") + 1;
+				int endOfPartName = newPartName.Length;
+				newPartName = newPartName.Substring(startOfService, endOfPartName - startOfService);
 			}
 			PartSlot.transform.GetChild(0).GetChild(0).GetComponent<Text>().text = newPartName.Replace("--", "\n");
 			PartSlot.transform.GetChild(0).GetComponent<Button>().onClick.AddListener(() => { order(partTosearch, CurrentError.Code); });
@@ -1523,15 +1523,15 @@ public class ErrorsManager : MonoBehaviour
 					int endOfCodePart = newPartName.LastIndexOf("--");
 					parTosearch = newPartName.Substring(startOfCodePart, endOfCodePart - startOfCodePart);
 				}
-				int endOfService = (AllPartsOfProcedure[i]).ToString().Length;
+				int endOfService = AllPartsOfProcedure[i].Length;
 				string partNum = AllPartsOfProcedure[i].Substring(endOfCode2, endOfService - endOfCode2);
 
 				tempPartsList.Add(new ServiceReport.PartResolutionClass(newPartName));
 				if (newPartName.Contains("/") && newPartName.LastIndexOf("/") != newPartName.Length)
 				{
-					int startOfService = (newPartName).ToString().LastIndexOf("/") + 1;
-					int endOfServicelol = (newPartName).ToString().Length;
-					newPartName = newPartName.ToString().Substring(startOfService, endOfServicelol - startOfService);
+					int startOfService = newPartName.LastIndexOf("/") + 1;
+					int endOfPartName = newPartName.Length;
+					newPartName = newPartName.Substring(startOfService, endOfPartName - startOfService);
 				}
 				PartSlot.transform.GetChild(0).GetChild(0).GetComponent<Text>().text = newPartName.Replace("--", "\n");
 				PartSlot.transform.GetChild(0).GetComponent<Button>().onClick.AddListener(() => { order(parTosearch, CurrentError.Code); });
