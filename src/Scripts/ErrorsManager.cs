@@ -1751,8 +1751,7 @@ public class ErrorsManager : MonoBehaviour
 		}
 		searchField.text = partNumber;
 		partSearchPage.GetComponent<PartsSearch>().SearchInSIS2(searchField);
-		var code = dtc;
-		googleAnalyticsManager.GoogleAnalyticsEvent("Diagnostic Code:" + MachineInfo.type + "-" + MachineInfo.prefix + MachineInfo.sn + "- Code = " + code + ":Step = " + (CurrentStepNumber+1).ToString() + " - Searched Part = " + partNumber);
+		googleAnalyticsManager.GoogleAnalyticsEvent("Diagnostic Code:" + MachineInfo.type + "-" + MachineInfo.prefix + MachineInfo.sn + "- Code = " + dtc + ":Step = " + (CurrentStepNumber+1).ToString() + " - Searched Part = " + partNumber);
 	}
 
 	public Sprite locator;
@@ -1820,8 +1819,7 @@ public class ErrorsManager : MonoBehaviour
 	}
 	private void ShowTable(string HTML)
 	{
-		string embedHtml = HTML;
-		htmlViewer.ShowTheHTMLContent(embedHtml, "Table", "", "", "");
+		htmlViewer.ShowTheHTMLContent(HTML, "Table", "", "", "");
 
 	}
 
@@ -1984,11 +1982,11 @@ public class ErrorsManager : MonoBehaviour
 
 		headers["Ocp-Apim-Subscription-Key"] = this.Key;
 		headers["Authorization"] = "Bearer " + Token.UserToken;
-		var startOfCode2 = MachineInfo.prefix.IndexOf("-");
+		var dashIndex = MachineInfo.prefix.IndexOf("-");
 		string serialnumber;
 
-		if (startOfCode2 > 0)
-			serialnumber = MachineInfo.prefix.Substring(0, startOfCode2) + MachineInfo.sn;
+		if (dashIndex > 0)
+			serialnumber = MachineInfo.prefix.Substring(0, dashIndex) + MachineInfo.sn;
 		else
 			serialnumber = MachineInfo.prefix + MachineInfo.sn;
 		string url = APIDomains.DevcatcomDomain + "/telematics/faultCodes/?make=CAT&serialNumber=" + serialnumber + "&startTime=" + newDateStr2 + "T00:00:00.000Z&endTime=" + newDateStr1 + "T00:00:00.000Z";
@@ -2024,11 +2022,11 @@ public class ErrorsManager : MonoBehaviour
 		var data = form.data;
 		headers["Ocp-Apim-Subscription-Key"] = this.Key;
 		headers["Authorization"] = "Bearer " + Token.UserToken;
-		var startOfCode2 = MachineInfo.prefix.IndexOf("-");
+		var dashIndex = MachineInfo.prefix.IndexOf("-");
 		string serialnumber;
 
-		if (startOfCode2 > 0)
-			serialnumber = MachineInfo.prefix.Substring(0, startOfCode2) + MachineInfo.sn;
+		if (dashIndex > 0)
+			serialnumber = MachineInfo.prefix.Substring(0, dashIndex) + MachineInfo.sn;
 		else
 			serialnumber = MachineInfo.prefix + MachineInfo.sn;
 		string url = APIDomains.DevcatcomDomain + "/telematics/serviceMeterReadings/?make=CAT&serialNumber=" + serialnumber + "&limit=25";
@@ -2440,18 +2438,18 @@ public class ErrorsManager : MonoBehaviour
 
 	private void SaveFaultCodesArchive(string faultCode)
 	{
-		string rold = "";
+		string savedCodes = "";
 		if (File.Exists(savePath + "/errorsToSend.txt"))
 		{
-			rold = File.ReadAllText(savePath + "/errorsToSend.txt");
-			if (!rold.Contains(faultCode))
-				rold = rold + " , " + faultCode;
-			File.WriteAllText((savePath + "/errorsToSend.txt"), rold);
+			savedCodes = File.ReadAllText(savePath + "/errorsToSend.txt");
+			if (!savedCodes.Contains(faultCode))
+				savedCodes = savedCodes + " , " + faultCode;
+			File.WriteAllText((savePath + "/errorsToSend.txt"), savedCodes);
 		}
 		else
 		{
-			rold = faultCode;
-			File.WriteAllText((savePath + "/errorsToSend.txt"), rold);
+			savedCodes = faultCode;
+			File.WriteAllText((savePath + "/errorsToSend.txt"), savedCodes);
 		}
 	}
 
