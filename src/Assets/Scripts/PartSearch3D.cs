@@ -337,18 +337,18 @@ public class PartSearch3D : MonoBehaviour {
                         }
                     }
 
-                    bool _itsEmpty = false;
+                    bool matchFound = false;
                     HighlitedObjects.Clear();
                     for (int i = 0; i < allParts.Count; i++)
                     {
                         if (allParts[i].name.ToLower().Contains(field.text.ToLower()))
                         {
-                            _itsEmpty = true;
+                            matchFound = true;
                             StartCoroutine(HighlightProcess(allParts[i].transform));
                         }
 
                     }
-                    if (_itsEmpty)
+                    if (matchFound)
                     {
                         ShowOnlyButton.SetActive(true);
                         HideOnlyButton.SetActive(true);
@@ -527,9 +527,9 @@ public class PartSearch3D : MonoBehaviour {
         if (part.transform.childCount > 0)
         {
 
-            foreach (Transform i in part)
+            foreach (Transform child in part)
             {
-                StartCoroutine(HighlightProcess(i));
+                StartCoroutine(HighlightProcess(child));
             }
         }
         yield return null;
@@ -561,12 +561,12 @@ public class PartSearch3D : MonoBehaviour {
 
     private void AssignPartNumber(string partName)
     {
-        string h = "";
-        h += partName;
-        h = h.Replace("(Clone)", "");
-        textField.transform.parent.GetComponent<InputField>().text = h;
-        field.text = h;
-        selectedPart = h;
+        string partNumber = "";
+        partNumber += partName;
+        partNumber = partNumber.Replace("(Clone)", "");
+        textField.transform.parent.GetComponent<InputField>().text = partNumber;
+        field.text = partNumber;
+        selectedPart = partNumber;
     }
 
     public void ResetMachine()
