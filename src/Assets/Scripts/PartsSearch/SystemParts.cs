@@ -286,33 +286,33 @@ public class SystemParts : MonoBehaviour
         }
     }
 
-    public void ShowHideParts(int partNumber)
+    public void ShowHideParts(int systemIndex)
     {
-        SystemsStatus[partNumber] = !SystemsStatus[partNumber];
-        if (!SystemsStatus[partNumber])
+        SystemsStatus[systemIndex] = !SystemsStatus[systemIndex];
+        if (!SystemsStatus[systemIndex])
         {
-            if (TroubleshootingSystems[partNumber] != null)
+            if (TroubleshootingSystems[systemIndex] != null)
             {
-                TroubleshootingSystems[partNumber].SetActive(false);
-                PartsSearchSystems[partNumber].SetActive(false);
+                TroubleshootingSystems[systemIndex].SetActive(false);
+                PartsSearchSystems[systemIndex].SetActive(false);
             }
-            if (TroubleshootingARSystems[partNumber] != null)
+            if (TroubleshootingARSystems[systemIndex] != null)
             {
-                TroubleshootingARSystems[partNumber].SetActive(false);
-                PartsSearchARSystems[partNumber].SetActive(false);
+                TroubleshootingARSystems[systemIndex].SetActive(false);
+                PartsSearchARSystems[systemIndex].SetActive(false);
             }
         }
         else
         {
-            if (TroubleshootingSystems[partNumber] != null)
+            if (TroubleshootingSystems[systemIndex] != null)
             {
-                TroubleshootingSystems[partNumber].SetActive(true);
-                PartsSearchSystems[partNumber].SetActive(true);
+                TroubleshootingSystems[systemIndex].SetActive(true);
+                PartsSearchSystems[systemIndex].SetActive(true);
             }
-            if (TroubleshootingARSystems[partNumber] != null)
+            if (TroubleshootingARSystems[systemIndex] != null)
             {
-                TroubleshootingARSystems[partNumber].SetActive(true);
-                PartsSearchARSystems[partNumber].SetActive(true);
+                TroubleshootingARSystems[systemIndex].SetActive(true);
+                PartsSearchARSystems[systemIndex].SetActive(true);
             }
         }
     }
