@@ -15,7 +15,7 @@ public class RandIModule : MonoBehaviour
     public Material normalMaterial;
     GameObject[] allParts;
     public string animationName;
-    bool flag = false;
+    bool arModelShown = false;
     bool options = false;
 
     void Start()
@@ -30,14 +30,14 @@ public class RandIModule : MonoBehaviour
 
     void Update()
     {
-        if (ARModel.transform.GetComponent<Renderer>().enabled && !flag)
+        if (ARModel.transform.GetComponent<Renderer>().enabled && !arModelShown)
         {
-            flag = true;
+            arModelShown = true;
             resetEverything();
         }
-        if (!ARModel.transform.GetComponent<Renderer>().enabled && flag)
+        if (!ARModel.transform.GetComponent<Renderer>().enabled && arModelShown)
         {
-            flag = false;
+            arModelShown = false;
             resetEverything();
         }
     }
