@@ -22,8 +22,7 @@ public class ErrorsParser : MonoBehaviour
 
         foreach (var node in nodes)
         {
-            var node1 = ((System.Xml.XmlNode)node);
-            foreach (XmlNode level in node1.ChildNodes)
+            foreach (XmlNode level in ((XmlNode)node).ChildNodes)
             {
                 if (index > indexMax)
                 {
