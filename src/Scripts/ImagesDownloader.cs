@@ -96,8 +96,7 @@ public class ImagesDownloader : MonoBehaviour
 
     public List<string> GetImagesList(string htmlCode)
     {
-        var links = FillLinks(htmlCode);  //get all the images urls
-        return links;
+        return FillLinks(htmlCode);  //get all the images urls
     }
 
 
@@ -122,9 +121,9 @@ public class ImagesDownloader : MonoBehaviour
 
     #region not used
 
-    void SaveTheImage(WWW z, string url)
+    void SaveTheImage(WWW www, string url)
     {
-        byte[] fileData = z.bytes;
+        byte[] fileData = www.bytes;
 
         var imageName = GetImageName(url);
       
@@ -148,11 +147,11 @@ public class ImagesDownloader : MonoBehaviour
 
     private string GetImageName(string link)
     {
-        int counter = link.LastIndexOf("/");
+        int lastSlash = link.LastIndexOf("/");
 
         string ImageName = "";
 
-        for (int i = counter + 1; i < link.Length; i++)
+        for (int i = lastSlash + 1; i < link.Length; i++)
             ImageName += link[i].ToString();
 
         return ImageName;
