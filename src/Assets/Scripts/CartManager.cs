@@ -10,7 +10,7 @@ public class CartManager : MonoBehaviour
     public GameObject MSG;
     public GameObject CartNotifications;
     public GameObject UIManager;
-    Cart cartManger = new Cart();
+    Cart cart = new Cart();
     public GoogleAnalyticsManager googleAnalytics = new GoogleAnalyticsManager();
     private List<string> msgs = new List<string>();
     private int totalParts;
@@ -32,10 +32,10 @@ public class CartManager : MonoBehaviour
         if (MachinesManagerModule.cartsManager != null && MachinesManagerModule.cartsManager.cart != "" && MachinesManagerModule.cartsManager.cart != null)
         {
             string s = MachinesManagerModule.cartsManager.cart;
-            cartManger = JsonUtility.FromJson<Cart>(s);
-            for (int i =0 ;i<cartManger.Numbers.Count;i++)
+            cart = JsonUtility.FromJson<Cart>(s);
+            for (int i =0 ;i<cart.Numbers.Count;i++)
             {
-                int q = cartManger.Qty[i];
+                int q = cart.Qty[i];
                 totalParts += q;
 
             }
@@ -43,12 +43,12 @@ public class CartManager : MonoBehaviour
         else
         {
             MachinesManagerModule.cartsManager = new Carts();
-            cartManger = new Cart();
+            cart = new Cart();
         }
     }
     void SaveCart()
     {
-        string json = JsonUtility.ToJson(cartManger);
+        string json = JsonUtility.ToJson(cart);
         string sn = MachineInfo.prefix + MachineInfo.sn;
 
         MachinesManagerModule.cartsManager.sn = sn;
@@ -58,7 +58,7 @@ public class CartManager : MonoBehaviour
     }
     public void AddToCart(string number, string name, int qty)
     {
-        cartManger.AddPart(number, name, qty);
+        cart.AddPart(number, name, qty);
         SaveCart();
         StartCoroutine(ShowMsg(qty + " " + name + " added to the Cart"));
         UpdateNotifications(true, qty);
@@ -75,26 +75,26 @@ public class CartManager : MonoBehaviour
         }
         if (MachinesManagerModule.cartsManager != null && MachinesManagerModule.cartsManager.cart != "" && MachinesManagerModule.cartsManager.cart != null)
         {
-            for (int i = 0; i < cartManger.Numbers.Count; i++)
+            for (int i = 0; i < cart.Numbers.Count; i++)
             {
                 GameObject Item = Instantiate(CartList.transform.GetChild(0).gameObject);
 
                 Item.transform.parent = CartList.transform;
                 Item.transform.localScale = CartList.transform.GetChild(0).localScale;
-                Item.transform.GetChild(0).GetComponent<Text>().text = cartManger.Numbers[i];
-                Item.transform.GetChild(1).GetComponent<Text>().text = cartManger.Names[i];
-                Item.transform.GetChild(2).GetComponent<Text>().text = cartManger.Qty[i].ToString();
+                Item.transform.GetChild(0).GetComponent<Text>().text = cart.Numbers[i];
+                Item.transform.GetChild(1).GetComponent<Text>().text = cart.Names[i];
+                Item.transform.GetChild(2).GetComponent<Text>().text = cart.Qty[i].ToString();
 
 
-                string number = cartManger.Numbers[i];
-                string name = cartManger.Names[i];
-                int Qty = cartManger.Qty[i];
+                string number = cart.Numbers[i];
+                string name = cart.Names[i];
+                int Qty = cart.Qty[i];
 
 
-                Item.transform.GetChild(3).GetComponent<Button>().onClick.AddListener(() => { cartManger.AddPart(number, name, 1); });
+                Item.transform.GetChild(3).GetComponent<Button>().onClick.AddListener(() => { cart.AddPart(number, name, 1); });
                 Item.transform.GetChild(3).GetComponent<Button>().onClick.AddListener(() => { UpdateNotifications(true, 1); });
 
-                Item.transform.GetChild(4).GetComponent<Button>().onClick.AddListener(() => { cartManger.RemovePart(number); });
+                Item.transform.GetChild(4).GetComponent<Button>().onClick.AddListener(() => { cart.RemovePart(number); });
                 Item.transform.GetChild(4).GetComponent<Button>().onClick.AddListener(() => { UpdateNotifications(false, 1); });
 
                 Item.transform.GetChild(3).GetComponent<Button>().onClick.AddListener(() => { StartCoroutine(ShowMsg("1 " + name + " added to the Cart")); });
@@ -151,9 +151,9 @@ public class CartManager : MonoBehaviour
 
     public void RemoveAllItems()
     {
-        cartManger.Numbers.Clear();
-        cartManger.Names.Clear();
-        cartManger.Qty.Clear();
+        cart.Numbers.Clear();
+        cart.Names.Clear();
+        cart.Qty.Clear();
         SaveCart();
         ShowCart();
         totalParts = 0;
@@ -215,10 +215,10 @@ public class CartManager : MonoBehaviour
 		body += "      Qty       Part No           Part Name                                                 \n";
 		body += "--------------------------------------------------------------------------------------------\n";
 
-        for (int i=0;i<cartManger.Numbers.Count;i++)
+        for (int i=0;i<cart.Numbers.Count;i++)
         {
-            body += "      "+cartManger.Qty[i] + "       " + cartManger.Numbers[i] + "           " + cartManger.Names[i] + "                             \n";
-            IDS += cartManger.Numbers[i] + " , ";
+            body += "      "+cart.Qty[i] + "       " + cart.Numbers[i] + "           " + cart.Names[i] + "                             \n";
+            IDS += cart.Numbers[i] + " , ";
         }
         body += "----------------------------------------------------------------------------------------------\n";
 
