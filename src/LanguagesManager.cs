@@ -21,8 +21,8 @@ using ArabicSupport;
 public class LanguagesManager : MonoBehaviour
 {
     ErrorsParser parser = new ErrorsParser();
-    ErrorsParser parser2 = new ErrorsParser();
-    ErrorsParser parser3 = new ErrorsParser();
+    ErrorsParser policyParser = new ErrorsParser();
+    ErrorsParser eulaParser = new ErrorsParser();
 
     
     public List<Dictionary<string, string>> LanguagesData = new List<Dictionary<string, string>>();
@@ -78,8 +78,8 @@ public class LanguagesManager : MonoBehaviour
         
         if (Application.loadedLevelName.Contains("main") || Application.loadedLevelName.Contains("Policy"))
         {
-            PolicyData = parser2.GetLevel(PrivacyExcel.text, 11);
-            EULAData = parser3.GetLevel(EULAExcel.text, 11);
+            PolicyData = policyParser.GetLevel(PrivacyExcel.text, 11);
+            EULAData = eulaParser.GetLevel(EULAExcel.text, 11);
 
             for (int i = 1; i < PolicyData.Count; i++)
             {
@@ -183,22 +183,22 @@ public class LanguagesManager : MonoBehaviour
             {
 
 
-                GameObject hh = Instantiate(PrivacyPolicyGrid.transform.GetChild(0).gameObject);
-                hh.GetComponent<Text>().text = s;
+                GameObject paragraph = Instantiate(PrivacyPolicyGrid.transform.GetChild(0).gameObject);
+                paragraph.GetComponent<Text>().text = s;
                 if (currentLanguage == 1)
                 {
-                    hh.GetComponent<Text>().lineSpacing = -1;
+                    paragraph.GetComponent<Text>().lineSpacing = -1;
                 }
                 else
                 {
-                    hh.GetComponent<Text>().lineSpacing = 1;
+                    paragraph.GetComponent<Text>().lineSpacing = 1;
                 }
 
-                hh.SetActive(true);
-                hh.transform.SetParent(PrivacyPolicyGrid.transform);
-                hh.transform.localScale = new Vector3(1, 1, 1);
-                hh.transform.localPosition = PrivacyPolicyGrid.transform.GetChild(0).gameObject.transform.localPosition;
-                hh.GetComponent<Text>().alignment = TextAnchor.UpperLeft;
+                paragraph.SetActive(true);
+                paragraph.transform.SetParent(PrivacyPolicyGrid.transform);
+                paragraph.transform.localScale = new Vector3(1, 1, 1);
+                paragraph.transform.localPosition = PrivacyPolicyGrid.transform.GetChild(0).gameObject.transform.localPosition;
+                paragraph.GetComponent<Text>().alignment = TextAnchor.UpperLeft;
             }
         }
 
@@ -213,22 +213,22 @@ public class LanguagesManager : MonoBehaviour
             {
 
 
-                GameObject hh = Instantiate(EULAGrid.transform.GetChild(0).gameObject);
-                hh.GetComponent<Text>().text = s;
+                GameObject paragraph = Instantiate(EULAGrid.transform.GetChild(0).gameObject);
+                paragraph.GetComponent<Text>().text = s;
                 
                 if (currentLanguage == 1)
                 {
-                    hh.GetComponent<Text>().lineSpacing = -1;
+                    paragraph.GetComponent<Text>().lineSpacing = -1;
                 }
                 else
                 {
-                    hh.GetComponent<Text>().lineSpacing = 1;
+                    paragraph.GetComponent<Text>().lineSpacing = 1;
                 }
-                hh.SetActive(true);
-                hh.transform.SetParent(EULAGrid.transform);
-                hh.transform.localScale = new Vector3(1, 1, 1);
-                hh.transform.localPosition = EULAGrid.transform.GetChild(0).gameObject.transform.localPosition;
-                hh.GetComponent<Text>().alignment = TextAnchor.UpperLeft;
+                paragraph.SetActive(true);
+                paragraph.transform.SetParent(EULAGrid.transform);
+                paragraph.transform.localScale = new Vector3(1, 1, 1);
+                paragraph.transform.localPosition = EULAGrid.transform.GetChild(0).gameObject.transform.localPosition;
+                paragraph.GetComponent<Text>().alignment = TextAnchor.UpperLeft;
             }
         }
     }
