@@ -30,7 +30,7 @@ public class TorqueParser : MonoBehaviour
     public GameObject drop1;
     public GameObject drop2;
     public Text result;
-    int n;
+    int unitsColumn;
     public GameObject panel1;
     public GameObject panel2;
     public GameObject panel4; // ID or Tube diameter
@@ -113,7 +113,7 @@ public class TorqueParser : MonoBehaviour
         string txt = "";
 
         // Nuts and Bolts,Machine Screws,Button head and Set Screws,G.E.T FASTENERS,37 Degree Flare Fittings,45 Flare Degree Fittings,O-Ring Face Seal Fittings,Straight Threaded Drain Plug
-        int numberOfRows = 3;
+        int numberOfColumns = 3;
 
         DiameterTorqueList.Clear();
         sizes.Clear();
@@ -122,7 +122,7 @@ public class TorqueParser : MonoBehaviour
 
         if (text == Manager.GetComponent<LanguagesManager>().UpdateText("Nuts and Bolts", 0))
         {
-            numberOfRows = 4;
+            numberOfColumns = 4;
             txt = ExcelAssetBolts.text;
             dataType = 0;
             drop2.SetActive(true);
@@ -182,7 +182,7 @@ public class TorqueParser : MonoBehaviour
             drop2.SetActive(false);
 
             dataType = 5;
-            numberOfRows = 3;
+            numberOfColumns = 3;
 
 
         }
@@ -207,7 +207,7 @@ public class TorqueParser : MonoBehaviour
             txt = AirBrake.text;
             drop2.SetActive(false);
             dataType = 2;
-            numberOfRows = 4;
+            numberOfColumns = 4;
 
         }
         else if (text == Manager.GetComponent<LanguagesManager>().UpdateText("Air Conditioning Fittings", 0))
@@ -216,7 +216,7 @@ public class TorqueParser : MonoBehaviour
             drop2.SetActive(false);
 
             dataType = 3;
-            numberOfRows = 5;
+            numberOfColumns = 5;
 
         }
         else if (text == Manager.GetComponent<LanguagesManager>().UpdateText("Bulkhead Nuts", 0))
@@ -225,7 +225,7 @@ public class TorqueParser : MonoBehaviour
             drop2.SetActive(false);
 
             dataType = 4;
-            numberOfRows = 3;
+            numberOfColumns = 3;
 
         }
 
@@ -234,7 +234,7 @@ public class TorqueParser : MonoBehaviour
 
         
 
-        list = parse(numberOfRows,txt);
+        list = parse(numberOfColumns,txt);
 
         metricList.Clear();
         englishList.Clear();
@@ -248,7 +248,7 @@ public class TorqueParser : MonoBehaviour
             for (int i = 1; i < list.Count; i++)
             {
                 string type;
-                list[i].TryGetValue("Col" + numberOfRows.ToString(), out type);
+                list[i].TryGetValue("Col" + numberOfColumns.ToString(), out type);
 
                 string size;
                 list[i].TryGetValue("Col1", out size);
@@ -273,7 +273,7 @@ public class TorqueParser : MonoBehaviour
                 metric.gameObject.SetActive(true);
             }
 
-            n = numberOfRows;
+            unitsColumn = numberOfColumns;
             panel2.transform.GetChild(0).GetComponent<Text>().text = "Grade";
 
         }
@@ -603,7 +603,7 @@ public class TorqueParser : MonoBehaviour
             for (int i = 1; i < levels.Count; i++)
             {
                 string EorM;
-                levels[i].TryGetValue("Col" + n.ToString(), out EorM);
+                levels[i].TryGetValue("Col" + unitsColumn.ToString(), out EorM);
 
                 string size;
                 levels[i].TryGetValue("Col1", out size);
