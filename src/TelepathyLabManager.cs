@@ -102,25 +102,25 @@ public class TelepathyLabManager : MonoBehaviour
 
     void ParseCategories(String data, DSNCategory Parent)
     {
-        JSONNode srt = JSON.Parse(data);
-        string subCategoryTitle = (string)srt["name"];
+        JSONNode category = JSON.Parse(data);
+        string subCategoryTitle = (string)category["name"];
         Parent.CategoryName = subCategoryTitle;
-        for (int v = 0; v < srt["sub_categories"].Count; v++)
+        for (int v = 0; v < category["sub_categories"].Count; v++)
         {
-             JSONNode Iternal = srt["sub_categories"][v];
+             JSONNode subCategory = category["sub_categories"][v];
 
-            String x = (String)Iternal["name"];
+            String subCategoryName = (String)subCategory["name"];
             List<String> ticketsNum = new List<String>();
-            for (int b = 0; b < Iternal["ticket_numbers"].Count; b++)
+            for (int b = 0; b < subCategory["ticket_numbers"].Count; b++)
             {
-                ticketsNum.Add((String)Iternal["ticket_numbers"][b]);
+                ticketsNum.Add((String)subCategory["ticket_numbers"][b]);
 
             }
-            List<DSNCategory> item = new List<DSNCategory>();
-            DSNCategory New = new DSNCategory(x, item, ticketsNum);
-            Parent.SubCategories.Add(New);
+            List<DSNCategory> subCategories = new List<DSNCategory>();
+            DSNCategory newSubCategory = new DSNCategory(subCategoryName, subCategories, ticketsNum);
+            Parent.SubCategories.Add(newSubCategory);
 
-            ParseCategories(Iternal.ToString(), New);
+            ParseCategories(subCategory.ToString(), newSubCategory);
 
         }
 
@@ -224,9 +224,9 @@ public class TelepathyLabManager : MonoBehaviour
             string solution = (string)ticket["solution_details"]["solution"];
 
             TelepathyLabItem.ProblemDetails details = new TelepathyLabItem.ProblemDetails(title,Problem, reason, resultions ,solution, codes, parts, TicketInquiry, rootCause, notes);
-            TelepathyLabItem x = new TelepathyLabItem();
-            x.Initialize(ticketNumber, dealerName, serialNumber, TicketStatus, details, TicketDate, model, prefix, modelName);
-            Tickets.Add(x);
+            TelepathyLabItem item = new TelepathyLabItem();
+            item.Initialize(ticketNumber, dealerName, serialNumber, TicketStatus, details, TicketDate, model, prefix, modelName);
+            Tickets.Add(item);
 
         }
 
