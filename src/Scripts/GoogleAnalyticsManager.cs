@@ -217,16 +217,16 @@ public class GoogleAnalyticsManager : MonoBehaviour
         LoadingPage.SetActive(false);
     }
 
-    float time1;
+    float lastCheckTime;
 
     private void Update()
     {
 
 
-        if (PolicyChecker.CookiesAccepted && !DataUpdated && time1 + 3 < Time.time)
+        if (PolicyChecker.CookiesAccepted && !DataUpdated && lastCheckTime + 3 < Time.time)
         {
             Debug.Log("here");
-            time1 = Time.time;
+            lastCheckTime = Time.time;
             if (CheckForInternetConnection())
             {
 

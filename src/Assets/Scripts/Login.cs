@@ -44,13 +44,13 @@ public class Login : MonoBehaviour
         CheckTheConnection();
     }
 
-    private float time1 = 0f;
+    private float lastCheckTime = 0f;
 
     void Update()
     {
-        if (time1 + 3f < Time.time)
+        if (lastCheckTime + 3f < Time.time)
         {
-            time1 = Time.time;
+            lastCheckTime = Time.time;
             if (CheckForInternetConnection() == false)
             {
                 NoInternetMSG.SetActive(true);
