@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Xml;
 
 // Reads the parts XML that the parts search receives into records: [0] holds one record per <part> element, in
-// document order, from each child element's name to its inner text. Written from its caller (PartsSearch.ShowOnScreen).
+// document order, from each child element's name to its inner text.
 public class XmlParser
 {
     public List<List<Dictionary<string, string>>> GetLevel(string xml)
