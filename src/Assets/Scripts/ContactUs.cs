@@ -58,23 +58,23 @@ public class ContactUs : MonoBehaviour
         Debug.Log(message.htmlbody);
 
         string url = APIDomains.BackEndDomain + "/api/v1/generic/feedback";
-        Dictionary<string, string> post = new Dictionary<string, string>();
-        post["Authorization"] = "Bearer " + Token.UserToken;
-        post["Content-Type"] = "application/json";
-        POST(url, body, post);
+        Dictionary<string, string> headers = new Dictionary<string, string>();
+        headers["Authorization"] = "Bearer " + Token.UserToken;
+        headers["Content-Type"] = "application/json";
+        POST(url, body, headers);
 
 
 
     }
 
-    public WWW POST(string url, byte[] body, Dictionary<string, string> post)
+    public WWW POST(string url, byte[] body, Dictionary<string, string> headers)
     {
         WWWForm form = new WWWForm();
-        foreach (KeyValuePair<string, string> post_arg in post)
+        foreach (KeyValuePair<string, string> header in headers)
         {
-            form.AddField(post_arg.Key, post_arg.Value);
+            form.AddField(header.Key, header.Value);
         }
-        WWW www = new WWW(url, body, post);
+        WWW www = new WWW(url, body, headers);
         StartCoroutine(WaitForRequest(www));
         return www;
     }
