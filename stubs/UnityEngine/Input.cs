@@ -23,7 +23,7 @@ namespace UnityEngine
         public static Touch GetTouch(int index) { return touches[index]; }
 
         // ---- the host's side: input for the next frame ----
-        /// <summary>The key is pressed and released during the next frame (GetKey, GetKeyDown and GetKeyUp are true).</summary>
+        /// <summary>The key is pressed and released during the next frame (GetKeyDown and GetKeyUp are true).</summary>
         public static void SetKey(KeyCode key) { keys.Add(key); }
         /// <summary>A one-finger drag by (dx, dy) pixels during the next frame: the mouse moves with button 0 held, the
         /// "Mouse X"/"Mouse Y" axes give the move, and one touch moves.</summary>

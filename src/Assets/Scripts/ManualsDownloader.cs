@@ -492,7 +492,7 @@ public class ManualsDownloader : MonoBehaviour
 	
 	public IEnumerator CheckDataSourceAndCollectData()
 	{
-		bool fromExcel=false;
+		bool fromCDS=false;
 		string from = "", to = "";
 		if(GetComponent<MachinesManagerModule>().MachinesDataSource.Count > 0)
 		{
@@ -506,11 +506,11 @@ public class ManualsDownloader : MonoBehaviour
 				{
 					if (source.ToLower() == "excel")
 					{
-						fromExcel = false;
+						fromCDS = false;
 					}
 					else
 					{
-						fromExcel = true;
+						fromCDS = true;
 						from = start;
 						to = end;
 					}
@@ -519,7 +519,7 @@ public class ManualsDownloader : MonoBehaviour
 				}
 			}
 		}
-		if (fromExcel == false)
+		if (fromCDS == false)
 		{
 
 			Debug.Log("get data from EXCEL");
